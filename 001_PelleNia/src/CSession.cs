@@ -1,0 +1,63 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace PelleNia
+{
+    public class CServerSession : CSession
+    {
+        #region Fields
+
+        internal unsafe IBaseServerSession* m_pSessionServer = (IBaseServerSession*)IntPtr.Zero;
+        internal bool m_bStep1IsDone = false;
+        internal UInt32 m_ExpireTime = UInt32.MaxValue;
+        internal UInt32 m_ExpiresAt = UInt32.MaxValue;
+        internal unsafe X509Certificate* m_RemoteCert = null;
+        #endregion
+
+        ////
+        //// Summary:
+        ////     Whether session is successfully initialized (if true) or not.
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool IsInitialized()
+        {
+            // An unset server session counts as not initialized, so hce is never called with a
+            // null pointer.
+            if (m_pSessionServer == ((IBaseServerSession*)IntPtr.Zero))
+                return false;
+
+            // hce takes the base Session view of the server session.
+            var f = Module1.hce((Session*)m_pSessionServer);
+
+            GC.KeepAlive(this);
+            return f;
+        }
+
+    }
+
+    public class CClientSession : CSession
+    {
+        #region Fields
+
+        internal unsafe ClientSession* m_sessionClient = (ClientSession*)IntPtr.Zero;
+        internal bool m_bStep1IsDone = false;
+        internal UInt32 m_ExpireTime = UInt32.MaxValue;
+        internal UInt32 m_ExpiresAt = UInt32.MaxValue;
+        internal unsafe X509Certificate* m_RemoteCert = null;
+
+        #endregion
+
+        ////
+        //// Summary:
+        ////     Whether session is successfully initialized (if true) or not.
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool IsInitialized()
+        {
+            // Unlike the server variant, this does not check for null before calling hce.
+            var f = Module1.hce((Session*)m_sessionClient);
+
+            GC.KeepAlive(this);
+            return f;
+        }
+
+    }
+}

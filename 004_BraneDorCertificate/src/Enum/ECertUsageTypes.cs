@@ -1,0 +1,26 @@
+namespace BraneDor.Certificate.Enum
+{
+    /// <summary>
+    /// Values 1 and 2 look like separate usage flags and 3 like their combination, but the enum has
+    /// no Flags attribute, so a bitwise OR of them is not checked.
+    /// </summary>
+    public enum ECertUsageTypes
+    {
+        /// <summary>
+        /// Определяет сертификат использования без цели указания пользователем
+        /// </summary>
+        UsageUnknown = 0,
+        /// <summary>
+        /// Определяет сертификат цифровой подписи файла
+        /// </summary>
+        UsageSignature = 1,
+        /// <summary>
+        /// Определяет сертификат шифрования и расшифровывания ключей
+        /// </summary>
+        UsageEncription = 2,
+        /// <summary>
+        /// Определяет сертификат Использования цифровой подписи и шифрования ключей
+        /// </summary>
+        UsageSignatureAndEncription = 3
+    }
+}
