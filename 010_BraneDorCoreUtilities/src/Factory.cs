@@ -189,11 +189,12 @@ namespace BraneDor.Core.Utilities {
 		}
 
 		/// <summary>
-		/// _instantiate is not cleared, so a compiled instantiator stays in use after an
-		/// Implementor call, because EnsureInitialized returns early.
+		/// _instantiate is cleared too, so an Implementor call replaces an instantiator compiled
+		/// earlier.
 		/// </summary>
 		private static FactoryExtension ResetInternal(FactoryExtension extension = null) {
 			_getInstance = null;
+			_instantiate = null;
 			_singleton = default(TInstance);
 			_implementorType = null;
 			_selfInitialized = false;

@@ -137,7 +137,7 @@ namespace BraneDor.Core.Utilities
 			// The instance is always argument 0 and is never allowed to be null.
 			MemberAccessor.GenerateLoadArg(gen, 0, "instance", this.InstanceParameterType, this.ReflectedType, false);
 		}
-		protected static void GenerateLoadArg(ILGenerator gen, int paramPosition, string paramName, Type parameterType, Type targetType, bool allowNulls)
+		protected static void GenerateLoadArg(ILGenerator gen, int paramPosition, string paramName, Type parameterType, Type targetType, bool allowNulls = false)
 		{
 			Label label = gen.DefineLabel();
 			if (parameterType.IsValueType)

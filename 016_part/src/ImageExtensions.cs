@@ -1,3 +1,4 @@
+extern alias wpf;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -80,7 +81,7 @@ public static class ImageExtensions
         try
         {
             return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap( hBitmap,
-                IntPtr.Zero, System.Windows.Int32Rect.Empty,
+                IntPtr.Zero, wpf::System.Windows.Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions() );
         }
         finally

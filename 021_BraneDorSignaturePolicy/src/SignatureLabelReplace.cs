@@ -49,6 +49,32 @@ namespace BraneDor.SignaturePolicy
         [Display(Name = "Підписант (формат 1)")]
         CertificateCommonNameFormat1,
         [Display(Name = "Підрозділ")]
-        CertificateOrgUnit
+        CertificateOrgUnit,
+
+        /// <summary>
+        /// The tokens of DocumentCore.FillTemplate and of the PDF and storage templates, each
+        /// naming one of the placeholders above.
+        /// </summary>
+        CommitmentName = CommitmentText,
+        GroupName = SignerGroupName,
+        CommonName = CertificateCommonName,
+        SignerCertificatePublicKeyAlias = CertificateCommonName,
+        OrgName = CertificateOrgName,
+        OrgUnitName = CertificateOrgUnit,
+        Drfo = CertificateDrfoCode,
+        CertificateDrfo = CertificateDrfoCode,
+        Edrpou = CertificateEdrpouCode,
+        CertificateEdrpou = CertificateEdrpouCode,
+        Serial = CertificateSerial,
+        Timestamp = CertificateTimeStamp,
+        CertificateDateTime = CertificateTimeStamp,
+        Address = CertificateAddress,
+        IssuerCommonName = CertificateIssuerCommonName,
+        Phone = CertificatePhone,
+        Comments = Comment,
+        Title = CertificateTitle,
+        TimeStampDate = CertificateTimeStampDate,
+        CurrentDate = CertificateTimeStampDate,
+        AutoSinger = CertificateCommonNameFormat1
     }
 }

@@ -32,7 +32,8 @@ namespace BraneDor.SignaturePolicy.Xml
 			set
 			{
 				commitmentItemCollectionField.Clear();
-				commitmentItemCollectionField.AddRange(value);
+				if (value != null)
+					commitmentItemCollectionField.AddRange(value);
 			}
 		}
 

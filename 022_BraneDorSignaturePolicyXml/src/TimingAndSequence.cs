@@ -40,7 +40,8 @@ namespace BraneDor.SignaturePolicy.Xml
 			set
 			{
 				relationCollectionField.Clear();
-                relationCollectionField.AddRange(value);
+                if (value != null)
+                    relationCollectionField.AddRange(value);
 			}
 		}
 

@@ -228,7 +228,7 @@ namespace BraneDor.Factory
         /// The mapped file is loaded as a separate configuration, and the application's own config
         /// is not replaced.
         /// </summary>
-        public static Configuration LoadConfiguraton(string fileName)
+        public static System.Configuration.Configuration LoadConfiguraton(string fileName)
         {
             return ConfigurationManager.OpenMappedExeConfiguration(LoadExeConfigurationFileMap(fileName), ConfigurationUserLevel.None);
         }

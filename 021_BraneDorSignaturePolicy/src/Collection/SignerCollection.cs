@@ -23,11 +23,10 @@ namespace BraneDor.SignaturePolicy.Collection
         /// </summary>
         public void Sort(bool descending = false)
         {
-            // The ordered sequence is lazy over this collection, so it must be materialised before
-            // Clear or the re-add would see an empty source.
-            var elements = descending ? this.OrderByDescending(o => o.Id) : this.OrderBy(o => o.Id);
+            // The ordered sequence is materialised before Clear, so the re-add does not read an
+            // empty source.
+            var elements = (descending ? this.OrderByDescending(o => o.Id) : this.OrderBy(o => o.Id)).ToList();
 
-            // Clearing empties the collection that the pending query still reads from.
             Clear();
 
             // Re-adding refills the collection in sorted order.

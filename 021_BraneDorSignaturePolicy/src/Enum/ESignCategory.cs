@@ -10,6 +10,8 @@ namespace BraneDor.SignaturePolicy.Enum
         //Обычная подпись
         Simple = 0,
         //Технологическая подпись
-        Technological = 1
+        Technological = 1,
+        //Подпись лица, на которое ссылается документ
+        ReferencedPerson = 2
     }
 }

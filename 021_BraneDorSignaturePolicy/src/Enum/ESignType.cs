@@ -15,6 +15,12 @@ namespace BraneDor.SignaturePolicy.Enum
         //KeyEncipherment - Подписывать может только ФЛ с юр. ключем, сертификат выдан на пару ЮЛ-ФЛ.
         Personal = 1,
         //Нотаріальний підпис
-        Notarial = 2
+        Notarial = 2,
+        //Основная подпись: место печати юридического лица
+        SignatureMain = Seal,
+        //Виза (согласование)
+        SignatureVisa = 3,
+        //Одиночная подпись
+        Single = 4
     }
 }
