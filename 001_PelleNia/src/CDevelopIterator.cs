@@ -18,5 +18,11 @@ namespace PelleNia
             // Only clears the flag; the cipher context is not released here.
             m_IsInit = false;
         }
+        /// <summary>
+        /// The native object is the engine's; nothing of this class's own is allocated here.
+        /// </summary>
+        internal override void UnmanagedRelease()
+        {
+        }
     }
 }

@@ -43,5 +43,11 @@ namespace PelleNia
             GC.KeepAlive(this);
             return result;
         }
+        /// <summary>
+        /// The native object is the engine's; nothing of this class's own is allocated here.
+        /// </summary>
+        internal override void UnmanagedRelease()
+        {
+        }
     }
 }

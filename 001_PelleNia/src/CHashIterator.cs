@@ -45,5 +45,11 @@ namespace PelleNia
                 GC.KeepAlive(this);
             }
         }
+        /// <summary>
+        /// The native object is the engine's; nothing of this class's own is allocated here.
+        /// </summary>
+        internal override void UnmanagedRelease()
+        {
+        }
     }
 }

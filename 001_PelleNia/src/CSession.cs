@@ -61,3 +61,17 @@ namespace PelleNia
 
     }
 }
+
+namespace PelleNia
+{
+    /// <summary>
+    /// Base of the client and server sessions; the session objects themselves belong to the
+    /// native engine, so there is nothing of its own to release.
+    /// </summary>
+    public abstract class CSession : BaseDispose
+    {
+        internal override void UnmanagedRelease()
+        {
+        }
+    }
+}

@@ -9,6 +9,12 @@ namespace PelleNia
         unsafe private _SYSTEMTIME* m_stTime;
         private bool m_bIsAvailable;
 
+        public unsafe CTimeStamp()
+        {
+            // The 16-byte SYSTEMTIME that UnmanagedRelease frees.
+            m_stTime = (_SYSTEMTIME*)Module1.@new(16U);
+        }
+
         ////
         //// Summary:
         ////     Test if time info is available.
@@ -41,6 +47,28 @@ namespace PelleNia
             m_bIsAvailable = true;
         }
         
+        ////
+        //// Summary:
+        ////     Sets time stamp from the engine's SYSTEMTIME.
+        internal unsafe void SetStampTime(_SYSTEMTIME* srcTime)
+        {
+            *m_stTime = *srcTime;
+            m_bIsAvailable = true;
+        }
+
+        ////
+        //// Summary:
+        ////     Gets the time stamp, or DateTime.MinValue when none is available.
+        public unsafe DateTime GetStampTime()
+        {
+            if (!m_bIsAvailable)
+                return DateTime.MinValue;
+
+            double time;
+            Module1.SystemTimeToVariantTime(m_stTime, &time);
+            return DateTime.FromOADate(time);
+        }
+
         ////
         //// Summary:
         ////     Clears time stamp (stating that time is not available).

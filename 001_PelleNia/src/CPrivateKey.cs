@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Macs;
+using Org.BouncyCastle.Crypto.Modes;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+
+namespace PelleNia
+{
+    /// <summary>
+    /// A private key: the DSTU 4145 signing key, the encryption (key agreement) key when there is
+    /// one, and the certificates issued for them.
+    /// </summary>
+    public class CPrivateKey
+    {
+        /// <summary>
+        /// Rounds of GOST 34.311 that turn the password into the file's key.
+        /// </summary>
+        private const int Iterations = 10000;
+
+        internal CPrivateKey(ECPrivateKeyParameters signKey, ECPrivateKeyParameters encryptionKey)
+        {
+            SignKey = signKey;
+            EncryptionKey = encryptionKey;
+        }
+
+        internal ECPrivateKeyParameters SignKey { get; private set; }
+
+        internal ECPrivateKeyParameters EncryptionKey { get; private set; }
+
+        /// <summary>
+        /// Whether the public keys' parameters in requests carry the DKE besides the curve.
+        /// </summary>
+        internal bool SignIncludeDke { get; set; }
+
+        internal bool EncryptionIncludeDke { get; set; }
+
+        public CCertificate SignCertificate { get; set; }
+
+        public CCertificate EncryptionCertificate { get; set; }
+
+        internal void SetEncryptionKey(ECPrivateKeyParameters key, CCertificate certificate)
+        {
+            EncryptionKey = key;
+            EncryptionCertificate = certificate;
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool IsSignCertPresent()
+        {
+            return SignCertificate != null;
+        }
+
+        /// <summary>
+        /// The native engine's key; a managed key has none.
+        /// </summary>
+        internal unsafe void* GetPrivateKey()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The key file (Key-6.dat): the keys and certificates, encrypted with GOST 28147-89 (DKE
+        /// S-box, gamma mode) under a key hashed from the password, with a GOST 28147 MAC of the
+        /// content that tells a wrong password.
+        /// </summary>
+        public byte[] SaveToPfx(string password)
+        {
+            var content = new Asn1EncodableVector(EncodeKey(SignKey));
+            if (EncryptionKey != null)
+                content.Add(new DerTaggedObject(true, 0, EncodeKey(EncryptionKey)));
+            if (SignCertificate != null)
+                content.Add(new DerTaggedObject(true, 1, new DerOctetString(SignCertificate.GetEncoded())));
+            if (EncryptionCertificate != null)
+                content.Add(new DerTaggedObject(true, 2, new DerOctetString(EncryptionCertificate.GetEncoded())));
+
+            var salt = SecureRandom.GetNextBytes(UaCrypto.Random, 32);
+            var iv = SecureRandom.GetNextBytes(UaCrypto.Random, 8);
+            var key = DeriveKey(password, salt);
+            var plain = new DerSequence(content).GetEncoded();
+
+            return new DerSequence(new DerOctetString(salt), new DerInteger(Iterations), new DerOctetString(iv),
+                new DerOctetString(Mac(key, plain)), new DerOctetString(Gamma(key, iv, plain))).GetEncoded();
+        }
+
+        /// <summary>
+        /// Reads a key file written by SaveToPfx; a wrong password gives ECE_PasswordError.
+        /// </summary>
+        internal static CPrivateKey LoadFromPfx(byte[] data, string password)
+        {
+            Asn1Sequence file;
+            try
+            {
+                file = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(data));
+            }
+            catch (Exception)
+            {
+                throw new OblaNoException(OblaNoErrorCode.ECE_FileFormatInvalid);
+            }
+
+            var salt = Asn1OctetString.GetInstance(file[0]).GetOctets();
+            var iv = Asn1OctetString.GetInstance(file[2]).GetOctets();
+            var key = DeriveKey(password, salt, DerInteger.GetInstance(file[1]).IntValueExact);
+            var plain = Gamma(key, iv, Asn1OctetString.GetInstance(file[4]).GetOctets());
+            if (!Mac(key, plain).SequenceEqual(Asn1OctetString.GetInstance(file[3]).GetOctets()))
+                throw new OblaNoException(OblaNoErrorCode.ECE_PasswordError);
+
+            var content = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(plain));
+            var result = new CPrivateKey(DecodeKey(content[0]), null);
+            foreach (var item in content.Cast<Asn1Encodable>().Skip(1).Select(o => Asn1TaggedObject.GetInstance(o)))
+            {
+                if (item.TagNo == 0)
+                    result.EncryptionKey = DecodeKey(item.GetExplicitBaseObject());
+                else if (item.TagNo == 1)
+                    result.SignCertificate = ReadCertificate(item);
+                else
+                    result.EncryptionCertificate = ReadCertificate(item);
+            }
+            return result;
+        }
+
+        private static Asn1Encodable EncodeKey(ECPrivateKeyParameters key)
+        {
+            return new DerSequence(((ECNamedDomainParameters)key.Parameters).Name, new DerInteger(key.D));
+        }
+
+        private static ECPrivateKeyParameters DecodeKey(Asn1Encodable value)
+        {
+            var sequence = Asn1Sequence.GetInstance(value);
+            var curve = DerObjectIdentifier.GetInstance(sequence[0]);
+            var index = Array.IndexOf(Org.BouncyCastle.Asn1.UA.Dstu4145NamedCurves.GetOids(), curve);
+            return new ECPrivateKeyParameters(DerInteger.GetInstance(sequence[1]).Value, UaCrypto.Curve(index));
+        }
+
+        private static CCertificate ReadCertificate(Asn1TaggedObject item)
+        {
+            return new CCertificate(new X509CertificateParser().ReadCertificate(Asn1OctetString.GetInstance(item.GetExplicitBaseObject()).GetOctets()));
+        }
+
+        private static byte[] DeriveKey(string password, byte[] salt, int iterations = Iterations)
+        {
+            var key = UaCrypto.Hash(Encoding.UTF8.GetBytes(password ?? string.Empty).Concat(salt).ToArray());
+            for (var i = 1; i < iterations; i++)
+                key = UaCrypto.Hash(key);
+            return key;
+        }
+
+        private static byte[] Gamma(byte[] key, byte[] iv, byte[] data)
+        {
+            var cipher = new GOfbBlockCipher(new Gost28147Engine());
+            cipher.Init(true, new ParametersWithIV(new ParametersWithSBox(new KeyParameter(key), UaCrypto.DefaultSBox), iv));
+            var block = new byte[8];
+            var result = new byte[data.Length];
+            for (var i = 0; i < data.Length; i += 8)
+            {
+                var length = Math.Min(8, data.Length - i);
+                var input = new byte[8];
+                Array.Copy(data, i, input, 0, length);
+                cipher.ProcessBlock(input, 0, block, 0);
+                Array.Copy(block, 0, result, i, length);
+            }
+            return result;
+        }
+
+        private static byte[] Mac(byte[] key, byte[] data)
+        {
+            var mac = new Gost28147Mac();
+            mac.Init(new ParametersWithSBox(new KeyParameter(key), UaCrypto.DefaultSBox));
+            mac.BlockUpdate(data, 0, data.Length);
+            var result = new byte[mac.GetMacSize()];
+            mac.DoFinal(result, 0);
+            return result;
+        }
+    }
+}

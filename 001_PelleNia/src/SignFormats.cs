@@ -1,0 +1,9 @@
+namespace PelleNia
+{
+    /// <summary>
+    /// Signature format set in the PKI context (CPKIContext.SignatureFormat).
+    /// </summary>
+    public enum SignFormats
+    {
+    }
+}

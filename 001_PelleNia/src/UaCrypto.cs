@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.UA;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Crypto.Signers;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+
+namespace PelleNia
+{
+    /// <summary>
+    /// The Ukrainian algorithms over BouncyCastle: GOST 34.311-95 hashing with the DKE S-box,
+    /// DSTU 4145-2002 keys on the named curves and signatures in the little-endian form
+    /// (OID dstu4145le), and the public-key encoding of certificates and requests.
+    /// </summary>
+    internal static class UaCrypto
+    {
+        internal static readonly DerObjectIdentifier Gost34311 = new DerObjectIdentifier("1.2.804.2.1.1.1.1.2.1");
+
+        internal static readonly SecureRandom Random = new SecureRandom();
+
+        /// <summary>
+        /// The default DKE (No. 1), expanded to the 128 four-bit entries a GOST 28147 S-box holds.
+        /// </summary>
+        internal static readonly byte[] DefaultSBox = ExpandSBox(Dstu4145Params.GetDefaultDke().GetOctets());
+
+        internal static byte[] ExpandSBox(byte[] dke)
+        {
+            var sbox = new byte[128];
+            for (var i = 0; i < dke.Length; i++)
+            {
+                sbox[i * 2] = (byte)((dke[i] >> 4) & 0xf);
+                sbox[i * 2 + 1] = (byte)(dke[i] & 0xf);
+            }
+            return sbox;
+        }
+
+        internal static byte[] Hash(byte[] data, byte[] sbox = null)
+        {
+            var digest = new Gost3411Digest(sbox ?? DefaultSBox);
+            digest.BlockUpdate(data, 0, data.Length);
+            var hash = new byte[digest.GetDigestSize()];
+            digest.DoFinal(hash, 0);
+            return hash;
+        }
+
+        /// <summary>
+        /// The named curve by its index (0 = 163 bits ... 9 = 431 bits).
+        /// </summary>
+        internal static ECNamedDomainParameters Curve(int index)
+        {
+            var oids = Dstu4145NamedCurves.GetOids();
+            if (index < 0 || index >= oids.Length)
+                throw new OblaNoException(OblaNoErrorCode.InvalidArgs);
+
+            return new ECNamedDomainParameters(oids[index], Dstu4145NamedCurves.GetByOid(oids[index]));
+        }
+
+        internal static ECPrivateKeyParameters GenerateKey(int curve)
+        {
+            var generator = new Dstu4145KeyPairGenerator();
+            generator.Init(new ECKeyGenerationParameters(Curve(curve), Random));
+            return (ECPrivateKeyParameters)generator.GenerateKeyPair().Private;
+        }
+
+        /// <summary>
+        /// Q = -dG, as DSTU 4145 defines the public key.
+        /// </summary>
+        internal static ECPublicKeyParameters PublicKey(ECPrivateKeyParameters key)
+        {
+            return new ECPublicKeyParameters(key.Parameters.G.Multiply(key.D).Negate().Normalize(), key.Parameters);
+        }
+
+        /// <summary>
+        /// The key as certificates and requests carry it: the curve's OID (and the DKE when asked),
+        /// the compressed point reversed into little-endian order.
+        /// </summary>
+        internal static SubjectPublicKeyInfo ToSubjectPublicKeyInfo(ECPrivateKeyParameters key, bool includeDke)
+        {
+            var curve = ((ECNamedDomainParameters)key.Parameters).Name;
+            var parameters = includeDke ? new Dstu4145Params(curve, Dstu4145Params.GetDefaultDke()) : new Dstu4145Params(curve);
+            var point = Dstu4145PointEncoder.EncodePoint(PublicKey(key).Q);
+            Array.Reverse(point);
+            return new SubjectPublicKeyInfo(new AlgorithmIdentifier(UAObjectIdentifiers.dstu4145le, parameters), new DerOctetString(point));
+        }
+
+        /// <summary>
+        /// The S-box of a public key: its DKE when the key's parameters carry one, else the default.
+        /// </summary>
+        internal static byte[] SBoxOf(SubjectPublicKeyInfo info)
+        {
+            var parameters = info.Algorithm.Parameters == null ? null : Dstu4145Params.GetInstance(info.Algorithm.Parameters);
+            return parameters != null && parameters.Dke != null ? ExpandSBox(parameters.Dke.GetOctets()) : DefaultSBox;
+        }
+
+        /// <summary>
+        /// GOST 34.311 over the data, then DSTU 4145 over the hash.
+        /// </summary>
+        internal static ISigner CreateSigner(bool forSigning, ICipherParameters key, byte[] sbox)
+        {
+            var signer = new DsaDigestSigner(new Dstu4145Signer(), new Gost3411Digest(sbox ?? DefaultSBox), new SignatureEncoding());
+            signer.Init(forSigning, forSigning ? new ParametersWithRandom(key, Random) : key);
+            return signer;
+        }
+
+        internal static byte[] Sign(ECPrivateKeyParameters key, byte[] data)
+        {
+            var signer = CreateSigner(true, key, null);
+            signer.BlockUpdate(data, 0, data.Length);
+            return signer.GenerateSignature();
+        }
+
+        internal static bool Verify(AsymmetricKeyParameter key, byte[] sbox, byte[] data, byte[] signature)
+        {
+            var signer = CreateSigner(false, key, sbox);
+            signer.BlockUpdate(data, 0, data.Length);
+            try
+            {
+                return signer.VerifySignature(signature);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The signing side of certificates and requests.
+        /// </summary>
+        internal sealed class SignatureFactory : ISignatureFactory
+        {
+            private readonly ECPrivateKeyParameters _key;
+
+            internal SignatureFactory(ECPrivateKeyParameters key)
+            {
+                _key = key;
+            }
+
+            public object AlgorithmDetails
+            {
+                get { return new AlgorithmIdentifier(UAObjectIdentifiers.dstu4145le); }
+            }
+
+            public IStreamCalculator<IBlockResult> CreateCalculator()
+            {
+                return new DefaultSignatureCalculator(CreateSigner(true, _key, null));
+            }
+        }
+
+        /// <summary>
+        /// The signature value: an OCTET STRING of s and r, each as long as the curve's order,
+        /// written in reverse (little-endian) byte order.
+        /// </summary>
+        private sealed class SignatureEncoding : IDsaEncoding
+        {
+            public BigInteger[] Decode(BigInteger n, byte[] encoding)
+            {
+                var bytes = ((Asn1OctetString)Asn1Object.FromByteArray(encoding)).GetOctets().Reverse().ToArray();
+                var half = bytes.Length / 2;
+                return new[] { new BigInteger(1, bytes, half, half), new BigInteger(1, bytes, 0, half) };
+            }
+
+            public byte[] Encode(BigInteger n, BigInteger r, BigInteger s)
+            {
+                var length = GetLength(n);
+                var bytes = new byte[length * 2];
+                s.ToByteArrayUnsigned().CopyTo(bytes, length - s.ToByteArrayUnsigned().Length);
+                r.ToByteArrayUnsigned().CopyTo(bytes, bytes.Length - r.ToByteArrayUnsigned().Length);
+                Array.Reverse(bytes);
+                return new DerOctetString(bytes).GetEncoded();
+            }
+
+            public int GetMaxEncodingSize(BigInteger n)
+            {
+                return GetLength(n) * 2 + 4;
+            }
+
+            private static int GetLength(BigInteger n)
+            {
+                return (n.BitLength + 7) / 8;
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+// Stand-in for key media: PKCS#11 tokens and the other key carriers that the native engine
+// reaches. Each device is a folder (<Folder>/<device type>/<device>) that holds the key file
+// Key-6.dat; there is no token, PIN or hardware behind it.
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace PelleNia
+{
+    public static class KeyMedia
+    {
+        public const string KeyFileName = "Key-6.dat";
+
+        private static string _folder;
+
+        /// <summary>
+        /// The root of the devices: the KeyMediaFolder setting, else BrisaNex/KeyMedia under the
+        /// local application data.
+        /// </summary>
+        public static string Folder
+        {
+            get
+            {
+                return _folder ?? (_folder = ConfigurationManager.AppSettings["KeyMediaFolder"]
+                    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BrisaNex", "KeyMedia"));
+            }
+            set { _folder = value; }
+        }
+
+        public static string GetDevicePath(int typeIndex, int devIndex)
+        {
+            return Path.Combine(Folder, typeIndex.ToString(), devIndex.ToString());
+        }
+
+        /// <summary>
+        /// Writes the key file on the device; a device that already holds one refuses.
+        /// </summary>
+        internal static void Write(int typeIndex, int devIndex, byte[] keyFile)
+        {
+            var path = Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName);
+            if (File.Exists(path))
+                throw new OblaNoException(OblaNoErrorCode.ECE_AddFileEntryFailed);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, keyFile);
+        }
+
+        internal static byte[] Read(int typeIndex, int devIndex)
+        {
+            var path = Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName);
+            if (!File.Exists(path))
+                throw new OblaNoException(OblaNoErrorCode.ECE_KeyMediaNotFound);
+
+            return File.ReadAllBytes(path);
+        }
+
+        internal static void Replace(int typeIndex, int devIndex, byte[] keyFile)
+        {
+            Read(typeIndex, devIndex);
+            File.WriteAllBytes(Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName), keyFile);
+        }
+    }
+}
