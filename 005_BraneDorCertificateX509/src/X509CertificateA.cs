@@ -536,10 +536,10 @@ namespace BraneDor.Certificate.X509
                 switch (_keyUsage)
                 {
                     case "C0":
-                        return ECertUsageTypes.Encipherment;
+                        return ECertUsageTypes.DigitalSignature;
                     case "8":
                     case "08":
-                        return ECertUsageTypes.DigitalSignature;
+                        return ECertUsageTypes.Encipherment;
                     case "C8":
                         return ECertUsageTypes.All;
                     default:

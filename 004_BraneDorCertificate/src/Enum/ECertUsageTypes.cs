@@ -21,6 +21,22 @@ namespace BraneDor.Certificate.Enum
         /// <summary>
         /// Определяет сертификат Использования цифровой подписи и шифрования ключей
         /// </summary>
-        UsageSignatureAndEncription = 3
+        UsageSignatureAndEncription = 3,
+        /// <summary>
+        /// То же, что UsageUnknown (имя, которым пользуется X509CertificateA)
+        /// </summary>
+        None = UsageUnknown,
+        /// <summary>
+        /// То же, что UsageSignature
+        /// </summary>
+        DigitalSignature = UsageSignature,
+        /// <summary>
+        /// То же, что UsageEncription
+        /// </summary>
+        Encipherment = UsageEncription,
+        /// <summary>
+        /// То же, что UsageSignatureAndEncription
+        /// </summary>
+        All = UsageSignatureAndEncription
     }
 }

@@ -8,7 +8,31 @@ namespace BraneDor.Crypto.Enum
     public enum ECryptoTransform
     {
         Signed = 0,
-        Encrypted = 1
+        Encrypted = 1,
+        /// <summary>
+        /// The providers for decrypting and verifying (006 Common): every configured provider.
+        /// </summary>
+        TRANSFORM = 2,
+        /// <summary>
+        /// No filter (006 Common): every configured provider.
+        /// </summary>
+        NONE = 3
+    }
+
+    /// <summary>
+    /// Device type of a key source; NONE marks the empty entry at the top of a device list.
+    /// </summary>
+    public enum EDeviceTypes
+    {
+        NONE = -1
+    }
+
+    /// <summary>
+    /// Key container type of a key source (drives use their DriveType); NONE marks the empty entry.
+    /// </summary>
+    public enum KeyContainerType
+    {
+        NONE = -1
     }
 
     public enum EPrivacy
