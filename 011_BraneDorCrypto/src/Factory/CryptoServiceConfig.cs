@@ -16,6 +16,7 @@ namespace BraneDor.Crypto.Factory
     {
         #region Fields and Properties
 
+        static System.Configuration.Configuration _configuration = null;
         static CryptoServicesSection _section = null;
         static SettingsSection _settings = null;
         static List<CryptoServiceElement> _config = null;
@@ -32,11 +33,11 @@ namespace BraneDor.Crypto.Factory
             if (_section != null)
                 return;
 
-            var configuration = BraneDorConfiguration.LoadConfiguraton("IBraneDor.dll.config");
-            _defaultCryptoService = configuration.AppSettings.Settings["CryptoService"].Value;
-            _defaultCertificate = configuration.AppSettings.Settings["Certificate"].Value;
-            _settings = (SettingsSection)configuration.GetSection("Settings");
-            _section = (CryptoServicesSection)configuration.GetSection("CryptoServices");
+            _configuration = BraneDorConfiguration.LoadConfiguraton("IBraneDor.dll.config");
+            _defaultCryptoService = _configuration.AppSettings.Settings["CryptoService"].Value;
+            _defaultCertificate = _configuration.AppSettings.Settings["Certificate"].Value;
+            _settings = (SettingsSection)_configuration.GetSection("Settings");
+            _section = (CryptoServicesSection)_configuration.GetSection("CryptoServices");
             _config = _section.Elements.GetElements().ToList();
         }
 
@@ -112,7 +113,9 @@ namespace BraneDor.Crypto.Factory
         internal static void SaveConfiguration()
         {
             CryptoServiceInit();
-            _section.CurrentConfiguration.Save(ConfigurationSaveMode.Modified);
+            // Through the configuration object (Mono has no ConfigurationElement.CurrentConfiguration)
+            // and in full: Mono's Modified mode leaves the unchanged appSettings out of the file.
+            _configuration.Save(ConfigurationSaveMode.Full);
         }
 
         /// <summary>
@@ -120,6 +123,7 @@ namespace BraneDor.Crypto.Factory
         /// </summary>
         internal static void ReloadSection()
         {
+            _configuration = null;
             _section = null;
             _settings = null;
             _config = null;
