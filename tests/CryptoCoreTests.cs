@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using BrisaNex.CryptoLibrary;
 using BrisaNex.Infrastructure.GeneratingKey;
 using BrisaNex.Models.GeneratingKey;
@@ -21,22 +22,38 @@ namespace Security.Tests
         private static readonly CryptoCore Core = CryptoCore.Instance;
 
         /// <summary>
-        /// A generated key with a self-issued test certificate for its signing key.
+        /// A generated key whose signing key gets a certificate from the issuer (or from itself);
+        /// the encryption key gets one too when asked.
         /// </summary>
-        internal static CPrivateKey KeyWithCertificate(string commonName, int curve = 1)
+        internal static CPrivateKey KeyWithCertificate(string commonName, int curve = 1, CPrivateKey issuer = null,
+            bool isCA = false, DateTime? notAfter = null, bool withEncryption = false)
         {
             var key = Core.GenerateKey(false, curve, false, curve).Value;
-            var generator = new X509V3CertificateGenerator();
-            var name = new X509Name("CN=" + commonName);
-            generator.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
-            generator.SetIssuerDN(name);
-            generator.SetSubjectDN(name);
-            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            generator.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            generator.SetSubjectPublicKeyInfo(UaCrypto.ToSubjectPublicKeyInfo(key.SignKey, false));
-            key.SignCertificate = Core.GetCertificateFromBinary(generator.Generate(new UaCrypto.SignatureFactory(key.SignKey)).GetEncoded()).Value;
+            key.SignCertificate = Issue(commonName, key.SignKey, issuer, isCA ? KeyUsage.KeyCertSign | KeyUsage.CrlSign : KeyUsage.DigitalSignature, isCA, notAfter);
+            if (withEncryption)
+                key.EncryptionCertificate = Issue(commonName, key.EncryptionKey, issuer, KeyUsage.KeyAgreement, false, notAfter);
             return key;
         }
+
+        private static CCertificate Issue(string commonName, Org.BouncyCastle.Crypto.Parameters.ECPrivateKeyParameters subjectKey, CPrivateKey issuer,
+            int keyUsage, bool isCA, DateTime? notAfter)
+        {
+            var generator = new X509V3CertificateGenerator();
+            var name = new X509Name("CN=" + commonName);
+            generator.SetSerialNumber(BigInteger.ValueOf(Interlocked.Increment(ref _serial)));
+            generator.SetIssuerDN(issuer == null ? name : issuer.SignCertificate.Certificate.SubjectDN);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-10));
+            generator.SetNotAfter(notAfter ?? DateTime.UtcNow.AddYears(1));
+            generator.SetSubjectPublicKeyInfo(UaCrypto.ToSubjectPublicKeyInfo(subjectKey, false));
+            generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(keyUsage));
+            if (isCA)
+                generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
+            var certificate = generator.Generate(new UaCrypto.SignatureFactory(issuer == null ? subjectKey : issuer.SignKey));
+            return Core.GetCertificateFromBinary(certificate.GetEncoded()).Value;
+        }
+
+        private static long _serial = DateTime.Now.Ticks;
 
         [Fact]
         public void HashIsGost34311WithTheDkeSBox()

@@ -3,9 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Org.BouncyCastle.Asn1;
-using Org.BouncyCastle.Crypto.Engines;
-using Org.BouncyCastle.Crypto.Macs;
-using Org.BouncyCastle.Crypto.Modes;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -85,7 +82,7 @@ namespace PelleNia
             var plain = new DerSequence(content).GetEncoded();
 
             return new DerSequence(new DerOctetString(salt), new DerInteger(Iterations), new DerOctetString(iv),
-                new DerOctetString(Mac(key, plain)), new DerOctetString(Gamma(key, iv, plain))).GetEncoded();
+                new DerOctetString(UaCrypto.Mac(key, null, plain)), new DerOctetString(UaCrypto.Gamma(key, iv, plain))).GetEncoded();
         }
 
         /// <summary>
@@ -106,8 +103,8 @@ namespace PelleNia
             var salt = Asn1OctetString.GetInstance(file[0]).GetOctets();
             var iv = Asn1OctetString.GetInstance(file[2]).GetOctets();
             var key = DeriveKey(password, salt, DerInteger.GetInstance(file[1]).IntValueExact);
-            var plain = Gamma(key, iv, Asn1OctetString.GetInstance(file[4]).GetOctets());
-            if (!Mac(key, plain).SequenceEqual(Asn1OctetString.GetInstance(file[3]).GetOctets()))
+            var plain = UaCrypto.Gamma(key, iv, Asn1OctetString.GetInstance(file[4]).GetOctets());
+            if (!UaCrypto.Mac(key, null, plain).SequenceEqual(Asn1OctetString.GetInstance(file[3]).GetOctets()))
                 throw new OblaNoException(OblaNoErrorCode.ECE_PasswordError);
 
             var content = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(plain));
@@ -148,33 +145,6 @@ namespace PelleNia
             for (var i = 1; i < iterations; i++)
                 key = UaCrypto.Hash(key);
             return key;
-        }
-
-        private static byte[] Gamma(byte[] key, byte[] iv, byte[] data)
-        {
-            var cipher = new GOfbBlockCipher(new Gost28147Engine());
-            cipher.Init(true, new ParametersWithIV(new ParametersWithSBox(new KeyParameter(key), UaCrypto.DefaultSBox), iv));
-            var block = new byte[8];
-            var result = new byte[data.Length];
-            for (var i = 0; i < data.Length; i += 8)
-            {
-                var length = Math.Min(8, data.Length - i);
-                var input = new byte[8];
-                Array.Copy(data, i, input, 0, length);
-                cipher.ProcessBlock(input, 0, block, 0);
-                Array.Copy(block, 0, result, i, length);
-            }
-            return result;
-        }
-
-        private static byte[] Mac(byte[] key, byte[] data)
-        {
-            var mac = new Gost28147Mac();
-            mac.Init(new ParametersWithSBox(new KeyParameter(key), UaCrypto.DefaultSBox));
-            mac.BlockUpdate(data, 0, data.Length);
-            var result = new byte[mac.GetMacSize()];
-            mac.DoFinal(result, 0);
-            return result;
         }
     }
 }

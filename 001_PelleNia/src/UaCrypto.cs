@@ -5,6 +5,9 @@ using Org.BouncyCastle.Asn1.UA;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Macs;
+using Org.BouncyCastle.Crypto.Modes;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -128,6 +131,77 @@ namespace PelleNia
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// GOST 28147-89 in gamma mode (GOFB): the same call encrypts and decrypts data of any length.
+        /// </summary>
+        internal static byte[] Gamma(byte[] key, byte[] iv, byte[] data)
+        {
+            return Process(new GOfbBlockCipher(new Gost28147Engine()), true, new ParametersWithIV(SBoxKey(key), iv), data);
+        }
+
+        /// <summary>
+        /// GOST 28147-89 in cipher feedback mode (CFB-64), for content of any length.
+        /// </summary>
+        internal static byte[] Cfb(bool encrypt, byte[] key, byte[] iv, byte[] data)
+        {
+            return Process(new CfbBlockCipher(new Gost28147Engine(), 64), encrypt, new ParametersWithIV(SBoxKey(key), iv), data);
+        }
+
+        /// <summary>
+        /// GOST 28147-89 simple replacement (ECB), for whole 8-byte blocks such as a wrapped key.
+        /// </summary>
+        internal static byte[] Ecb(bool encrypt, byte[] key, byte[] data)
+        {
+            return Process(new Gost28147Engine(), encrypt, SBoxKey(key), data);
+        }
+
+        /// <summary>
+        /// The GOST 28147-89 MAC (imitovstavka), 4 bytes, from the IV when one is given.
+        /// </summary>
+        internal static byte[] Mac(byte[] key, byte[] iv, byte[] data)
+        {
+            // Starting from the IV is the same as adding it to the first block.
+            if (iv != null)
+            {
+                data = (byte[])data.Clone();
+                for (var i = 0; i < 8 && i < data.Length; i++)
+                    data[i] ^= iv[i];
+            }
+
+            var mac = new Gost28147Mac();
+            mac.Init(SBoxKey(key));
+            mac.BlockUpdate(data, 0, data.Length);
+            var result = new byte[mac.GetMacSize()];
+            mac.DoFinal(result, 0);
+            return result;
+        }
+
+        private static ParametersWithSBox SBoxKey(byte[] key)
+        {
+            return new ParametersWithSBox(new KeyParameter(key), DefaultSBox);
+        }
+
+        /// <summary>
+        /// Runs the cipher block by block; a last partial block is padded and cut back, which
+        /// suits the stream modes.
+        /// </summary>
+        private static byte[] Process(IBlockCipher cipher, bool encrypt, ICipherParameters parameters, byte[] data)
+        {
+            cipher.Init(encrypt, parameters);
+            var input = new byte[8];
+            var output = new byte[8];
+            var result = new byte[data.Length];
+            for (var i = 0; i < data.Length; i += 8)
+            {
+                var length = Math.Min(8, data.Length - i);
+                Array.Clear(input, 0, 8);
+                Array.Copy(data, i, input, 0, length);
+                cipher.ProcessBlock(input, 0, output, 0);
+                Array.Copy(output, 0, result, i, length);
+            }
+            return result;
         }
 
         /// <summary>

@@ -54,6 +54,12 @@ namespace PelleNia
             return File.ReadAllBytes(path);
         }
 
+        internal static void Delete(int typeIndex, int devIndex)
+        {
+            Read(typeIndex, devIndex);
+            File.Delete(Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName));
+        }
+
         internal static void Replace(int typeIndex, int devIndex, byte[] keyFile)
         {
             Read(typeIndex, devIndex);

@@ -49,6 +49,53 @@ internal partial class Module1
         return 1;
     }
 
+    // --- the user context (CPKIContext): 140 bytes, its strings kept as handles -------------
+
+    private static readonly System.Collections.Generic.List<IntPtr> Strings = new System.Collections.Generic.List<IntPtr> { IntPtr.Zero };
+
+    /// <summary>
+    /// A new context with its three paths (offsets 12, 16 and 20) and every flag off.
+    /// </summary>
+    internal static unsafe PelleNia.CPKIContext CreateContext(string pathToStore, string ocspQuery, string tspQuery)
+    {
+        var context = (byte*)@new(140U);
+        for (var i = 0; i < 140; i++)
+            context[i] = 0;
+        SetString((utils.String*)(context + 12), pathToStore);
+        SetString((utils.String*)(context + 16), ocspQuery);
+        SetString((utils.String*)(context + 20), tspQuery);
+        return new PelleNia.CPKIContext { m_context = (CUserContext*)context };
+    }
+
+    private static unsafe void SetString(utils.String* value, string text)
+    {
+        lock (Strings)
+        {
+            Strings.Add(text == null ? IntPtr.Zero : Marshal.StringToHGlobalAnsi(text));
+            value->handle = Strings.Count - 1;
+        }
+    }
+
+    internal static unsafe sbyte* gpg(utils.String* value)
+    {
+        lock (Strings)
+        {
+            return (sbyte*)Strings[value->handle];
+        }
+    }
+
+    /// <summary>
+    /// The signature algorithm the context sets: Kupyna (DSTU 7564) when offset 136 asks for it,
+    /// else GOST 34.311.
+    /// </summary>
+    internal static unsafe sbyte* hdt(CUserContext* context)
+    {
+        return (sbyte*)(*((byte*)context + 136) != 0 ? Dstu7564Name : Gost34311Name);
+    }
+
+    private static readonly IntPtr Gost34311Name = Marshal.StringToHGlobalAnsi("DSTU4145-GOST34311");
+    private static readonly IntPtr Dstu7564Name = Marshal.StringToHGlobalAnsi("DSTU4145-DSTU7564");
+
     // --- usages: the native names of the readable mapping in Module1 ---------------------------
 
     internal static int dao(PelleNia.UsageTypes usage)
@@ -75,8 +122,6 @@ internal partial class Module1
     internal static unsafe void hho(aqh* list, aqh* range) { }
     internal static unsafe byte[] Blob2BA(Blob* blob) { return blob == null ? null : new byte[0]; }
     internal static unsafe void gxj(Blob* target, Blob* source) { }
-    internal static unsafe sbyte* gpg(utils.String* value) { return null; }
-    internal static unsafe sbyte* hdt(CUserContext* context) { return null; }
     internal static unsafe void gpk(CUserContext* context) { }
     internal static unsafe void hhd(CUserContext* target, CUserContext* source) { }
     [return: MarshalAs(UnmanagedType.U1)]

@@ -162,5 +162,11 @@ namespace nki
 
 namespace utils
 {
-    internal struct String { }
+    /// <summary>
+    /// A string of the engine's context: a handle (0 = none) to text the stand-in keeps.
+    /// </summary>
+    internal struct String
+    {
+        internal int handle;
+    }
 }

@@ -31,7 +31,7 @@ namespace BrisaNex.CryptoLibrary
     /// hashes, certificate requests (PKCS#10) and signatures (CMS SignedData). Every call answers with
     /// an OperationResult; a failure carries the name of its OblaNoErrorCode in ErrKey.
     /// </summary>
-    public class CryptoCore
+    public partial class CryptoCore
     {
         private static readonly CryptoCore _instance = new CryptoCore();
 
@@ -45,12 +45,14 @@ namespace BrisaNex.CryptoLibrary
         }
 
         /// <summary>
-        /// Initialises the library: seeds the random generator and prepares the key media folder.
+        /// Initialises the library: seeds the random generator, reads the PKI context and prepares
+        /// the key media and certificate store folders.
         /// </summary>
         public void Created()
         {
             SecureRandom.GetNextBytes(UaCrypto.Random, 32);
             Directory.CreateDirectory(KeyMedia.Folder);
+            Directory.CreateDirectory(Context.PathToStore);
         }
 
         /// <summary>
