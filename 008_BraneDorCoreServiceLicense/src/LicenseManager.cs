@@ -9,12 +9,10 @@ namespace BraneDor.Core.Service.License
     using BraneDor.Licensing.Enum;
 
     using BraneDor.SignaturePolicy;
-    using BraneDor.Extensions.Licensing;
 
     using BraneDor.Core.Utilities;
     using System.Collections.Generic;
     using System.Linq;
-    using BraneDor.Core.Utilities.SignActions;
 
     #endregion
 
