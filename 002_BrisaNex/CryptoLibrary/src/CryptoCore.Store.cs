@@ -146,11 +146,17 @@ namespace BrisaNex.CryptoLibrary
             return Directory.GetFiles(Context.PathToStore, "*.cer").Select(o => CCertificate.Decode(File.ReadAllBytes(o)));
         }
 
+        /// <summary>
+        /// The store's certificate named as the issuer; of several (a re-keyed CA) the one whose key
+        /// verifies the certificate.
+        /// </summary>
         private BcCertificate FindIssuer(BcCertificate certificate)
         {
             if (certificate.IssuerDN.Equivalent(certificate.SubjectDN))
                 return certificate;
-            return StoreCertificates().Select(o => o.Certificate).FirstOrDefault(o => o.SubjectDN.Equivalent(certificate.IssuerDN));
+            var candidates = StoreCertificates().Select(o => o.Certificate).Where(o => o.SubjectDN.Equivalent(certificate.IssuerDN)).ToList();
+            return candidates.FirstOrDefault(o => UaCrypto.Verify(o.GetPublicKey(), UaCrypto.SBoxOf(o.SubjectPublicKeyInfo), certificate.GetTbsCertificate(), certificate.GetSignature()))
+                ?? candidates.FirstOrDefault();
         }
 
         private static string StoreName(CCertificate certificate)
