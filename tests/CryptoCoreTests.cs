@@ -26,17 +26,17 @@ namespace Security.Tests
         /// the encryption key gets one too when asked.
         /// </summary>
         internal static CPrivateKey KeyWithCertificate(string commonName, int curve = 1, CPrivateKey issuer = null,
-            bool isCA = false, DateTime? notAfter = null, bool withEncryption = false)
+            bool isCA = false, DateTime? notAfter = null, bool withEncryption = false, Action<X509V3CertificateGenerator> extend = null)
         {
             var key = Core.GenerateKey(false, curve, false, curve).Value;
-            key.SignCertificate = Issue(commonName, key.SignKey, issuer, isCA ? KeyUsage.KeyCertSign | KeyUsage.CrlSign : KeyUsage.DigitalSignature, isCA, notAfter);
+            key.SignCertificate = Issue(commonName, key.SignKey, issuer, isCA ? KeyUsage.KeyCertSign | KeyUsage.CrlSign : KeyUsage.DigitalSignature, isCA, notAfter, extend);
             if (withEncryption)
                 key.EncryptionCertificate = Issue(commonName, key.EncryptionKey, issuer, KeyUsage.KeyAgreement, false, notAfter);
             return key;
         }
 
         private static CCertificate Issue(string commonName, Org.BouncyCastle.Crypto.Parameters.ECPrivateKeyParameters subjectKey, CPrivateKey issuer,
-            int keyUsage, bool isCA, DateTime? notAfter)
+            int keyUsage, bool isCA, DateTime? notAfter, Action<X509V3CertificateGenerator> extend = null)
         {
             var generator = new X509V3CertificateGenerator();
             var name = new X509Name("CN=" + commonName);
@@ -49,6 +49,8 @@ namespace Security.Tests
             generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(keyUsage));
             if (isCA)
                 generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
+            if (extend != null)
+                extend(generator);
             var certificate = generator.Generate(new UaCrypto.SignatureFactory(issuer == null ? subjectKey : issuer.SignKey));
             return Core.GetCertificateFromBinary(certificate.GetEncoded()).Value;
         }

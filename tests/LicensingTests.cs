@@ -34,7 +34,7 @@ namespace Security.Tests
             Directory.Delete(_configuration.LicenseDirectory, true);
         }
 
-        private class TestConfiguration : ILicenseConfiguration
+        internal class TestConfiguration : ILicenseConfiguration
         {
             public string LicenseUrl { get; set; }
             public LicenseHelper.VerifyDelegate Verify { get { return VerifyMarked; } }

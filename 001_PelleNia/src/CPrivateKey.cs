@@ -15,11 +15,6 @@ namespace PelleNia
     /// </summary>
     public class CPrivateKey
     {
-        /// <summary>
-        /// Rounds of GOST 34.311 that turn the password into the file's key.
-        /// </summary>
-        private const int Iterations = 10000;
-
         internal CPrivateKey(ECPrivateKeyParameters signKey, ECPrivateKeyParameters encryptionKey)
         {
             SignKey = signKey;
@@ -76,13 +71,7 @@ namespace PelleNia
             if (EncryptionCertificate != null)
                 content.Add(new DerTaggedObject(true, 2, new DerOctetString(EncryptionCertificate.GetEncoded())));
 
-            var salt = SecureRandom.GetNextBytes(UaCrypto.Random, 32);
-            var iv = SecureRandom.GetNextBytes(UaCrypto.Random, 8);
-            var key = DeriveKey(password, salt);
-            var plain = new DerSequence(content).GetEncoded();
-
-            return new DerSequence(new DerOctetString(salt), new DerInteger(Iterations), new DerOctetString(iv),
-                new DerOctetString(UaCrypto.Mac(key, null, plain)), new DerOctetString(UaCrypto.Gamma(key, iv, plain))).GetEncoded();
+            return UaCrypto.Protect(new DerSequence(content).GetEncoded(), password);
         }
 
         /// <summary>
@@ -90,23 +79,7 @@ namespace PelleNia
         /// </summary>
         internal static CPrivateKey LoadFromPfx(byte[] data, string password)
         {
-            Asn1Sequence file;
-            try
-            {
-                file = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(data));
-            }
-            catch (Exception)
-            {
-                throw new OblaNoException(OblaNoErrorCode.ECE_FileFormatInvalid);
-            }
-
-            var salt = Asn1OctetString.GetInstance(file[0]).GetOctets();
-            var iv = Asn1OctetString.GetInstance(file[2]).GetOctets();
-            var key = DeriveKey(password, salt, DerInteger.GetInstance(file[1]).IntValueExact);
-            var plain = UaCrypto.Gamma(key, iv, Asn1OctetString.GetInstance(file[4]).GetOctets());
-            if (!UaCrypto.Mac(key, null, plain).SequenceEqual(Asn1OctetString.GetInstance(file[3]).GetOctets()))
-                throw new OblaNoException(OblaNoErrorCode.ECE_PasswordError);
-
+            var plain = UaCrypto.Unprotect(data, password);
             var content = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(plain));
             var result = new CPrivateKey(DecodeKey(content[0]), null);
             foreach (var item in content.Cast<Asn1Encodable>().Skip(1).Select(o => Asn1TaggedObject.GetInstance(o)))
@@ -139,12 +112,5 @@ namespace PelleNia
             return new CCertificate(new X509CertificateParser().ReadCertificate(Asn1OctetString.GetInstance(item.GetExplicitBaseObject()).GetOctets()));
         }
 
-        private static byte[] DeriveKey(string password, byte[] salt, int iterations = Iterations)
-        {
-            var key = UaCrypto.Hash(Encoding.UTF8.GetBytes(password ?? string.Empty).Concat(salt).ToArray());
-            for (var i = 1; i < iterations; i++)
-                key = UaCrypto.Hash(key);
-            return key;
-        }
     }
 }

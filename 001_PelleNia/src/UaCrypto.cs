@@ -134,6 +134,55 @@ namespace PelleNia
         }
 
         /// <summary>
+        /// Rounds of GOST 34.311 that turn a password into a key.
+        /// </summary>
+        private const int Iterations = 10000;
+
+        /// <summary>
+        /// Data under a password: SEQUENCE { salt, iterations, iv, MAC, encrypted }, encrypted with
+        /// GOST 28147-89 (gamma mode) under a key hashed from the password and the salt, with the
+        /// GOST 28147 MAC of the plain data that tells a wrong password.
+        /// </summary>
+        internal static byte[] Protect(byte[] data, string password)
+        {
+            var salt = SecureRandom.GetNextBytes(Random, 32);
+            var iv = SecureRandom.GetNextBytes(Random, 8);
+            var key = DeriveKey(password, salt, Iterations);
+            return new DerSequence(new DerOctetString(salt), new DerInteger(Iterations), new DerOctetString(iv),
+                new DerOctetString(Mac(key, null, data)), new DerOctetString(Gamma(key, iv, data))).GetEncoded();
+        }
+
+        /// <summary>
+        /// The data of Protect; a wrong password gives ECE_PasswordError.
+        /// </summary>
+        internal static byte[] Unprotect(byte[] data, string password)
+        {
+            Asn1Sequence sequence;
+            try
+            {
+                sequence = Asn1Sequence.GetInstance(Asn1Object.FromByteArray(data));
+            }
+            catch (Exception)
+            {
+                throw new OblaNoException(OblaNoErrorCode.ECE_FileFormatInvalid);
+            }
+
+            var key = DeriveKey(password, Asn1OctetString.GetInstance(sequence[0]).GetOctets(), DerInteger.GetInstance(sequence[1]).IntValueExact);
+            var plain = Gamma(key, Asn1OctetString.GetInstance(sequence[2]).GetOctets(), Asn1OctetString.GetInstance(sequence[4]).GetOctets());
+            if (!Mac(key, null, plain).SequenceEqual(Asn1OctetString.GetInstance(sequence[3]).GetOctets()))
+                throw new OblaNoException(OblaNoErrorCode.ECE_PasswordError);
+            return plain;
+        }
+
+        private static byte[] DeriveKey(string password, byte[] salt, int iterations)
+        {
+            var key = Hash(System.Text.Encoding.UTF8.GetBytes(password ?? string.Empty).Concat(salt).ToArray());
+            for (var i = 1; i < iterations; i++)
+                key = Hash(key);
+            return key;
+        }
+
+        /// <summary>
         /// GOST 28147-89 in gamma mode (GOFB): the same call encrypts and decrypts data of any length.
         /// </summary>
         internal static byte[] Gamma(byte[] key, byte[] iv, byte[] data)

@@ -7,13 +7,11 @@ namespace BraneDor.Core
 
     using BraneDor.Crypto.Factory;
     using BraneDor.Crypto;
-    using BraneDor.Private.Signature;
     using BraneDor.Crypto.Enum;
     using BraneDor.Extensions;
     using BraneDor.Configuration;
     using BraneDor.Crypto.Configuration;
     using BraneDor.Encription;
-    using BraneDor.Crypto.Extension;
     using BraneDor.Document;
     using BraneDor.Factory;
     using BraneDor.Certificate;

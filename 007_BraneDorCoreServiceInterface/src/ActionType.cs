@@ -11,6 +11,10 @@ namespace BraneDor.Core.Service.Interface
         None,
         Sign,
         Encrypt,
-        Decrypt
+        Decrypt,
+        //Имя, которым пользуется Common.GetLibraryTypes
+        DECRYPT = Decrypt,
+        //Проверка подписи
+        VERIFY
     }
 }

@@ -10,10 +10,11 @@ namespace BraneDor.Core.Service.License
     using System.Security.Cryptography.X509Certificates;
     using BraneDor.SignaturePolicy;
     using BraneDor.Core.Utilities;
+    using BraneDor.Core.Service.Interface;
 
     #endregion
 
-    public class LicenseConfiguration
+    public class LicenseConfiguration : ILicenseProxy
     {
         private LicenseConfiguration()
         {

@@ -12,7 +12,6 @@ using BraneDor.Signature;
 using BraneDor.SignaturePolicy.Factory;
 using BraneDor.Document.Properties;
 using BraneDor.SignaturePolicy;
-using BraneDor.License;
 
 namespace BraneDor.Document
 {

@@ -3,7 +3,9 @@
 // Key-6.dat; there is no token, PIN or hardware behind it.
 using System;
 using System.Configuration;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace PelleNia
 {
@@ -30,6 +32,27 @@ namespace PelleNia
         public static string GetDevicePath(int typeIndex, int devIndex)
         {
             return Path.Combine(Folder, typeIndex.ToString(), devIndex.ToString());
+        }
+
+        /// <summary>
+        /// The devices that hold a key file, as (device type, device) pairs.
+        /// </summary>
+        internal static IList<Tuple<int, int>> GetDevices()
+        {
+            var result = new List<Tuple<int, int>>();
+            if (!Directory.Exists(Folder))
+                return result;
+
+            foreach (var type in Directory.GetDirectories(Folder))
+            {
+                foreach (var device in Directory.GetDirectories(type).Where(o => File.Exists(Path.Combine(o, KeyFileName))))
+                {
+                    int typeIndex, devIndex;
+                    if (int.TryParse(Path.GetFileName(type), out typeIndex) && int.TryParse(Path.GetFileName(device), out devIndex))
+                        result.Add(Tuple.Create(typeIndex, devIndex));
+                }
+            }
+            return result;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Org.BouncyCastle.Crypto.Parameters;
 using PelleNia;
@@ -51,6 +53,14 @@ namespace BrisaNex.CryptoLibrary
                 KeyMedia.Delete(devType, devId);
                 return true;
             });
+        }
+
+        /// <summary>
+        /// The key media that hold a key, as (device type, device) pairs.
+        /// </summary>
+        public OperationResult<IList<Tuple<int, int>>> GetDevices()
+        {
+            return Run(() => KeyMedia.GetDevices());
         }
 
         /// <summary>

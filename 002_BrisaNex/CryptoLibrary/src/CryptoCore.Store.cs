@@ -58,9 +58,13 @@ namespace BrisaNex.CryptoLibrary
         /// </summary>
         public OperationResult<IList<CCertificate>> ImportCertificates(string path)
         {
+            return ImportCertificates(File.ReadAllBytes(path));
+        }
+
+        public OperationResult<IList<CCertificate>> ImportCertificates(byte[] data)
+        {
             return Run<IList<CCertificate>>(() =>
             {
-                var data = File.ReadAllBytes(path);
                 var certificates = IsCertificatesOnly(data) ? ReadCertificatesOnly(data) : new List<CCertificate> { CCertificate.Decode(data) };
                 foreach (var certificate in certificates)
                     File.WriteAllBytes(Path.Combine(Context.PathToStore, StoreName(certificate)), certificate.GetEncoded());

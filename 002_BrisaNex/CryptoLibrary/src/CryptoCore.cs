@@ -74,6 +74,28 @@ namespace BrisaNex.CryptoLibrary
             });
         }
 
+        /// <summary>
+        /// GOST 34.311 of the data with the S-box of a certificate's public key.
+        /// </summary>
+        public OperationResult<byte[]> GetHashOnCertificate(byte[] data, CCertificate certificate)
+        {
+            return Run(() => UaCrypto.Hash(data, UaCrypto.SBoxOf(certificate.Certificate.SubjectPublicKeyInfo)));
+        }
+
+        /// <summary>
+        /// Data under a password (GOST 28147-89, a key hashed from the password); Unprotect with a
+        /// wrong password gives ECE_PasswordError.
+        /// </summary>
+        public OperationResult<byte[]> Protect(byte[] data, string password)
+        {
+            return Run(() => UaCrypto.Protect(data, password));
+        }
+
+        public OperationResult<byte[]> Unprotect(byte[] data, string password)
+        {
+            return Run(() => UaCrypto.Unprotect(data, password));
+        }
+
         public OperationResult<CCertificate> GetCertificateFromBinary(byte[] data)
         {
             return Run(() => CCertificate.Decode(data));
@@ -261,6 +283,23 @@ namespace BrisaNex.CryptoLibrary
                 .FirstOrDefault();
         }
 
+        /// <summary>
+        /// A detached signature (CMS SignedData) over a GOST 34.311 hash computed elsewhere, made
+        /// with the S-box of the key's signing certificate.
+        /// </summary>
+        public OperationResult<byte[]> SignHash(byte[] hash, CPrivateKey key)
+        {
+            return Run(() => Sign(null, hash, key, false));
+        }
+
+        /// <summary>
+        /// Checks a detached signature against the hash of its data.
+        /// </summary>
+        public OperationResult<IList<CryptoOperationResult>> VerifyHash(byte[] hash, byte[] signature, bool checkCertificate)
+        {
+            return Run<IList<CryptoOperationResult>>(() => Verify(signature, null, hash, checkCertificate, false));
+        }
+
         private static byte[] Sign(byte[] data, CPrivateKey key, bool attached)
         {
             if (data == null)
@@ -268,8 +307,17 @@ namespace BrisaNex.CryptoLibrary
             if (key == null || !key.IsSignCertPresent())
                 throw new OblaNoException(OblaNoErrorCode.CertSignConformPrivateKeyNotFound);
 
+            return Sign(data, UaCrypto.Hash(data, UaCrypto.SBoxOf(key.SignCertificate.Certificate.SubjectPublicKeyInfo)), key, attached);
+        }
+
+        private static byte[] Sign(byte[] data, byte[] digest, CPrivateKey key, bool attached)
+        {
+            if (digest == null)
+                throw new OblaNoException(OblaNoErrorCode.ECE_NoDataInSpecifiedArgs);
+            if (key == null || !key.IsSignCertPresent())
+                throw new OblaNoException(OblaNoErrorCode.CertSignConformPrivateKeyNotFound);
+
             var certificate = key.SignCertificate.Certificate;
-            var digest = UaCrypto.Hash(data, UaCrypto.SBoxOf(certificate.SubjectPublicKeyInfo));
             var signedAttributes = new DerSet(
                 new Attribute(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data)),
                 new Attribute(CmsAttributes.SigningTime, new DerSet(new Time(DateTime.UtcNow))),
@@ -287,63 +335,94 @@ namespace BrisaNex.CryptoLibrary
 
         private static List<CryptoOperationResult> Verify(byte[] signature, byte[] data, bool checkCertificate, bool withData)
         {
-            SignedData signedData;
-            try
-            {
-                var contentInfo = ContentInfo.GetInstance(Asn1Object.FromByteArray(signature));
-                if (!CmsObjectIdentifiers.SignedData.Equals(contentInfo.ContentType))
-                    throw new OblaNoException(OblaNoErrorCode.ECE_DataNotSigned);
-                signedData = SignedData.GetInstance(contentInfo.Content);
-            }
-            catch (OblaNoException)
-            {
-                throw;
-            }
-            catch (Exception)
-            {
-                throw new OblaNoException(OblaNoErrorCode.ECE_FileFormatInvalid);
-            }
+            return Verify(signature, data, null, checkCertificate, withData);
+        }
 
+        /// <summary>
+        /// Checks every signer of a SignedData against its content (the data given, else the one
+        /// inside), or against a hash of the content already computed.
+        /// </summary>
+        private static List<CryptoOperationResult> Verify(byte[] signature, byte[] data, byte[] digest, bool checkCertificate, bool withData)
+        {
+            var signedData = ReadSignedData(signature);
             var content = data ?? (signedData.EncapContentInfo.Content == null ? null : Asn1OctetString.GetInstance(signedData.EncapContentInfo.Content).GetOctets());
-            if (content == null)
+            if (content == null && digest == null)
                 throw new OblaNoException(OblaNoErrorCode.ECE_NoDataInSpecifiedArgs);
-
-            var certificates = (signedData.Certificates == null ? Enumerable.Empty<Asn1Encodable>() : signedData.Certificates.Cast<Asn1Encodable>())
-                .Select(o => new BcCertificate(X509CertificateStructure.GetInstance(o))).ToList();
 
             var results = new List<CryptoOperationResult>();
             foreach (var signer in signedData.SignerInfos.Cast<Asn1Encodable>().Select(CmsSignerInfo.GetInstance))
             {
-                var id = IssuerAndSerialNumber.GetInstance(signer.SignerID.ID);
-                var certificate = certificates.FirstOrDefault(o => o.IssuerDN.Equivalent(id.Name) && o.SerialNumber.Equals(id.SerialNumber.Value));
-                if (certificate == null)
-                    throw new OblaNoException(OblaNoErrorCode.ECE_CertificateNotFound);
-
+                var certificate = FindSignerCertificate(signedData, signer);
                 var sbox = UaCrypto.SBoxOf(certificate.SubjectPublicKeyInfo);
                 var signed = content;
-                var signingTime = new CTimeStamp();
                 if (signer.AuthenticatedAttributes != null)
                 {
-                    var attributes = new AttributeTable(signer.AuthenticatedAttributes);
-                    var messageDigest = attributes[CmsAttributes.MessageDigest];
-                    if (messageDigest == null || !Asn1OctetString.GetInstance(messageDigest.AttrValues[0]).GetOctets().SequenceEqual(UaCrypto.Hash(content, sbox)))
+                    var messageDigest = new AttributeTable(signer.AuthenticatedAttributes)[CmsAttributes.MessageDigest];
+                    if (messageDigest == null || !Asn1OctetString.GetInstance(messageDigest.AttrValues[0]).GetOctets().SequenceEqual(digest ?? UaCrypto.Hash(content, sbox)))
                         throw new OblaNoException(OblaNoErrorCode.ECE_SignatureVerificationFailed);
-
-                    var time = attributes[CmsAttributes.SigningTime];
-                    if (time != null)
-                        signingTime.SetStampTime(Time.GetInstance(time.AttrValues[0]).ToDateTime());
                     signed = signer.AuthenticatedAttributes.GetEncoded(Asn1Encodable.Der);
                 }
 
                 if (!UaCrypto.Verify(certificate.GetPublicKey(), sbox, signed, signer.EncryptedDigest.GetOctets()))
                     throw new OblaNoException(OblaNoErrorCode.ECE_SignatureVerificationFailed);
 
+                var signingTime = SigningTime(signer);
                 if (checkCertificate && signingTime.IsStampAvailable() && !certificate.IsValid(signingTime.GetStampTime()))
                     throw new OblaNoException(OblaNoErrorCode.ECE_CertificateExpired);
 
                 results.Add(new CryptoOperationResult(new CCertificate(certificate), withData ? content : null, signingTime));
             }
             return results;
+        }
+
+        /// <summary>
+        /// The signers of a signature, each with its certificate and signing time, read without
+        /// being checked.
+        /// </summary>
+        public OperationResult<IList<CryptoOperationResult>> ReadSigners(byte[] signature)
+        {
+            return Run<IList<CryptoOperationResult>>(() =>
+            {
+                var signedData = ReadSignedData(signature);
+                return signedData.SignerInfos.Cast<Asn1Encodable>().Select(CmsSignerInfo.GetInstance)
+                    .Select(o => new CryptoOperationResult(new CCertificate(FindSignerCertificate(signedData, o)), null, SigningTime(o))).ToList();
+            });
+        }
+
+        private static SignedData ReadSignedData(byte[] signature)
+        {
+            ContentInfo contentInfo;
+            try
+            {
+                contentInfo = ContentInfo.GetInstance(Asn1Object.FromByteArray(signature));
+            }
+            catch (Exception)
+            {
+                throw new OblaNoException(OblaNoErrorCode.ECE_FileFormatInvalid);
+            }
+            if (!CmsObjectIdentifiers.SignedData.Equals(contentInfo.ContentType))
+                throw new OblaNoException(OblaNoErrorCode.ECE_DataNotSigned);
+            return SignedData.GetInstance(contentInfo.Content);
+        }
+
+        private static BcCertificate FindSignerCertificate(SignedData signedData, CmsSignerInfo signer)
+        {
+            var id = IssuerAndSerialNumber.GetInstance(signer.SignerID.ID);
+            var certificate = (signedData.Certificates == null ? Enumerable.Empty<Asn1Encodable>() : signedData.Certificates.Cast<Asn1Encodable>())
+                .Select(o => new BcCertificate(X509CertificateStructure.GetInstance(o)))
+                .FirstOrDefault(o => o.IssuerDN.Equivalent(id.Name) && o.SerialNumber.Equals(id.SerialNumber.Value));
+            if (certificate == null)
+                throw new OblaNoException(OblaNoErrorCode.ECE_CertificateNotFound);
+            return certificate;
+        }
+
+        private static CTimeStamp SigningTime(CmsSignerInfo signer)
+        {
+            var signingTime = new CTimeStamp();
+            var time = signer.AuthenticatedAttributes == null ? null : new AttributeTable(signer.AuthenticatedAttributes)[CmsAttributes.SigningTime];
+            if (time != null)
+                signingTime.SetStampTime(Time.GetInstance(time.AttrValues[0]).ToDateTime());
+            return signingTime;
         }
     }
 }

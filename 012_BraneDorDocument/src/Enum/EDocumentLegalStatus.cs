@@ -9,5 +9,20 @@ namespace BraneDor.Document.Enum
         Valid,
         Invalid,
         InvalidVersion,
+
+        /// <summary>
+        /// Names the document classes use: None, Default and NoLegal before anything is decided;
+        /// Fail and Illegal when a check failed.
+        /// </summary>
+        None = Unknown,
+        Default = Unknown,
+        NoLegal = Unknown,
+        Fail = Invalid,
+        Illegal = Invalid,
+
+        /// <summary>
+        /// No check failed, but a signature could not be checked.
+        /// </summary>
+        PartialVerified,
     }
 }

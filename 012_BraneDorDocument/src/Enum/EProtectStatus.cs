@@ -7,6 +7,16 @@ namespace BraneDor.Document.Enum
     {
         NoProtect,
         Protect,
-        UserProtect
+        UserProtect,
+
+        /// <summary>
+        /// Names the document classes use: None and UnProtected for no protection; Passed for
+        /// the program's own; SignatureProtect and NeedPassword for protection it did not set.
+        /// </summary>
+        None = NoProtect,
+        UnProtected = NoProtect,
+        Passed = Protect,
+        SignatureProtect = UserProtect,
+        NeedPassword = UserProtect
     }
 }

@@ -4,7 +4,6 @@ using BraneDor.Factory;
 using BraneDor.Document;
 
 using System;
-using BraneDor.License;
 
 namespace BraneDor.Document.Factory
 {
