@@ -41,7 +41,7 @@ namespace BrisaNex
 {
     [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(IShellViewModel))]
-    public class ShellViewModel : Conductor<IScreen>, IHandle<ViewModelBase>, IHandle<bool>, IDisposable
+    public class ShellViewModel : Conductor<IScreen>, IShellViewModel, IHandle<ViewModelBase>, IHandle<bool>, IDisposable
     {
         #region Delegates and events
 

@@ -1,17 +1,12 @@
-using BrisaNex.Core;
 using BrisaNex.Infrastructure.Helpers;
 using BrisaNex.Models;
 using BrisaNex.Models.Common;
-using BrisaNex.Models.Commons;
-using BrisaNex.Models.pkcs11.Pkcs11;
 using BrisaNex.Properties;
 using BrisaNex.ViewModels.Base;
 using BrisaNex.ViewsHelpers;
 using System;
-using PropertyChanged;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using BrisaNex.Models.Common.Password;
 
 namespace BrisaNex.ViewModels
 {

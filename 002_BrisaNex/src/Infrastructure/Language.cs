@@ -1,0 +1,12 @@
+namespace BrisaNex.Infrastructure
+{
+    /// <summary>
+    /// Язык интерфейса
+    /// </summary>
+    public enum Language
+    {
+        English,
+        Russian,
+        Ukraine
+    }
+}
