@@ -70,6 +70,8 @@ namespace Security.Tests
             var processReport = Information.GetProcesInformation();
             Assert.Contains("FileName = ", processReport);
             Assert.EndsWith("</table>" + Environment.NewLine, processReport);
+
+            Assert.Equal(typeof(BraneDor.Core.DocumentCore).Assembly.GetName().Version.ToString(), Information.GetVersion());
         }
     }
 }

@@ -35,9 +35,10 @@ namespace PelleNia
         }
 
         /// <summary>
-        /// The devices that hold a key file, as (device type, device) pairs.
+        /// The devices that hold a key file (with blank, also those that do not yet), as (device
+        /// type, device) pairs.
         /// </summary>
-        internal static IList<Tuple<int, int>> GetDevices()
+        internal static IList<Tuple<int, int>> GetDevices(bool blank)
         {
             var result = new List<Tuple<int, int>>();
             if (!Directory.Exists(Folder))
@@ -45,7 +46,7 @@ namespace PelleNia
 
             foreach (var type in Directory.GetDirectories(Folder))
             {
-                foreach (var device in Directory.GetDirectories(type).Where(o => File.Exists(Path.Combine(o, KeyFileName))))
+                foreach (var device in Directory.GetDirectories(type).Where(o => blank || File.Exists(Path.Combine(o, KeyFileName))))
                 {
                     int typeIndex, devIndex;
                     if (int.TryParse(Path.GetFileName(type), out typeIndex) && int.TryParse(Path.GetFileName(device), out devIndex))

@@ -56,11 +56,12 @@ namespace BrisaNex.CryptoLibrary
         }
 
         /// <summary>
-        /// The key media that hold a key, as (device type, device) pairs.
+        /// The key media that hold a key (with blank, also those that do not yet, to write one),
+        /// as (device type, device) pairs.
         /// </summary>
-        public OperationResult<IList<Tuple<int, int>>> GetDevices()
+        public OperationResult<IList<Tuple<int, int>>> GetDevices(bool blank)
         {
-            return Run(() => KeyMedia.GetDevices());
+            return Run(() => KeyMedia.GetDevices(blank));
         }
 
         /// <summary>

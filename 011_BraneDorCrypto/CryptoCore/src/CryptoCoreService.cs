@@ -72,7 +72,7 @@ namespace BraneDor.Crypto
         /// </summary>
         public override IEnumerable<ICryptoKeyParameters> GetDevices(int provider, bool ignoreDisk = false)
         {
-            var devices = Result(Core.GetDevices()).Select(o => (ICryptoKeyParameters)new SignConfig
+            var devices = Result(Core.GetDevices(false)).Select(o => (ICryptoKeyParameters)new SignConfig
             {
                 DeviceTypeIndex = o.Item1,
                 DeviceIndex = o.Item2,

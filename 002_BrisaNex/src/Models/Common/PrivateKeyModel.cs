@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
+using BrisaNex.CryptoLibrary;
 using BrisaNex.Infrastructure.Helpers;
 using BrisaNex.LocalConverters;
 using BrisaNex.Properties;
@@ -24,33 +25,15 @@ namespace BrisaNex.Models.Common
         /// </summary>
         public IEnumerable<Device> GetDevices(bool blank)
         {
-            var devices = new List<Device>();
-            if (!Directory.Exists(KeyMedia.Folder))
-                return devices;
-
-            foreach (var typeFolder in Directory.GetDirectories(KeyMedia.Folder))
+            var devices = CryptoCore.Instance.GetDevices(blank).Value ?? new List<Tuple<int, int>>();
+            return devices.Select(o => new Device
             {
-                int typeId;
-                if (!int.TryParse(Path.GetFileName(typeFolder), out typeId))
-                    continue;
-
-                foreach (var deviceFolder in Directory.GetDirectories(typeFolder))
-                {
-                    int deviceId;
-                    if (int.TryParse(Path.GetFileName(deviceFolder), out deviceId) &&
-                        (blank || File.Exists(Path.Combine(deviceFolder, KeyMedia.KeyFileName))))
-                        devices.Add(new Device
-                        {
-                            DeviceTypeId = typeId,
-                            DeviceId = deviceId,
-                            DeviceName = KeyMedia.GetDevicePath(typeId, deviceId),
-                            DeviceTypeDescription = "PKCS#11",
-                            IsPkcs11 = true
-                        });
-                }
-            }
-
-            return devices;
+                DeviceTypeId = o.Item1,
+                DeviceId = o.Item2,
+                DeviceName = KeyMedia.GetDevicePath(o.Item1, o.Item2),
+                DeviceTypeDescription = "PKCS#11",
+                IsPkcs11 = true
+            }).ToList();
         }
 
         /// <summary>
@@ -59,22 +42,13 @@ namespace BrisaNex.Models.Common
         /// </summary>
         public bool DeleteKey(Device device, string password)
         {
-            try
-            {
-                using (var carriers = new CKeyCarriers())
-                    carriers.ChangeKeyPassword(device.DeviceTypeId, device.DeviceId, null, password, password, true);
-                File.Delete(Path.Combine(KeyMedia.GetDevicePath(device.DeviceTypeId, device.DeviceId), KeyMedia.KeyFileName));
+            var result = CryptoCore.Instance.DeletePrivateKey(device.DeviceTypeId, device.DeviceId, null, password);
+            if (string.IsNullOrEmpty(result.ErrKey))
                 return true;
-            }
-            catch (OblaNoException ex)
-            {
-                WpfMessageHelper.ShowError(Resources.Error, ex.ToMsgResource());
-            }
-            catch (Exception ex)
-            {
-                WpfMessageHelper.ShowError(Resources.Error, ex.Message);
-            }
 
+            OblaNoErrorCode code;
+            WpfMessageHelper.ShowError(Resources.Error, Enum.TryParse(result.ErrKey, out code)
+                ? new OblaNoException(code, result.ErrMessage).ToMsgResource() : result.ErrMessage);
             return false;
         }
     }
