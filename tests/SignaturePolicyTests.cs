@@ -15,7 +15,7 @@ namespace Security.Tests
             get { return File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "SamplePolicy.xml")); }
         }
 
-        private static void AssertSample(ISignaturePolicy policy)
+        internal static void AssertSample(ISignaturePolicy policy)
         {
             Assert.Equal("TEST_Рахунок-фактура", policy.Name);
             Assert.Equal(new Guid("2b2c1478-c1c9-4383-9a34-8d5e26fee9e9"), policy.Id);

@@ -106,9 +106,9 @@ namespace BraneDor.SignaturePolicyStorage
 
                 // Drops the key, name, XML and hash columns, so Edit copies only the extra fields
                 // and leaves the identifying values untouched. Both the short and the
-                // Signature-prefixed names are matched in Add, but only the short names are
-                // excluded here.
-                return (_propertyCollection.Where(o => o.Property.Name != "Id" && o.Property.Name != "PolicyId" && o.Property.Name != "Name" && o.Property.Name != "Xml" && o.Property.Name != "Hash")).ToList();
+                // Signature-prefixed names are excluded, as Add matches both.
+                return (_propertyCollection.Where(o => o.Property.Name != "Id" && o.Property.Name != "PolicyId" && o.Property.Name != "Name" && o.Property.Name != "Xml" && o.Property.Name != "Hash"
+                    && o.Property.Name != "SignaturePolicyId" && o.Property.Name != "SignaturePolicyName" && o.Property.Name != "SignaturePolicyXml" && o.Property.Name != "SignaturePolicyHash")).ToList();
             }
         }
 
@@ -377,9 +377,12 @@ namespace BraneDor.SignaturePolicyStorage
                 return;
             }
 
-            // The column values come from EntityPropertyCollection and not from item, so only the
-            // non-key fields are written back.
+            // The extra fields come from EntityPropertyCollection; the name, XML and hash from
+            // item, as in Set.
             _database.SignaturePolicyRepository.Edit(entity, EntityPropertyCollection);
+            entity.SignaturePolicyName = item.Name;
+            entity.SignaturePolicyXml = item.ToXml();
+            entity.SignaturePolicyHash = item.GetHash();
             SaveChanges();
             FillPropertyCollection();
         }

@@ -13,6 +13,7 @@ namespace BraneDor.Repository.Factory
     /// </summary>
     internal static class RepositoryConfig
     {
+        private static System.Configuration.Configuration _configuration;
         private static DataBasesSection _section;
         private static List<DataBaseElement> _config;
         private static DataBaseElement _currentDataBase;
@@ -34,7 +35,8 @@ namespace BraneDor.Repository.Factory
             // Load database collection
             if (_section == null)
             {
-                _section = (DataBasesSection)BraneDorConfiguration.LoadConfiguratonSection("IBraneDor.dll.config", "DataBases");
+                _configuration = BraneDorConfiguration.LoadConfiguraton("IBraneDor.dll.config");
+                _section = (DataBasesSection)_configuration.GetSection("DataBases");
             }
 
             // Each cache is filled only when it is empty, so an empty config list is reread on
@@ -129,7 +131,8 @@ namespace BraneDor.Repository.Factory
             _defaultDataBase = BraneDorConfiguration.LoadAppSettings("IBraneDor.dll.config").Settings["DataBase"].Value;
 
             //Load database collection
-            _section = (DataBasesSection)BraneDorConfiguration.LoadConfiguratonSection("IBraneDor.dll.config", "DataBases");
+            _configuration = BraneDorConfiguration.LoadConfiguraton("IBraneDor.dll.config");
+            _section = (DataBasesSection)_configuration.GetSection("DataBases");
             // Replaces every cache, dropping unsaved adds, edits and removals.
             _config = _section.Elements.GetElements().ToList();
 
@@ -143,12 +146,14 @@ namespace BraneDor.Repository.Factory
         /// <param name="value"></param>
         internal static void SaveDefaultDataBase(Guid value)
         {
+            DataBaseInit();
             // Stored in upper case; Guid.Empty clears the setting.
             _defaultDataBase = value != Guid.Empty ? value.ToString().ToUpper() : string.Empty;
-            var settings = BraneDorConfiguration.LoadAppSettings("IBraneDor.dll.config").Settings;
-            settings["DataBase"].Value = _defaultDataBase;
-            // Writes only the modified settings straight to the file.
-            settings.CurrentConfiguration.Save(ConfigurationSaveMode.Modified);            
+            _configuration.AppSettings.Settings["DataBase"].Value = _defaultDataBase;
+            // Writes the configuration that also holds the database list, in full (Mono has no
+            // ConfigurationElement.CurrentConfiguration, and its Modified mode leaves the
+            // unchanged appSettings out of the file).
+            _configuration.Save(ConfigurationSaveMode.Full);
         }
 
         /// <summary>
@@ -212,8 +217,8 @@ namespace BraneDor.Repository.Factory
         /// </summary>
         internal static void SaveDataBase()
         {
-            //Save Configuration
-            _section.CurrentConfiguration.Save(ConfigurationSaveMode.Modified);
+            //Save Configuration (in full, as SaveDefaultDataBase)
+            _configuration.Save(ConfigurationSaveMode.Full);
         }
 
         /// <summary>
