@@ -3,8 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.ExceptionServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using BraneDor.Core.Service.License;
 using BraneDor.Core.Service.License.Server;
 using BraneDor.Core.Utilities.Properties;
@@ -101,24 +103,46 @@ namespace Security.Tests
             Assert.Equal(0, LicenseManager.DocumentCountLimit);
         }
 
+        /// <summary>
+        /// Runs test on a thread of its own. Mono's WCF channels complete the TransactionScope they
+        /// open but never dispose of it, which leaves it current on the thread that opened them;
+        /// later tests on that thread would meet it (System.Data.SQLite reads Transaction.Current).
+        /// </summary>
+        private static void OnOwnThread(Action test)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { test(); }
+                catch (Exception ex) { error = ex; }
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
         [Fact]
         public void LicenceServerRequestsComeBackRefusedAndAnUnreachableServerFails()
         {
-            _configuration.LicenseUrl = string.Format("http://127.0.0.1:{0}/LicenseServer", FreePort());
-            var configuration = new LicenseConfiguration(_configuration);
-
-            using (LicenseServer.Start(_configuration.LicenseUrl))
+            OnOwnThread(() =>
             {
-                var byCert = Assert.ThrowsAny<FaultException>(() => configuration.LoadLicense("7CF85A11", "1234567890", "12345678"));
-                Assert.Contains("7CF85A11 (EDRPOU 12345678, DRFO 1234567890)", byCert.Message);
-                Assert.Empty(Directory.GetFiles(_configuration.LicenseDirectory));
+                _configuration.LicenseUrl = string.Format("http://127.0.0.1:{0}/LicenseServer", FreePort());
+                var configuration = new LicenseConfiguration(_configuration);
 
-                var server = configuration.GetLicenseServiceHelper(_configuration.LicenseUrl);
-                Assert.Contains("\"ABC-123\"", Assert.ThrowsAny<FaultException>(() => server.LoadLicense("ABC-123")).Message);
-                Assert.Contains("user@mail.example", Assert.ThrowsAny<FaultException>(() => server.ResendActivationCode("user@mail.example")).Message);
-            }
+                using (LicenseServer.Start(_configuration.LicenseUrl))
+                {
+                    var byCert = Assert.ThrowsAny<FaultException>(() => configuration.LoadLicense("7CF85A11", "1234567890", "12345678"));
+                    Assert.Contains("7CF85A11 (EDRPOU 12345678, DRFO 1234567890)", byCert.Message);
+                    Assert.Empty(Directory.GetFiles(_configuration.LicenseDirectory));
 
-            Assert.ThrowsAny<CommunicationException>(() => configuration.LoadLicense("7CF85A11", "1234567890", "12345678"));
+                    var server = configuration.GetLicenseServiceHelper(_configuration.LicenseUrl);
+                    Assert.Contains("\"ABC-123\"", Assert.ThrowsAny<FaultException>(() => server.LoadLicense("ABC-123")).Message);
+                    Assert.Contains("user@mail.example", Assert.ThrowsAny<FaultException>(() => server.ResendActivationCode("user@mail.example")).Message);
+                }
+
+                Assert.ThrowsAny<CommunicationException>(() => configuration.LoadLicense("7CF85A11", "1234567890", "12345678"));
+            });
         }
 
         [Fact]

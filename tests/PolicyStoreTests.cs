@@ -105,9 +105,11 @@ namespace Security.Tests
             Assert.Throws<Exception>(() => store.Save(file, Guid.NewGuid()));
             Assert.Throws<Exception>(() => store.Load(file));
 
-            store.Remove(sample);
-            Assert.Equal(sample.GetHash(), store.Load(file).GetHash());
-            Assert.Equal(sample.GetHash(), new SignaturePolicyRepository().Find(sample.Id).GetHash());
+            // Into another store, given by its connection string.
+            var other = new SignaturePolicyRepository("Data Source=" + Path.Combine(_folder, "Other.db"));
+            Assert.Equal(sample.GetHash(), other.Load(file).GetHash());
+            Assert.Equal(sample.GetHash(), other.Find(sample.Id).GetHash());
+            Assert.True(File.Exists(Path.Combine(_folder, "Other.db")));
         }
 
         [Fact]
