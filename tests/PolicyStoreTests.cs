@@ -66,7 +66,7 @@ namespace Security.Tests
             Assert.True(store.Add(sample) > id);
             Assert.True(File.Exists(DataBaseFile));
 
-            // What the licence window does: list the stored policies, add one.
+            // Read back by another store on the same file, listed as the licence window lists them.
             var again = new SignaturePolicyRepository();
             Assert.Equal(new[] { demo.Id, sample.Id }, again.Where(p => p != null).Select(p => p.Id));
             var stored = again.Find((int)id);
