@@ -134,6 +134,14 @@ namespace PelleNia
         }
 
         /// <summary>
+        /// Whether the certificate's key, with its S-box, signed the data.
+        /// </summary>
+        internal static bool Verify(Org.BouncyCastle.X509.X509Certificate signer, byte[] data, byte[] signature)
+        {
+            return Verify(signer.GetPublicKey(), SBoxOf(signer.SubjectPublicKeyInfo), data, signature);
+        }
+
+        /// <summary>
         /// Rounds of GOST 34.311 that turn a password into a key.
         /// </summary>
         private const int Iterations = 10000;

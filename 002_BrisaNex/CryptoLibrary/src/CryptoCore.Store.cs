@@ -128,7 +128,7 @@ namespace BrisaNex.CryptoLibrary
                 {
                     if (issuer == null)
                         throw new OblaNoException(OblaNoErrorCode.ECE_CACertNotFound);
-                    if (!UaCrypto.Verify(issuer.GetPublicKey(), UaCrypto.SBoxOf(issuer.SubjectPublicKeyInfo), current.GetTbsCertificate(), current.GetSignature())
+                    if (!UaCrypto.Verify(issuer, current.GetTbsCertificate(), current.GetSignature())
                         || issuer.GetBasicConstraints() < 0 || (issuer.GetKeyUsage() != null && !issuer.GetKeyUsage()[5]))
                         throw new OblaNoException(OblaNoErrorCode.ECE_CertificateChainVerificationFailed);
                     if (!context.CheckExpirationOnlyOnUserCert && !issuer.IsValidNow)
@@ -159,7 +159,7 @@ namespace BrisaNex.CryptoLibrary
             if (certificate.IssuerDN.Equivalent(certificate.SubjectDN))
                 return certificate;
             var candidates = StoreCertificates().Select(o => o.Certificate).Where(o => o.SubjectDN.Equivalent(certificate.IssuerDN)).ToList();
-            return candidates.FirstOrDefault(o => UaCrypto.Verify(o.GetPublicKey(), UaCrypto.SBoxOf(o.SubjectPublicKeyInfo), certificate.GetTbsCertificate(), certificate.GetSignature()))
+            return candidates.FirstOrDefault(o => UaCrypto.Verify(o, certificate.GetTbsCertificate(), certificate.GetSignature()))
                 ?? candidates.FirstOrDefault();
         }
 
@@ -197,7 +197,7 @@ namespace BrisaNex.CryptoLibrary
                 .FirstOrDefault(o => o != null && o.IssuerDN.Equivalent(certificate.IssuerDN));
             if (crl == null)
                 throw new OblaNoException(OblaNoErrorCode.ECE_NoCRLPresent);
-            if (!UaCrypto.Verify(issuer.GetPublicKey(), UaCrypto.SBoxOf(issuer.SubjectPublicKeyInfo), crl.GetTbsCertList(), crl.GetSignature())
+            if (!UaCrypto.Verify(issuer, crl.GetTbsCertList(), crl.GetSignature())
                 || (crl.NextUpdate != null && crl.NextUpdate.Value < DateTime.UtcNow))
                 throw new OblaNoException(OblaNoErrorCode.ECE_CRLVerificationFailed);
             if (crl.IsRevoked(certificate))
@@ -258,7 +258,7 @@ namespace BrisaNex.CryptoLibrary
             }
 
             var responder = response.GetCerts().FirstOrDefault() ?? issuer;
-            if (!UaCrypto.Verify(responder.GetPublicKey(), UaCrypto.SBoxOf(responder.SubjectPublicKeyInfo), response.GetTbsResponseData(), response.GetSignature()))
+            if (!UaCrypto.Verify(responder, response.GetTbsResponseData(), response.GetSignature()))
                 throw new OblaNoException(OblaNoErrorCode.ECE_OCSPStatusNotOK);
 
             var single = response.Responses.FirstOrDefault(o => o.GetCertID().SerialNumber.Equals(certificate.SerialNumber));
