@@ -123,7 +123,8 @@ namespace BrisaNex.CryptoLibrary
                 if (!subject.IsValidNow)
                     throw new OblaNoException(OblaNoErrorCode.ECE_CertificateExpired);
 
-                var issuer = FindIssuer(subject);
+                var subjectIssuer = FindIssuer(subject);
+                var issuer = subjectIssuer;
                 for (var current = subject; !context.SkipCertChainVerification; current = issuer, issuer = FindIssuer(issuer))
                 {
                     if (issuer == null)
@@ -138,9 +139,9 @@ namespace BrisaNex.CryptoLibrary
                 }
 
                 if (context.CheckCRLsFlag)
-                    CheckCrl(subject, FindIssuer(subject));
+                    CheckCrl(subject, subjectIssuer);
                 if (context.UseOCSFlag)
-                    CheckOcsp(subject, FindIssuer(subject), context);
+                    CheckOcsp(subject, subjectIssuer, context);
                 return true;
             });
         }
