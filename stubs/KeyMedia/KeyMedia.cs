@@ -61,7 +61,7 @@ namespace PelleNia
         /// </summary>
         internal static void Write(int typeIndex, int devIndex, byte[] keyFile)
         {
-            var path = Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName);
+            var path = KeyFile(typeIndex, devIndex);
             if (File.Exists(path))
                 throw new OblaNoException(OblaNoErrorCode.ECE_AddFileEntryFailed);
 
@@ -71,23 +71,34 @@ namespace PelleNia
 
         internal static byte[] Read(int typeIndex, int devIndex)
         {
-            var path = Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName);
-            if (!File.Exists(path))
-                throw new OblaNoException(OblaNoErrorCode.ECE_KeyMediaNotFound);
-
-            return File.ReadAllBytes(path);
+            return File.ReadAllBytes(ExistingKeyFile(typeIndex, devIndex));
         }
 
         internal static void Delete(int typeIndex, int devIndex)
         {
-            Read(typeIndex, devIndex);
-            File.Delete(Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName));
+            File.Delete(ExistingKeyFile(typeIndex, devIndex));
         }
 
         internal static void Replace(int typeIndex, int devIndex, byte[] keyFile)
         {
-            Read(typeIndex, devIndex);
-            File.WriteAllBytes(Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName), keyFile);
+            File.WriteAllBytes(ExistingKeyFile(typeIndex, devIndex), keyFile);
+        }
+
+        private static string KeyFile(int typeIndex, int devIndex)
+        {
+            return Path.Combine(GetDevicePath(typeIndex, devIndex), KeyFileName);
+        }
+
+        /// <summary>
+        /// The key file of the device; a device without one gives ECE_KeyMediaNotFound.
+        /// </summary>
+        private static string ExistingKeyFile(int typeIndex, int devIndex)
+        {
+            var path = KeyFile(typeIndex, devIndex);
+            if (!File.Exists(path))
+                throw new OblaNoException(OblaNoErrorCode.ECE_KeyMediaNotFound);
+
+            return path;
         }
     }
 }
