@@ -34,7 +34,7 @@ namespace BrisaNex.CryptoLibrary
         /// </summary>
         public OperationResult<byte[]> EncryptData(byte[] data, IEnumerable<CCertificate> recipients, CPrivateKey signKey)
         {
-            return Run(() => Encrypt(signKey == null ? data : Sign(data, signKey, true), recipients.ToList()));
+            return Run(() => Encrypt(data, recipients.ToList(), signKey));
         }
 
         /// <summary>
@@ -44,8 +44,7 @@ namespace BrisaNex.CryptoLibrary
         {
             return Run(() =>
             {
-                var data = signKey == null ? File.ReadAllBytes(path) : Sign(File.ReadAllBytes(path), signKey, true);
-                File.WriteAllBytes(outputPath, Encrypt(data, recipients.ToList()));
+                File.WriteAllBytes(outputPath, Encrypt(File.ReadAllBytes(path), recipients.ToList(), signKey));
                 return true;
             });
         }
@@ -72,8 +71,13 @@ namespace BrisaNex.CryptoLibrary
             });
         }
 
-        private static byte[] Encrypt(byte[] data, IList<CCertificate> recipients)
+        /// <summary>
+        /// With a key the data is signed first (SignInternal).
+        /// </summary>
+        private static byte[] Encrypt(byte[] data, IList<CCertificate> recipients, CPrivateKey signKey)
         {
+            if (signKey != null)
+                data = Sign(data, signKey, true);
             if (data == null || recipients == null || recipients.Count == 0)
                 throw new OblaNoException(OblaNoErrorCode.ECE_NoDataInSpecifiedArgs);
 
