@@ -7,6 +7,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
+using BraneDor.Core.Service.Interface;
+using BraneDor.Core.Utilities;
+using BrisaNex.AoIntegration;
 using BrisaNex.Infrastructure;
 using BrisaNex.Infrastructure.Helpers;
 using BrisaNex.Repository;
@@ -96,6 +99,9 @@ namespace BrisaNex
             batch.AddExportedValue(_container);
 
             _container.Compose(batch);
+
+            // The documents read the licences through the factory.
+            Factory<ILicenseProxy>.Instance(new LicenseProxyVisual());
         }
 
         protected override object GetInstance(Type serviceType, string key)

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using BrisaNex.Infrastructure;
 using BrisaNex.Infrastructure.TaskBar;
-using BrisaNex.ViewModel;
 using Caliburn.Micro;
 using ILog = Caliburn.Micro.ILog;
 

@@ -15,7 +15,6 @@ using BrisaNex.CryptoLibrary;
 using BrisaNex.Infrastructure;
 using BrisaNex.Infrastructure.Helpers;
 using BrisaNex.Models.Common;
-using BrisaNex.Models.DecryptionFiles;
 using BrisaNex.Models.VerifySignedFiles;
 using BrisaNex.Models.X509;
 using BrisaNex.Properties;
@@ -33,8 +32,8 @@ using BrisaNex.ViewModels.EscProcessing;
 using BrisaNex.ViewModels.GeneratingKey;
 using BrisaNex.ViewModels.GetHash;
 using BrisaNex.ViewModels.SigningFiles;
-using BrisaNex.ViewModels.Validators;
 using BrisaNex.ViewModels.VerifySignedFiles;
+using PelleNia;
 using Execute = Caliburn.Micro.Execute;
 
 namespace BrisaNex
@@ -155,8 +154,13 @@ namespace BrisaNex
             }
         }
 
+        /// <summary>
+        /// Kept as an object, so that the shell's statics load where WPF does not (the tests).
+        /// </summary>
+        private object _shell;
+
         [Import]
-        public ShellView Shell { get; set; }
+        public ShellView Shell { get { return (ShellView)_shell; } set { _shell = value; } }
 
         public EscProcessingViewModel EscProcessingViewModel
         {
@@ -335,7 +339,7 @@ namespace BrisaNex
                 var readPrivateKeyViewModel = viewModel as ReadPrivateKeyViewModel;
                 if (readPrivateKeyViewModel != null)
                 {
-                    PrivateKeyReadedEvent(PrivateKey != null);
+                    PrivateKeyReadedEvent?.Invoke(PrivateKey != null);
                 }
             }
 

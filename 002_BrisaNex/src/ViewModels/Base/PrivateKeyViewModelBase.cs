@@ -1,4 +1,5 @@
 using BrisaNex.Models.Common;
+using Microsoft.Win32;
 using Caliburn.Micro;
 
 namespace BrisaNex.ViewModels.Base
@@ -15,6 +16,8 @@ namespace BrisaNex.ViewModels.Base
         private string _loginPassword;
         private bool _isBusy;
         private bool _isLocalDrive;
+        private string _keyFilePath;
+        private string _errorMessage;
 
         protected PrivateKeyViewModelBase()
         {
@@ -108,6 +111,39 @@ namespace BrisaNex.ViewModels.Base
                 _isLocalDrive = value;
                 NotifyOfPropertyChange(() => IsLocalDrive);
             }
+        }
+
+        /// <summary>
+        /// The key file (Key-6.dat) when the key is in the file system.
+        /// </summary>
+        public string KeyFilePath
+        {
+            get { return _keyFilePath; }
+            set
+            {
+                _keyFilePath = value;
+                NotifyOfPropertyChange(() => KeyFilePath);
+            }
+        }
+
+        /// <summary>
+        /// Why the last operation failed, shown on the page.
+        /// </summary>
+        public string ErrorMessage
+        {
+            get { return _errorMessage; }
+            set
+            {
+                _errorMessage = value;
+                NotifyOfPropertyChange(() => ErrorMessage);
+            }
+        }
+
+        public void ChooseKeyFile()
+        {
+            var dialog = new OpenFileDialog { FileName = KeyFilePath ?? "Key-6.dat" };
+            if (dialog.ShowDialog() == true)
+                KeyFilePath = dialog.FileName;
         }
 
         /// <summary>

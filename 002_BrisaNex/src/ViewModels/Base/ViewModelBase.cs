@@ -1,5 +1,7 @@
 using System;
+using BrisaNex.LocalConverters;
 using BrisaNex.Repository;
+using PelleNia;
 using Caliburn.Micro;
 
 namespace BrisaNex.ViewModels.Base
@@ -40,6 +42,16 @@ namespace BrisaNex.ViewModels.Base
         public IRepository<IRepositoryItem> Repository { get; private set; }
 
         public ILog Logger { get; private set; }
+
+        /// <summary>
+        /// The text shown for a failed CryptoCore call: the message of its error code for the
+        /// call, else the library's own message.
+        /// </summary>
+        public static string ErrorText(string errKey, string errMessage, string method)
+        {
+            OblaNoErrorCode code;
+            return Enum.TryParse(errKey, out code) ? new OblaNoException(code, errMessage).ToMsgResource(method) : errMessage;
+        }
 
         private static T Resolve<T>() where T : class
         {

@@ -184,7 +184,7 @@ namespace BrisaNex.ViewModels.GetHash
 
             // Busy reset and CSV writing run on the UI thread after every file is done, so the
             // report lists every file.
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            Execute.OnUIThread(new Action(() =>
                     {
                         IsBusy = false;
                         if (EventAggregator != null)

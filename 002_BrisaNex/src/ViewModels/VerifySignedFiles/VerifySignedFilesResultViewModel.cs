@@ -414,7 +414,7 @@ namespace BrisaNex.ViewModels.VerifySignedFiles
 
             // This loop runs on a task thread, so the busy flag is cleared and published through
             // the dispatcher once every file has been handled.
-            Application.Current.Dispatcher.Invoke((Action)delegate
+            Execute.OnUIThread(delegate
             {
                 IsBusy = false;
                 EventAggregator?.Publish(IsBusy);

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BrisaNex.StatusBar
+{
+    public partial class StatusBarView : UserControl
+    {
+        public StatusBarView()
+        {
+            InitializeComponent();
+        }
+    }
+}

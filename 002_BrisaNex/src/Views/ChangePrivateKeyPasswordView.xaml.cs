@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BrisaNex.Views
+{
+    public partial class ChangePrivateKeyPasswordView : UserControl
+    {
+        public ChangePrivateKeyPasswordView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BrisaNex.Views.VerifySignedFiles
+{
+    public partial class SenderInfoView : UserControl
+    {
+        public SenderInfoView()
+        {
+            InitializeComponent();
+        }
+    }
+}
