@@ -35,7 +35,7 @@ namespace Security.Tests
             return key;
         }
 
-        private static CCertificate Issue(string commonName, Org.BouncyCastle.Crypto.Parameters.ECPrivateKeyParameters subjectKey, CPrivateKey issuer,
+        internal static CCertificate Issue(string commonName, Org.BouncyCastle.Crypto.Parameters.ECPrivateKeyParameters subjectKey, CPrivateKey issuer,
             int keyUsage, bool isCA, DateTime? notAfter, Action<X509V3CertificateGenerator> extend = null)
         {
             var generator = new X509V3CertificateGenerator();

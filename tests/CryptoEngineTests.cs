@@ -2,7 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using BrisaNex.CryptoLibrary;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Asn1.UA;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto.Parameters;
 using PelleNia;
 using Xunit;
 
@@ -148,6 +154,72 @@ namespace Security.Tests
             finally
             {
                 Core.Context.UseOCSFlag = Core.Context.OfflineMode = Core.Context.CheckCRLsFlag = false;
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void EnvelopeSaysWhetherItsContentIsSigned()
+        {
+            var sender = CryptoCoreTests.KeyWithCertificate("Підписант конверта");
+            var recipient = CryptoCoreTests.KeyWithCertificate("Адресат конверта", withEncryption: true);
+            var data = Encoding.UTF8.GetBytes("Підписаний файл");
+            var recipients = new[] { recipient.EncryptionCertificate };
+
+            foreach (var file in new[] { Core.SignInternal(data, sender).Value, Core.SignExternal(data, sender).Value })
+            {
+                var opened = Core.DecryptData(Core.EncryptData(file, recipients, null).Value, recipient);
+                Assert.Equal(file, opened.Value.Data);
+                Assert.Null(opened.Value.Certificate);
+            }
+
+            var envelope = Core.EncryptData(data, recipients, sender).Value;
+            Assert.Equal("Підписант конверта", Core.DecryptData(envelope, recipient).Value.Certificate.SubjectCommonName);
+            var content = EnvelopedData.GetInstance(ContentInfo.GetInstance(Asn1Object.FromByteArray(envelope)).Content)
+                .EncryptedContentInfo.EncryptedContent.GetOctets();
+            envelope[envelope.Length - content.Length] ^= 1;
+            var damaged = Core.DecryptData(envelope, recipient);
+            Assert.NotNull(damaged.ErrKey);
+            Assert.Null(damaged.Value);
+        }
+
+        [Fact]
+        public void KeyWhoseCertificateNamesAnotherDkeSignsWithThatSBox()
+        {
+            var key = Core.GenerateKey(false, 1, false, 1).Value;
+            var standard = UaCrypto.ToSubjectPublicKeyInfo(key.SignKey, false);
+            var dke = new DerOctetString(Enumerable.Reverse(Dstu4145Params.GetDefaultDke().GetOctets()).ToArray());
+            key.SignCertificate = CryptoCoreTests.Issue("Інший ДКЕ", key.SignKey, null, KeyUsage.DigitalSignature, false, null,
+                generator => generator.SetSubjectPublicKeyInfo(new SubjectPublicKeyInfo(new AlgorithmIdentifier(UAObjectIdentifiers.dstu4145le,
+                    new Dstu4145Params(((ECNamedDomainParameters)key.SignKey.Parameters).Name, dke)), standard.PublicKey)));
+
+            var signature = Core.SignInternal(Encoding.UTF8.GetBytes("Дані"), key).Value;
+            Assert.Null(Core.VerifyInternalSignature(signature, false, true).ErrKey);
+        }
+
+        [Fact]
+        public void ChainEndsOnlyAtACaInTheStoreAndACrossCertifiedPairEndsIt()
+        {
+            var id = Guid.NewGuid().ToString();
+            var home = CryptoCoreTests.KeyWithCertificate("Власний ЦСК " + id, isCA: true);
+            Assert.Null(Core.VerifyInternalSignature(Core.SignInternal(Encoding.UTF8.GetBytes("Ліцензія"), home).Value, true, true).ErrKey);
+            Assert.Equal(OblaNoErrorCode.ECE_CACertNotFound.ToString(), Core.CheckCertificate(home.SignCertificate).ErrKey);
+
+            var first = CryptoCoreTests.KeyWithCertificate("Перший ЦСК " + id, isCA: true);
+            var second = CryptoCoreTests.KeyWithCertificate("Другий ЦСК " + id, isCA: true, issuer: first);
+            first.SignCertificate = CryptoCoreTests.Issue("Перший ЦСК " + id, first.SignKey, second, KeyUsage.KeyCertSign | KeyUsage.CrlSign, true, null);
+            var user = CryptoCoreTests.KeyWithCertificate("Користувач " + id, issuer: first);
+            var file = Temp(".p7b");
+            try
+            {
+                Core.ExportCertificates(new[] { first.SignCertificate, second.SignCertificate }, file);
+                Core.ImportCertificates(file);
+                var check = Task.Run(() => Core.CheckCertificate(user.SignCertificate));
+                Assert.True(check.Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(OblaNoErrorCode.ECE_CertificateChainVerificationFailed.ToString(), check.Result.ErrKey);
+            }
+            finally
+            {
                 File.Delete(file);
             }
         }

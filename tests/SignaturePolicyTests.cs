@@ -80,7 +80,7 @@ namespace Security.Tests
 
             var label = SignatureLabelFactory.NewInstance();
             label.Id = "7";
-            label.Type = ESignatureLabelType.Image;
+            label.Type = ESignatureLabelType.Pdf;
             label.Background.Type = ESignatureLabelBackground.Color;
             label.Background.Value = "Gainsboro";
             label.Location.RightUpperX = 110;
@@ -141,13 +141,29 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AliasNamesOfStoredEnumsReadAsTheirMeaning()
+        public void OtherNamesOfStoredEnumsReadAsTheirMeaningAndEveryValueWritesItsOneName()
         {
-            var xml = SampleXml.Replace("deleted=\"AuthorOnly\"", "deleted=\"Creator\"").Replace("role=\"PS\"", "role=\"Signer\"");
-            var signer = SignaturePolicyFactory.NewInstance(xml).SignerCollection[0];
-
-            Assert.Equal(ESignPolicyDeleted.AuthorOnly, signer.Deleted);
+            var xml = SampleXml.Replace("deleted=\"AuthorOnly\"", "deleted=\"Duty\"").Replace("role=\"PS\"", "role=\"Signer\"")
+                .Replace("<SignType>Personal<", "<SignType>SignatureMain<").Replace("position=\"Buttom\"", "position=\"BottomRight\" type=\"Image\"");
+            var policy = SignaturePolicyFactory.NewInstance(xml);
+            var signer = policy.SignerCollection[0];
+            Assert.Equal(ESignPolicyDeleted.Never, signer.Deleted);
             Assert.Equal(ESignPolicyRole.PS, signer.Role);
+            Assert.Equal(ESignType.Seal, signer.SignType);
+            Assert.Equal(ESignatureLabelPosition.Buttom, signer.LabelCollection[0].Position);
+            Assert.Equal(ESignatureLabelType.Pdf, signer.LabelCollection[0].Type);
+
+            // The policy hash and the XML print the values: each prints its one name on every runtime.
+            Assert.Equal("Seal PS Never AuthorOnly All Top Buttom Color Image Number Office Pdf", string.Join(" ", new object[]
+            {
+                ESignType.Seal, ESignPolicyRole.PS, ESignPolicyDeleted.Never, ESignPolicyDeleted.AuthorOnly, ESignPolicyDeleted.All,
+                ESignatureLabelPosition.Top, ESignatureLabelPosition.Buttom, ESignatureLabelBackground.Color, ESignatureLabelBackground.Image,
+                ESignatureLabelSheet.Number, ESignatureLabelType.Office, ESignatureLabelType.Pdf
+            }));
+            var written = policy.ToXml();
+            Assert.Contains("role=\"PS\"", written);
+            Assert.Contains("<SignType>Seal</SignType>", written);
+            Assert.Contains("position=\"Buttom\"", written);
         }
 
         [Fact]

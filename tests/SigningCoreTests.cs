@@ -154,7 +154,7 @@ namespace Security.Tests
             Assert.Throws<Exception>(() => document.CanSign(Certificate("Юрособа", null, "87654321"), signer, commitment, out count));
             Assert.True(document.CanSign(Certificate("Фізособа", "1234567890", null), signer, commitment, out count));
 
-            signer.SignType = ESignType.SignatureMain;
+            signer.SignType = ESignType.Seal;
             Assert.Throws<Exception>(() => document.CanSign(Certificate("Не печатка", "1234567890", null), signer, commitment, out count));
             signer.SignType = ESignType.Personal;
             Assert.Throws<Exception>(() => document.CanSign(Certificate("Печатка", null, null, seal: true), signer, commitment, out count));

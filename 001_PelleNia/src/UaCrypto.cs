@@ -112,9 +112,9 @@ namespace PelleNia
             return signer;
         }
 
-        internal static byte[] Sign(ECPrivateKeyParameters key, byte[] data)
+        internal static byte[] Sign(ECPrivateKeyParameters key, byte[] sbox, byte[] data)
         {
-            var signer = CreateSigner(true, key, null);
+            var signer = CreateSigner(true, key, sbox);
             signer.BlockUpdate(data, 0, data.Length);
             return signer.GenerateSignature();
         }

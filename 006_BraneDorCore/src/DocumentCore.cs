@@ -273,7 +273,7 @@ namespace BraneDor.Core
 				{
 					return false;
 				}
-				var mainsigners = SignaturePolicy.SignerCollection.Where(p => p.SignType == ESignType.SignatureMain);
+				var mainsigners = SignaturePolicy.SignerCollection.Where(p => p.SignType == ESignType.Seal);
 				if (!mainsigners.Any())
 				{
 					return false;
@@ -285,7 +285,7 @@ namespace BraneDor.Core
 				// True while fewer main-slot signatures exist than main slots.
 				IEnumerable<ISignature> s = SignatureCollection.Where(o => mainsigners.Any(i => i.Id == o.SignerId));
 
-				return SignaturePolicy.SignerCollection.Where(p => p.SignType == ESignType.SignatureMain).Count() > s.Count();
+				return SignaturePolicy.SignerCollection.Where(p => p.SignType == ESignType.Seal).Count() > s.Count();
 			}
 		}
 
@@ -853,8 +853,8 @@ namespace BraneDor.Core
 			var labels =
 				SignaturePolicy.LabelCollection.Where(
 					o =>
-					o.Type == ESignatureLabelType.Image && o.Background != null &&
-					o.Background.Type == ESignatureLabelBackground.File && !o.Background.Value.IsNullOrWhiteSpace());
+					o.Type == ESignatureLabelType.Pdf && o.Background != null &&
+					o.Background.Type == ESignatureLabelBackground.Image && !o.Background.Value.IsNullOrWhiteSpace());
 			if (!labels.Any())
 			{
 				return items;
@@ -887,7 +887,7 @@ namespace BraneDor.Core
 			var labels =
 				SignaturePolicy.LabelCollection.Where(
 					o =>
-					o.Type == ESignatureLabelType.Image && o.ReplaceBackgroundImage);
+					o.Type == ESignatureLabelType.Pdf && o.ReplaceBackgroundImage);
 			if (!labels.Any())
 			{
 				return null;
@@ -1332,11 +1332,11 @@ namespace BraneDor.Core
 			//Если подписант не имеет соответствующего права.
 			bool isSeal = certificateInfo.IsSeal;
 			// A seal certificate may sign only the main slot, and the main slot takes only a seal.
-			if (isSeal && signer.SignType != ESignType.SignatureMain)
+			if (isSeal && signer.SignType != ESignType.Seal)
 			{
 				temp += IBraneDor_Res.Error_CanNotAddStamp + Environment.NewLine;
 			}
-			if (!isSeal && signer.SignType == ESignType.SignatureMain)
+			if (!isSeal && signer.SignType == ESignType.Seal)
 			{
 				temp += IBraneDor_Res.Error_CanNotAddToStampSlot + Environment.NewLine;
 			}
@@ -1456,14 +1456,14 @@ namespace BraneDor.Core
 			}
 			switch (signer.Deleted)
 			{
-				case ESignPolicyDeleted.Duty:
+				case ESignPolicyDeleted.Never:
 					throw new Exception(IBraneDor_Res.Error_Sign_Not_Delete);
-				case ESignPolicyDeleted.Free:
+				case ESignPolicyDeleted.All:
 					break;
 				case ESignPolicyDeleted.DrfoEdrpouOrgUnit:
 					if (certificateSerial.IsNullOrWhiteSpace())
 					{
-						ICryptoKeyParameters cryptoParameters = keyParameters(signer.SignType == ESignType.SignatureMain);
+						ICryptoKeyParameters cryptoParameters = keyParameters(signer.SignType == ESignType.Seal);
 						if (cryptoParameters == null)
 						{
 							throw new Exception(IBraneDor_Res.Error_DelSign_Key_NotSet);
@@ -1472,10 +1472,10 @@ namespace BraneDor.Core
 						certificateSerial = certificateInfo.Serial;
 					}
 					break;
-				case ESignPolicyDeleted.Creator:
+				case ESignPolicyDeleted.AuthorOnly:
 					if (certificateSerial.IsNullOrWhiteSpace())
 					{
-						ICryptoKeyParameters cryptoParameters = keyParameters(signer.SignType == ESignType.SignatureMain);
+						ICryptoKeyParameters cryptoParameters = keyParameters(signer.SignType == ESignType.Seal);
 						if (cryptoParameters == null)
 						{
 							throw new Exception(IBraneDor_Res.Error_DelSign_Key_NotSet);
@@ -1822,12 +1822,12 @@ namespace BraneDor.Core
 		/// </summary>
 		protected bool CheckTextLabel(List<XDocument> items, ICryptoService service)
 		{
-			if (!SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.Image && o.Visible)
+			if (!SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.Pdf && o.Visible)
 				&& !items.IsNullOrEmpty())
 			{
 				return false;
 			}
-			if (!SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.Image && o.Visible)
+			if (!SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.Pdf && o.Visible)
 				&& items.IsNullOrEmpty())
 			{
 				return true;
@@ -2076,7 +2076,7 @@ namespace BraneDor.Core
 					certInfo.TimeStamp = GetTimeStamp(signature, signature.XmlToSign(), service);
 				}
 
-				foreach (ISignatureLabel label in signer.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible))
+				foreach (ISignatureLabel label in signer.LabelCollection.Where(o => o.Type == ESignatureLabelType.Pdf && o.Visible))
 				{
 					var items = new List<string>();
 					if (!label.Lines.Any())

@@ -18,16 +18,6 @@ namespace BraneDor.SignaturePolicy
         /// </summary>
         [Display(Name = "Знизу сторінки")]
         Buttom,
-
-        /// <summary>
-        /// Names the renderers use for the same two places: Excel (TopRight, BottomRight) and
-        /// PDF (LeftTop measures from the top edge; Custom and Right from the bottom-left corner).
-        /// </summary>
-        TopRight = Top,
-        LeftTop = Top,
-        BottomRight = Buttom,
-        Custom = Buttom,
-        Right = Buttom,
     }
 
     /// <summary>
@@ -46,13 +36,6 @@ namespace BraneDor.SignaturePolicy
         /// </summary>
         [Display(Name = "Зображення")]
         Image,
-
-        /// <summary>
-        /// Other names of the two kinds: a solid colour, or an image whose Value holds its bytes.
-        /// </summary>
-        Solid = Color,
-        BackgroundImage = Image,
-        File = Image,
     }
 
     /// <summary>
@@ -95,13 +78,6 @@ namespace BraneDor.SignaturePolicy
         Number,
 
         /// <summary>
-        /// The page by number: Excel's Default takes SheetNumber, PDF's Numbers also takes the
-        /// SheetNumbers list.
-        /// </summary>
-        Default = Number,
-        Numbers = Number,
-
-        /// <summary>
         /// No page rule: the renderer's own placement.
         /// </summary>
         Custom,
@@ -123,13 +99,5 @@ namespace BraneDor.SignaturePolicy
         /// </summary>
         [Display(Name = "Графічна (PDF, Excel, Word)")]
         Pdf,
-
-        /// <summary>
-        /// Other names of the two kinds: a text label, or a label drawn as an image.
-        /// </summary>
-        Text = Office,
-        Image = Pdf,
-        ImageText = Pdf,
-        Custom = Pdf,
     }
 }

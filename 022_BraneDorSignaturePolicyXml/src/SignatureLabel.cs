@@ -39,8 +39,15 @@ namespace BraneDor.SignaturePolicy.Xml
         [XmlAttribute("form")]
         public ESignatureLabelForm Form { get; set; }
 
-        [XmlAttribute("sheet")]
+        [XmlIgnore]
         public ESignatureLabelSheet Sheet { get; set; }
+
+        [XmlAttribute("sheet")]
+        public string SheetName
+        {
+            get { return Sheet.ToString(); }
+            set { Sheet = EnumNames.Read<ESignatureLabelSheet>(value); }
+        }
 
         [XmlAttribute("sheetNumber")]
         public int SheetNumber { get; set; }
@@ -54,11 +61,25 @@ namespace BraneDor.SignaturePolicy.Xml
         [XmlAttribute("replaceBackgroundImage")]
         public bool ReplaceBackgroundImage { get; set; }
 
-        [XmlAttribute("type")]
+        [XmlIgnore]
         public ESignatureLabelType Type { get; set; }
 
-        [XmlAttribute("position")]
+        [XmlAttribute("type")]
+        public string TypeName
+        {
+            get { return Type.ToString(); }
+            set { Type = EnumNames.Read<ESignatureLabelType>(value); }
+        }
+
+        [XmlIgnore]
         public ESignatureLabelPosition Position { get; set; }
+
+        [XmlAttribute("position")]
+        public string PositionName
+        {
+            get { return Position.ToString(); }
+            set { Position = EnumNames.Read<ESignatureLabelPosition>(value); }
+        }
 
         [XmlElement("Location")]
         public SignatureLabelLocation location

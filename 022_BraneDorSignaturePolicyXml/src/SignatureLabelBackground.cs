@@ -10,8 +10,15 @@ namespace BraneDor.SignaturePolicy.Xml
     [XmlType(AnonymousType = true)]
     public class SignatureLabelBackground : ISignatureLabelBackground
     {
-        [XmlAttribute("type")]
+        [XmlIgnore]
         public ESignatureLabelBackground Type { get; set; }
+
+        [XmlAttribute("type")]
+        public string TypeName
+        {
+            get { return Type.ToString(); }
+            set { Type = EnumNames.Read<ESignatureLabelBackground>(value); }
+        }
 
         [XmlAttribute("showIssuerLogo")]
         public bool ShowIssuerLogo { get; set; }

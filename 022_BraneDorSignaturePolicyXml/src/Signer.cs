@@ -40,14 +40,28 @@ namespace BraneDor.SignaturePolicy.Xml
         [XmlAttribute("name")]
         public string Name { get; set; }
 
-        [XmlAttribute("deleted")]
+        [XmlIgnore]
         public ESignPolicyDeleted Deleted { get; set; }
+
+        [XmlAttribute("deleted")]
+        public string DeletedName
+        {
+            get { return Deleted.ToString(); }
+            set { Deleted = EnumNames.Read<ESignPolicyDeleted>(value); }
+        }
 
         [XmlAttribute("mandatory")]
         public bool Mandatory { get; set; }
 
-        [XmlAttribute("role")]
+        [XmlIgnore]
         public ESignPolicyRole Role { get; set; }
+
+        [XmlAttribute("role")]
+        public string RoleName
+        {
+            get { return Role.ToString(); }
+            set { Role = EnumNames.Read<ESignPolicyRole>(value); }
+        }
 
         [XmlAttribute("groupname")]
         public string GroupName { get; set; }
@@ -67,8 +81,15 @@ namespace BraneDor.SignaturePolicy.Xml
         [XmlAttribute("category"), DefaultValue(ESignCategory.Simple)]
         public ESignCategory SignCategory { get; set; }
 
-        [XmlElement("SignType")]
+        [XmlIgnore]
         public ESignType SignType { get; set; }
+
+        [XmlElement("SignType")]
+        public string SignTypeName
+        {
+            get { return SignType.ToString(); }
+            set { SignType = EnumNames.Read<ESignType>(value); }
+        }
 
         [XmlElement("Commitment")]
         public Commitment[] commitmentCollection

@@ -421,7 +421,7 @@ namespace BraneDor.SignaturePolicyStorage
             signatureLabel.Id = "13";
             signatureLabel.Name = "labelBottom";
             signatureLabel.Position = ESignatureLabelPosition.Top;
-            signatureLabel.Type = ESignatureLabelType.Custom;
+            signatureLabel.Type = ESignatureLabelType.Pdf;
             signatureLabel.Background.Type = ESignatureLabelBackground.Color;
             signatureLabel.Background.Value = "Gainsboro";
             policy.LabelCollection.Add(signatureLabel);

@@ -51,7 +51,8 @@ namespace BrisaNex.CryptoLibrary
 
         /// <summary>
         /// Decrypts with the key whose certificate the envelope names. The result holds the data,
-        /// and when the sender signed it, the sender's certificate and signing time.
+        /// and when the envelope says its content is signed, the checked sender's certificate and
+        /// signing time.
         /// </summary>
         public OperationResult<CryptoOperationResult> DecryptData(byte[] envelope, CPrivateKey key)
         {
@@ -72,7 +73,7 @@ namespace BrisaNex.CryptoLibrary
         }
 
         /// <summary>
-        /// With a key the data is signed first (SignInternal).
+        /// With a key the data is signed first (SignInternal), and the envelope's content type says so.
         /// </summary>
         private static byte[] Encrypt(byte[] data, IList<CCertificate> recipients, CPrivateKey signKey)
         {
@@ -103,7 +104,7 @@ namespace BrisaNex.CryptoLibrary
                     new DerSequence(encryptedKey))));
             }
 
-            var content = new EncryptedContentInfo(CmsObjectIdentifiers.Data,
+            var content = new EncryptedContentInfo(signKey != null ? CmsObjectIdentifiers.SignedData : CmsObjectIdentifiers.Data,
                 new AlgorithmIdentifier(Gost28147Cfb, new DerSequence(new DerOctetString(iv), Dstu4145Params.GetDefaultDke())),
                 new DerOctetString(UaCrypto.Cfb(true, contentKey, iv, data)));
             return new ContentInfo(CmsObjectIdentifiers.EnvelopedData, new EnvelopedData(null, new DerSet(recipientInfos), content, (Asn1Set)null))
@@ -154,31 +155,12 @@ namespace BrisaNex.CryptoLibrary
                     var parameters = Asn1Sequence.GetInstance(enveloped.EncryptedContentInfo.ContentEncryptionAlgorithm.Parameters);
                     var data = UaCrypto.Cfb(false, contentKey, Asn1OctetString.GetInstance(parameters[0]).GetOctets(),
                         enveloped.EncryptedContentInfo.EncryptedContent.GetOctets());
-                    return Unwrap(data);
+                    return CmsObjectIdentifiers.SignedData.Equals(enveloped.EncryptedContentInfo.ContentType)
+                        ? Verify(data, null, false, true).First() : new CryptoOperationResult(null, data, new CTimeStamp());
                 }
             }
 
             throw new OblaNoException(OblaNoErrorCode.ECE_CertificateNotFound);
-        }
-
-        /// <summary>
-        /// Decrypted data that is itself a signature is checked, and its content and signer kept.
-        /// </summary>
-        private static CryptoOperationResult Unwrap(byte[] data)
-        {
-            ContentInfo contentInfo = null;
-            try
-            {
-                contentInfo = ContentInfo.GetInstance(Asn1Object.FromByteArray(data));
-            }
-            catch (Exception)
-            {
-            }
-
-            if (contentInfo == null || !CmsObjectIdentifiers.SignedData.Equals(contentInfo.ContentType))
-                return new CryptoOperationResult(null, data, new CTimeStamp());
-
-            return Verify(data, null, false, true).First();
         }
 
         private static byte[] AgreeKey(ECPrivateKeyParameters key, ECPublicKeyParameters other, byte[] ukm)

@@ -125,6 +125,7 @@ namespace BrisaNex.CryptoLibrary
 
                 var subjectIssuer = FindIssuer(subject);
                 var issuer = subjectIssuer;
+                var chain = new HashSet<BcCertificate> { subject };
                 for (var current = subject; !context.SkipCertChainVerification; current = issuer, issuer = FindIssuer(issuer))
                 {
                     if (issuer == null)
@@ -136,6 +137,8 @@ namespace BrisaNex.CryptoLibrary
                         throw new OblaNoException(OblaNoErrorCode.ECE_CertificateExpired);
                     if (issuer.IssuerDN.Equivalent(issuer.SubjectDN))
                         break;
+                    if (!chain.Add(issuer))
+                        throw new OblaNoException(OblaNoErrorCode.ECE_CertificateChainVerificationFailed);
                 }
 
                 if (context.CheckCRLsFlag)
@@ -152,13 +155,11 @@ namespace BrisaNex.CryptoLibrary
         }
 
         /// <summary>
-        /// The store's certificate named as the issuer; of several (a re-keyed CA) the one whose key
-        /// verifies the certificate.
+        /// The store's certificate named as the issuer (for a self-signed one, its copy in the store);
+        /// of several (a re-keyed CA) the one whose key verifies the certificate.
         /// </summary>
         private BcCertificate FindIssuer(BcCertificate certificate)
         {
-            if (certificate.IssuerDN.Equivalent(certificate.SubjectDN))
-                return certificate;
             var candidates = StoreCertificates().Select(o => o.Certificate).Where(o => o.SubjectDN.Equivalent(certificate.IssuerDN)).ToList();
             return candidates.FirstOrDefault(o => UaCrypto.Verify(o, certificate.GetTbsCertificate(), certificate.GetSignature()))
                 ?? candidates.FirstOrDefault();

@@ -322,7 +322,7 @@ namespace BrisaNex.CryptoLibrary
                 new Attribute(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data)),
                 new Attribute(CmsAttributes.SigningTime, new DerSet(new Time(DateTime.UtcNow))),
                 new Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(digest))));
-            var signature = UaCrypto.Sign(key.SignKey, signedAttributes.GetEncoded(Asn1Encodable.Der));
+            var signature = UaCrypto.Sign(key.SignKey, UaCrypto.SBoxOf(certificate.SubjectPublicKeyInfo), signedAttributes.GetEncoded(Asn1Encodable.Der));
 
             var gost34311 = new AlgorithmIdentifier(UaCrypto.Gost34311);
             var signer = new CmsSignerInfo(new SignerIdentifier(new IssuerAndSerialNumber(certificate.IssuerDN, certificate.SerialNumber)),

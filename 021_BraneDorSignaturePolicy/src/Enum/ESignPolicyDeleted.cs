@@ -19,12 +19,6 @@ namespace BraneDor.SignaturePolicy.Enum
         Never = 2,  
         //Удалять может только КС
         CsOnly=3,
-        //Удалять может только автор
-        Creator = AuthorOnly,
-        //Удалять может кто угодно
-        Free = All,
-        //Удалять никто не может
-        Duty = Never,
         //Удалять может владелец ключа с теми же ДРФО, ЕДРПОУ и подразделением
         DrfoEdrpouOrgUnit = 4,
         //Правило политики «Демо»

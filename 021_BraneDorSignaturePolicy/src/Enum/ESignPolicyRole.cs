@@ -15,8 +15,6 @@ namespace BraneDor.SignaturePolicy.Enum
         CS = 0,
         //Подписант
         PS = 1,
-        //Подписант
-        Signer = PS,
         //Печать
         Seal = 2,
     }

@@ -16,8 +16,6 @@ namespace BraneDor.SignaturePolicy.Enum
         Personal = 1,
         //Нотаріальний підпис
         Notarial = 2,
-        //Основная подпись: место печати юридического лица
-        SignatureMain = Seal,
         //Виза (согласование)
         SignatureVisa = 3,
         //Одиночная подпись
