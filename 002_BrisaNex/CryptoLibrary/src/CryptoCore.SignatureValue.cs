@@ -17,9 +17,7 @@ namespace BrisaNex.CryptoLibrary
                 if (key == null || !key.IsSignCertPresent())
                     throw new OblaNoException(OblaNoErrorCode.CertSignConformPrivateKeyNotFound);
 
-                var signer = UaCrypto.CreateSigner(true, key.SignKey, UaCrypto.SBoxOf(key.SignCertificate.Certificate.SubjectPublicKeyInfo));
-                signer.BlockUpdate(data, 0, data.Length);
-                return signer.GenerateSignature();
+                return UaCrypto.Sign(key.SignKey, UaCrypto.SBoxOf(key.SignCertificate.Certificate.SubjectPublicKeyInfo), data);
             });
         }
 
