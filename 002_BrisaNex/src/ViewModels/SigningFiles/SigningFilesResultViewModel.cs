@@ -32,7 +32,7 @@ namespace BrisaNex.ViewModels.SigningFiles
             {
                 var first = item.Item1[0];
                 var container = Path.Combine(OutputFolder(first), Path.GetFileNameWithoutExtension(first) + ".asice");
-                return new[] { Run(container, () => Signed(container, AsicHelper.SignAsice(item.Item1, container, key, Logger))) };
+                return new[] { Run(container, () => Written(container, AsicHelper.SignAsice(item.Item1, key))) };
             }
 
             return item.Item1.Select(path => Run(path, () =>
@@ -43,23 +43,25 @@ namespace BrisaNex.ViewModels.SigningFiles
                 {
                     case SignTypeEnum.Asics:
                         var container = Path.Combine(folder, name + ".asics");
-                        return Signed(container, AsicHelper.SignAsics(path, container, key, Logger));
+                        return Written(container, AsicHelper.SignAsics(path, key));
                     case SignTypeEnum.Xml:
                         var xml = Path.Combine(folder, Path.GetFileNameWithoutExtension(path) + ".signed.xml");
-                        return Signed(xml, AsicHelper.SignXml(path, xml, key, Logger));
+                        return Written(xml, AsicHelper.SignXml(path, key));
                     default:
                         var signature = Path.Combine(folder, name + ".p7s");
                         var data = File.ReadAllBytes(path);
-                        var result = item.Item3 == SignTypeEnum.Outer ? CryptoCore.Instance.SignExternal(data, key) : CryptoCore.Instance.SignInternal(data, key);
-                        if (string.IsNullOrEmpty(result.ErrKey))
-                            File.WriteAllBytes(signature, result.Value);
-                        return Row(signature, result.ErrKey, result.ErrMessage, "Sign", FileState.Signed);
+                        return Written(signature, item.Item3 == SignTypeEnum.Outer ? CryptoCore.Instance.SignExternal(data, key) : CryptoCore.Instance.SignInternal(data, key));
                 }
             }));
         }
 
-        private static VerifySignedFileModel Signed<T>(string path, OperationResult<T> result)
+        /// <summary>
+        /// The signed file written to its path, or the error's row.
+        /// </summary>
+        private static VerifySignedFileModel Written(string path, OperationResult<byte[]> result)
         {
+            if (string.IsNullOrEmpty(result.ErrKey))
+                File.WriteAllBytes(path, result.Value);
             return Row(path, result.ErrKey, result.ErrMessage, "Sign", FileState.Signed);
         }
     }
