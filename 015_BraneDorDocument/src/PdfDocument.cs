@@ -22,6 +22,7 @@ using BraneDor.SignaturePolicy;
 using BraneDor.SignaturePolicy.Enum;
 using BraneDor.SignaturePolicy.Factory;
 using iTextSharp.text.pdf;
+using PdfSignature = BraneDor.Document.Pdf.PdfSignature;
 
 #endregion
 

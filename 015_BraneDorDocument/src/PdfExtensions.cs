@@ -10,7 +10,7 @@ public static class PdfExtensions
     public static byte[] ToBytes(this PdfObject value)
     {
         if (value == null) return null;
-        return PdfReader.GetStreamBytes((PRStream)value);
+        return PdfReader.GetStreamBytes((PrStream)value);
     }
 
     public static BraneDor.SignaturePolicy.ISignaturePolicy ToSignaturePolicy(this PdfObject value)

@@ -37,15 +37,14 @@ namespace BraneDor.Document.Pdf
         public static DirectoryInfo TempDirectory;
 
         /// <summary>
-        /// Runs once before first use; if the user Temp variable is missing or the folder cannot be
-        /// created, the exception is swallowed and TempDirectory may stay null, so every later
-        /// GetTempFile call would then fail.
+        /// Runs once before first use; if the folder cannot be created, the exception is swallowed
+        /// and every later GetTempFile call fails.
         /// </summary>
         static BraneDorPdfReader()
         {
             try
             {
-                TempDirectory = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("Temp", EnvironmentVariableTarget.User), "BraneDor"));
+                TempDirectory = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "BraneDor"));
 
                 if (!TempDirectory.Exists)
                 {
@@ -66,6 +65,12 @@ namespace BraneDor.Document.Pdf
         private readonly PdfName _signaturePolicyPart = new PdfName("SignaturePolicy");
         private readonly PdfName _encryption = new PdfName("Encryption");
         private readonly PdfName _lastModified = new PdfName("LastModified");
+
+        /// <summary>
+        /// Filter and subfilter of the signature dictionaries this reader writes (GOST 34.311 signatures).
+        /// </summary>
+        public static readonly PdfName Gost34111 = new PdfName("GOST_34111");
+        public static readonly PdfName Gost3411 = new PdfName("GOST_3411");
         
         private int _labelWidth = 480;
         private int _labelHeigth = 140;
@@ -327,7 +332,7 @@ namespace BraneDor.Document.Pdf
 
         private string GetSignatureName(int signatureIndex)
         {
-            List<string> signaruresList = AcroFields.GetSignatureNames();
+            IList<string> signaruresList = AcroFields.GetSignatureNames();
 
             if (signatureIndex < 0 || signaruresList.Count <= signatureIndex)
             {
@@ -368,11 +373,11 @@ namespace BraneDor.Document.Pdf
 
             aperance.Reason = signConfig.Commitment;
             aperance.SignDate = signConfig.SignTime;
-            aperance.Certificate = certificateChain[0];
+            aperance.SetCrypto(null, certificateChain, null, null);
             aperance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
             aperance.Location = cert.Country;
             aperance.Acro6Layers = true;
-            aperance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC;
+            aperance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
             
             using (var image = CreatePdfLabel(cert, commitment, label, signConfig.Comment, clearLabel, backGroundImage))
             using (MemoryStream memStream = new MemoryStream())
@@ -404,9 +409,9 @@ namespace BraneDor.Document.Pdf
                         {
                             foreach (var name in fieldList)
                             {
-                                var field = reader.AcroFields.GetFieldPositions(name).FirstOrDefault();
-                                if (field != null)
-                                    page = Math.Min(page, field.page);
+                                var field = reader.AcroFields.GetFieldPositions(name);
+                                if (field != null && field.Length > 0)
+                                    page = Math.Min(page, (int)field[0]);
                             }
                         }
                         break;
@@ -543,7 +548,7 @@ namespace BraneDor.Document.Pdf
             else
                 aperance.SetVisibleSignature(rectangleLocation, page, "Signature-" + signConfig.SignerId);
 
-            aperance.CryptoDictionary = new iTextSharp.text.pdf.PdfSignature(PdfName.GOST_34111, PdfName.GOST_3411)
+            aperance.CryptoDictionary = new iTextSharp.text.pdf.PdfSignature(Gost34111, Gost3411)
             {
                 Cert = cert.ToBytes(),
                 Reason = aperance.Reason,
@@ -553,15 +558,10 @@ namespace BraneDor.Document.Pdf
                 Contact = contact,
             };
 
-            if (pages != null)
-            {
-                aperance.Pages = pages.ToArray();
-            }
-
             // Reserves 163842 bytes for /Contents before the byte range is fixed; the hex-written
             // signature placed there by Close must fit this space, which holds at most 81920 raw
             // bytes once hex-encoded plus delimiters.
-            aperance.PreClose(new Dictionary<PdfName, int> { { PdfName.CONTENTS, 163842 } });
+            aperance.PreClose(new System.util.NullValueDictionary<PdfName, int> { { PdfName.Contents, 163842 } });
         }
 
         private IEnumerable<LabelPositionHelper> GetLabelCoordinates(PdfReader reader, string searchText)
@@ -878,7 +878,7 @@ namespace BraneDor.Document.Pdf
 
                 // Hashes only the byte ranges outside the reserved /Contents area, so the value
                 // returned is what an external signer must sign.
-                hash = cryptoService.HashData(sap.GetRangeStream(), false, signConfig.Certificate);
+                hash = cryptoService.HashData(sap.RangeStream, false, signConfig.Certificate);
 
                 // Without a key the hash itself is embedded as a placeholder; AddSignature later
                 // finds this hex string and overwrites it with the real signature.
@@ -914,12 +914,12 @@ namespace BraneDor.Document.Pdf
                         if (i == 0)
                             licensingProxy.LoadLicense(key.CertificateInfo.Serial, key.CertificateInfo.DrfoCode, key.CertificateInfo.EdrpouCode);
                         else
-                            throw new LicenseException { DrfoCode = key.CertificateInfo.DrfoCode, EdrpouCode = key.CertificateInfo.EdrpouCode, Serial = key.CertificateInfo.Serial, TimeStamp = key.CertificateInfo.TimeStamp };
+                            throw new BraneDor.Licensing.LicenseException { DrfoCode = key.CertificateInfo.DrfoCode, EdrpouCode = key.CertificateInfo.EdrpouCode, Serial = key.CertificateInfo.Serial, TimeStamp = key.CertificateInfo.TimeStamp };
                     }
                 }
 
                 PdfDictionary dic = new PdfDictionary();
-                dic.Put(PdfName.CONTENTS, new PdfString(signature).SetHexWriting(true));
+                dic.Put(PdfName.Contents, new PdfString(signature).SetHexWriting(true));
 
                 sap.Close(dic);
                 pdfReader.Close();
@@ -1086,8 +1086,8 @@ namespace BraneDor.Document.Pdf
             {
                 var signatureDictionary = reader.AcroFields.GetSignatureDictionary(signatureName);
 
-                var signature = (signatureDictionary.Get(PdfName.CONTENTS) as PdfString).GetOriginalBytes();
-                var array = signatureDictionary.GetAsArray(PdfName.BYTERANGE);
+                var signature = (signatureDictionary.Get(PdfName.Contents) as PdfString).GetOriginalBytes();
+                var array = signatureDictionary.GetAsArray(PdfName.Byterange);
 
                 var fdata = AcroFields.ExtractRevision(signatureName).ReadAllBytes();
 
@@ -1195,7 +1195,7 @@ namespace BraneDor.Document.Pdf
                                 // loaded Helvetica is used instead.
                                 if (!FontFactory.IsRegistered(fontname))
                                 {
-                                    string fname = string.Format("{0}.ttf", Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), "fonts", fontname));
+                                    string fname = string.Format("{0}.ttf", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), fontname));
 
                                     if (System.IO.File.Exists(fname))
                                         FontFactory.Register(fname);
@@ -1209,7 +1209,7 @@ namespace BraneDor.Document.Pdf
 
                                 bufferedContent.SetGState(gs);
 
-                                bufferedContent.SetColorFill(BaseColor.BLACK);
+                                bufferedContent.SetColorFill(BaseColor.Black);
 
                                 //putting watermark text...demo.
                                 bufferedContent.BeginText();

@@ -30,14 +30,14 @@ namespace BraneDor.Document.Pdf
             // Version is fixed at "1.0" rather than read from the dictionary, so CurrentVersion
             // always yields 1.
             Version = "1.0";
-            if (value.Contains(PdfName.CERT))
+            if (value.Contains(PdfName.Cert))
             {
-                Certificate = BraneDor.Certificate.Factory.CertificateFactory.NewInstance(value.Get(PdfName.CERT).GetBytes());
+                Certificate = BraneDor.Certificate.Factory.CertificateFactory.NewInstance(value.Get(PdfName.Cert).GetBytes());
             }
-            if (value.Contains(PdfName.REASON))
+            if (value.Contains(PdfName.Reason))
             {
                 // The Reason entry is exposed as the commitment.
-                Commitment = value.GetAsString(PdfName.REASON).ToUnicodeString();
+                Commitment = value.GetAsString(PdfName.Reason).ToUnicodeString();
             }
             // Strips the "Signature-" prefix, ten characters: "Signature-42" gives "42". Other
             // names are kept whole.
@@ -48,7 +48,7 @@ namespace BraneDor.Document.Pdf
             }
             // ContactInfo is treated as '|'-separated fields; only the first field starting
             // "Comment_" is used, minus those eight characters, so "A|Comment_ok" gives "ok".
-            var reason = value.GetAsString(PdfName.CONTACTINFO);
+            var reason = value.GetAsString(PdfName.Contactinfo);
             if (reason == null) return;
             var worker = reason.ToUnicodeString().Split('|');
             var comm = Array.Find(worker, o => o.StartsWith("Comment_"));
