@@ -735,6 +735,10 @@ namespace BraneDor.Document
 
         signDate = ts.Time;
 
+        int licenseIndex = 0;
+        if (verifyLicense != null ? verifyLicense(cert, ts) == -2 : !BraneDor.Core.Utilities.Factory<BraneDor.Core.Service.Interface.ILicenseProxy>.Singleton.ValidLicense(cert.Serial, cert.EdrpouCode, cert.DrfoCode, ts.Time, SignaturePolicy, null, ref licenseIndex))
+          throw new LicenseException("Valid license not found") { DrfoCode = cert.DrfoCode, EdrpouCode = cert.EdrpouCode, Serial = cert.Serial, TimeStamp = ts.Time };
+
         BraneDorPdfReader.AddSignature(new FileInfo(config.TempFile), hash, signatureData);
 
         var path = _parent.File.FullName;

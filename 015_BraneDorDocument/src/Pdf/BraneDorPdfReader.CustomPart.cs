@@ -14,7 +14,8 @@ namespace BraneDor.Document.Pdf
         {
             var tempFileInfo = GetTempFile();
 
-            using (PdfStamper stamper = new PdfStamper(this, tempFileInfo.OpenWrite()))
+            using (var output = tempFileInfo.OpenWrite())
+            using (PdfStamper stamper = new PdfStamper(this, output))
             {
                 foreach (var value in values)
                 {

@@ -637,7 +637,7 @@ namespace BraneDor.Document.Pdf
                         default:
                             Stream inputStream = reader.AcroFields.ExtractRevision(signatures[index - 1]);
 
-                            System.IO.File.WriteAllBytes(tempFileInfo.FullName, inputStream.ReadAllBytes());
+                            System.IO.File.WriteAllBytes(tempFileInfo.FullName, ReadToEnd(inputStream));
                             break;
                     }
 
@@ -750,7 +750,8 @@ namespace BraneDor.Document.Pdf
 
             // The stamper writes a new temp file; this reader's own file is not changed, and the
             // cached dictionaries are created on first use and kept for later calls.
-            using (PdfStamper stamper = new PdfStamper(this, tempFileInfo.OpenWrite()))
+            using (var output = tempFileInfo.OpenWrite())
+            using (PdfStamper stamper = new PdfStamper(this, output))
             {
                 using (var stream = new MemoryStream(data))
                 {
@@ -878,7 +879,7 @@ namespace BraneDor.Document.Pdf
 
                 // Hashes only the byte ranges outside the reserved /Contents area, so the value
                 // returned is what an external signer must sign.
-                hash = cryptoService.HashData(sap.RangeStream, false, signConfig.Certificate);
+                hash = cryptoService.HashData(new MemoryStream(ReadToEnd(sap.RangeStream)), false, signConfig.Certificate);
 
                 // Without a key the hash itself is embedded as a placeholder; AddSignature later
                 // finds this hex string and overwrites it with the real signature.
@@ -954,8 +955,9 @@ namespace BraneDor.Document.Pdf
             var bytes = System.IO.File.ReadAllBytes(file.FullName);
 
             // The placeholder was written as a hex string of the hash by GetHash; matching
-            // includes the angle brackets so only a whole PDF hex string is replaced.
-            var hashStr = Encoding.ASCII.GetBytes("<" + hash.ConvertByteTotHexStr() + ">");
+            // includes the angle brackets so only a whole PDF hex string is replaced. The writer
+            // puts hex digits in lower case.
+            var hashStr = Encoding.ASCII.GetBytes("<" + hash.ConvertByteTotHexStr(false) + ">");
             var signatureStr = Encoding.ASCII.GetBytes("<" + signature.ConvertByteTotHexStr() + ">");
 
             // Starts true so an empty or too-short file, where the loop never runs, is not
@@ -985,6 +987,19 @@ namespace BraneDor.Document.Pdf
 
             if (!found)
                 throw new Exception("Hash not found");
+        }
+
+        /// <summary>
+        /// The bytes of iText's range and revision streams, whose reads end with -1 rather than 0
+        /// (which Stream.CopyTo does not take).
+        /// </summary>
+        private static byte[] ReadToEnd(Stream value)
+        {
+            var result = new MemoryStream();
+            var buffer = new byte[8192];
+            for (int read; (read = value.Read(buffer, 0, buffer.Length)) > 0;)
+                result.Write(buffer, 0, read);
+            return result.ToArray();
         }
 
         private static int[] ZAlgorithms(byte[] s)
@@ -1089,7 +1104,7 @@ namespace BraneDor.Document.Pdf
                 var signature = (signatureDictionary.Get(PdfName.Contents) as PdfString).GetOriginalBytes();
                 var array = signatureDictionary.GetAsArray(PdfName.Byterange);
 
-                var fdata = AcroFields.ExtractRevision(signatureName).ReadAllBytes();
+                var fdata = ReadToEnd(AcroFields.ExtractRevision(signatureName));
 
                 // The byte range must hold offset/length pairs within the revision bytes, and
                 // their sum may not exceed its length; the copy loop below relies on these checks.
