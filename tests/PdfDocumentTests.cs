@@ -185,7 +185,9 @@ namespace Security.Tests
 
             Assert.True(document.Protect());
             Assert.Equal(EProtectStatus.Passed, document.IsProtected);
-            Assert.ThrowsAny<Exception>(() => new PdfReader(file.FullName, Encoding.ASCII.GetBytes("not the password")));
+            Assert.Throws<BadPasswordException>(() => new PdfReader(file.FullName, Encoding.ASCII.GetBytes("not the password")));
+            // Without the password it reads, and refuses changes.
+            Assert.Throws<BadPasswordException>(() => new PdfStamper(new PdfReader(file.FullName), new MemoryStream()));
 
             Assert.True(document.UnProtect());
             Assert.Equal(EProtectStatus.UnProtected, document.IsProtected);
