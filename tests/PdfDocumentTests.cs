@@ -142,6 +142,7 @@ namespace Security.Tests
             {
                 Assert.Null(copy.GetConfig());
                 Assert.Equal("TEST_Рахунок-фактура", copy.GetSignaturePolicy().Key.Name);
+                copy.File.Delete();
             }
 
             document = Open(file);
