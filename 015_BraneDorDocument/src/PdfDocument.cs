@@ -22,6 +22,7 @@ using BraneDor.SignaturePolicy;
 using BraneDor.SignaturePolicy.Enum;
 using BraneDor.SignaturePolicy.Factory;
 using iTextSharp.text.pdf;
+using PdfSignature = BraneDor.Document.Pdf.PdfSignature;
 
 #endregion
 
@@ -218,7 +219,7 @@ namespace BraneDor.Document
       result.SignaturePolicy = policy;
       result.Mandatory = false;
       result.Id = signerId;
-      result.Role = ESignPolicyRole.Signer;
+      result.Role = ESignPolicyRole.PS;
       result.SignType = ESignType.Single;
       result.GroupName = "";
       result.Deleted = ESignPolicyDeleted.Show;
@@ -244,9 +245,9 @@ namespace BraneDor.Document
       var label = SignatureLabelFactory.NewInstance();
       label.Id = "12";
       label.Name = "labelBottom";
-      label.Position = ESignatureLabelPosition.Right;
+      label.Position = ESignatureLabelPosition.Buttom;
       label.Background.ShowIssuerLogo = true;
-      label.Type = ESignatureLabelType.Text;
+      label.Type = ESignatureLabelType.Office;
       label.Location.LeftLowX = 1;
       label.Location.LeftLowY = 1 + result.SignerCollection.Count * 100;
       label.Location.RightUpperX = 100;
@@ -618,7 +619,7 @@ namespace BraneDor.Document
                            };
 
         var pdfHash = _parent.GetHash(service, signConfig, 
-          signer.LabelCollection.FirstOrDefault(x => x.Type == ESignatureLabelType.Text),
+          signer.LabelCollection.FirstOrDefault(x => x.Type == ESignatureLabelType.Office),
           commitment, ref licenseIndex, SignaturePolicy, 
           clearLabel, 
           backGroundImage, 
@@ -691,7 +692,7 @@ namespace BraneDor.Document
 
         int k = 0;
 
-        hash = _parent.GetHash(service, signConfig, signer.LabelCollection.FirstOrDefault(x => x.Type == ESignatureLabelType.Text),
+        hash = _parent.GetHash(service, signConfig, signer.LabelCollection.FirstOrDefault(x => x.Type == ESignatureLabelType.Office),
           commitment, ref k, SignaturePolicy, clearLabel, backGroundImage);
 
         xmlToSign = null;
@@ -733,6 +734,10 @@ namespace BraneDor.Document
           throw new Exception("Invalid certificate");
 
         signDate = ts.Time;
+
+        int licenseIndex = 0;
+        if (verifyLicense != null ? verifyLicense(cert, ts) == -2 : !BraneDor.Core.Utilities.Factory<BraneDor.Core.Service.Interface.ILicenseProxy>.Singleton.ValidLicense(cert.Serial, cert.EdrpouCode, cert.DrfoCode, ts.Time, SignaturePolicy, null, ref licenseIndex))
+          throw new LicenseException("Valid license not found") { DrfoCode = cert.DrfoCode, EdrpouCode = cert.EdrpouCode, Serial = cert.Serial, TimeStamp = ts.Time };
 
         BraneDorPdfReader.AddSignature(new FileInfo(config.TempFile), hash, signatureData);
 
