@@ -8,7 +8,7 @@ using System.Xml.Linq;
 using BraneDor.SignaturePolicy;
 using BraneDor.SignaturePolicy.Collection;
 
-using ClassExtensions;
+using static ClassExtensions;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing;
@@ -23,6 +23,7 @@ using NonVisualPictureProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.No
 using Picture = DocumentFormat.OpenXml.Drawing.Spreadsheet.Picture;
 using ShapeProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties;
 using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
+using Break = DocumentFormat.OpenXml.Spreadsheet.Break;
 
 namespace BraneDor.Document
 {
@@ -246,7 +247,7 @@ namespace BraneDor.Document
                 t2D.Extents = extents;
                 var shapeProperties = new ShapeProperties
                 {
-                    BlackWhiteMode = BlackWhiteModeValues.Automatic,
+                    BlackWhiteMode = BlackWhiteModeValues.Auto,
                     Transform2D = t2D
                 };
 
@@ -586,7 +587,7 @@ namespace BraneDor.Document
                             // below. Keep this round trip if the rounding results must stay the
                             // same.
                             pageH = LabelsImageCore.InchesToMillimeters(pageH);
-                            pageH = LabelsImageCore.MillimetersToInches(pageH);
+                            pageH = LabelsImageCore.MillimetersToInches((int)pageH);
 
                             // Bottom labels are placed against the end of the last counted page.
                             // The page height is floored to tenths and multiplied by the page
