@@ -32,6 +32,7 @@ namespace BraneDor.Document
             int height = MillimetersToPointsWithResolution(label.Location.RightUpperY - label.Location.LeftLowY, false);
 
             Bitmap img = new Bitmap(width, height);
+            img.SetResolution(Dpi(img.HorizontalResolution), Dpi(img.VerticalResolution));
             Graphics g = Graphics.FromImage(img);
 
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
@@ -98,11 +99,20 @@ namespace BraneDor.Document
             using (var b = new Bitmap(10, 10))
             {
                 if (width)
-                    pw = value * b.HorizontalResolution / MmInInch;
+                    pw = value * Dpi(b.HorizontalResolution) / MmInInch;
                 else
-                    pw = value * b.VerticalResolution / MmInInch;
+                    pw = value * Dpi(b.VerticalResolution) / MmInInch;
             }
             return (int)pw;
+        }
+
+        /// <summary>
+        /// libgdiplus gives a fresh bitmap no resolution (0); Windows gives the display's, 96 by
+        /// default.
+        /// </summary>
+        static private float Dpi(float resolution)
+        {
+            return resolution > 0 ? resolution : 96;
         }
 
         static public double MillimetersToInches(int value)
@@ -145,6 +155,7 @@ namespace BraneDor.Document
             int height = MillimetersToPointsWithResolution(label.Location.RightUpperY - label.Location.LeftLowY, false);
 
             Bitmap img = new Bitmap(width, height);
+            img.SetResolution(Dpi(img.HorizontalResolution), Dpi(img.VerticalResolution));
             Graphics g = Graphics.FromImage(img);
 
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
