@@ -36,6 +36,7 @@ namespace BraneDor.Document
         private const string FinalProperty = "_MarkAsFinal";
         private const string PropertiesFormatId = "{D5CDD505-2E9C-101B-9397-08002B2CF9AE}";
         private const int SpinCount = 100000;
+        private const string SignatureRoot = "{http://www.w3.org/2000/09/xmldsig#}Signature";
 
         #region customXml parts
 
@@ -55,27 +56,13 @@ namespace BraneDor.Document
         }
 
         /// <summary>
-        /// The customXml parts whose root element has the given name; parts that are not XML are
-        /// skipped.
+        /// The customXml parts whose root element has the given name ("{namespace}name" for one in
+        /// a namespace).
         /// </summary>
         private static IEnumerable<CustomXmlPart> GetCustomXmlParts(this OpenXmlPackage package, string rootName)
         {
-            foreach (CustomXmlPart part in package.MainPart().GetPartsOfType<CustomXmlPart>().ToList())
-            {
-                XDocument xDoc;
-                try
-                {
-                    xDoc = part.Xml();
-                }
-                catch (XmlException)
-                {
-                    continue;
-                }
-                if (xDoc.Root != null && xDoc.Root.Name.LocalName == rootName)
-                {
-                    yield return part;
-                }
-            }
+            var uris = package.Package.GetPartsDocument(new[] { "/customXml/item" }, rootName).Keys.Select(o => o.Uri.OriginalString).ToList();
+            return package.MainPart().GetPartsOfType<CustomXmlPart>().Where(o => uris.Contains(o.Uri.OriginalString)).ToList();
         }
 
         public static CustomXmlPart GetCustomXmlPart(this OpenXmlPackage package, string rootName)
@@ -96,7 +83,7 @@ namespace BraneDor.Document
         /// </summary>
         private static CustomXmlPart SetCustomXml(this OpenXmlPackage package, string xml)
         {
-            string rootName = xml.ParseToXDocument().Root.Name.LocalName;
+            string rootName = xml.ParseToXDocument().Root.Name.ToString();
             CustomXmlPart part = package.GetCustomXmlPart(rootName) ?? package.MainPart().AddNewPart<CustomXmlPart>("application/xml", null);
             part.Write(xml);
             return part;
@@ -131,7 +118,7 @@ namespace BraneDor.Document
         /// </summary>
         public static List<XDocument> GetLabelList(this OpenXmlPackage package)
         {
-            return package.GetCustomXmlParts("SignerList").Select(o => o.Xml()).ToList();
+            return package.Package.GetPartsDocument(new[] { "/customXml/item" }, "SignerList").Values.ToList();
         }
 
         /// <summary>
@@ -402,7 +389,7 @@ namespace BraneDor.Document
         public static Dictionary<ISignature, IReference> GetSignatureCollection(this OpenXmlPackage package, ICryptoService service, Config config, bool oldHash)
         {
             var result = new Dictionary<ISignature, IReference>();
-            foreach (CustomXmlPart part in package.GetCustomXmlParts("Signature"))
+            foreach (CustomXmlPart part in package.GetCustomXmlParts(SignatureRoot))
             {
                 ISignature signature = SignatureFactory.NewInstance(part.Xml().ToString(SaveOptions.DisableFormatting));
                 signature.UriSign = part.Uri.OriginalString;
@@ -414,7 +401,7 @@ namespace BraneDor.Document
         public static Dictionary<Uri, XmlDocument> GetSignaturesXml(this OpenXmlPackage package)
         {
             var result = new Dictionary<Uri, XmlDocument>();
-            foreach (CustomXmlPart part in package.GetCustomXmlParts("Signature"))
+            foreach (CustomXmlPart part in package.GetCustomXmlParts(SignatureRoot))
             {
                 var xml = new XmlDocument { PreserveWhitespace = true };
                 using (Stream stream = part.GetStream(FileMode.Open, FileAccess.Read))
@@ -444,13 +431,7 @@ namespace BraneDor.Document
         public static void RemoveSignature(this OpenXmlPackage package, Uri uri, string signerId)
         {
             package.DeleteParts(new[] { uri });
-            CustomXmlPart list = package.GetCustomXmlPart("SignerList");
-            if (list != null)
-            {
-                XDocument xDoc = list.Xml();
-                xDoc.Root.Elements().Where(o => o.Name.LocalName.StartsWith(signerId)).ToList().ForEach(o => o.Value = string.Empty);
-                list.Write(xDoc.Declaration + xDoc.ToString(SaveOptions.DisableFormatting));
-            }
+            package.Package.ClearLabel(signerId);
         }
 
         /// <summary>
@@ -468,13 +449,7 @@ namespace BraneDor.Document
         public static void ClearSignatureCollection(this OpenXmlPackage package, IEnumerable<Uri> parts, Config config)
         {
             package.DeleteParts(parts);
-            CustomXmlPart list = package.GetCustomXmlPart("SignerList");
-            if (list != null)
-            {
-                XDocument xDoc = list.Xml();
-                xDoc.Root.Elements().ToList().ForEach(o => o.Value = string.Empty);
-                list.Write(xDoc.Declaration + xDoc.ToString(SaveOptions.DisableFormatting));
-            }
+            package.Package.ClearLabelCollection();
         }
 
         /// <summary>
@@ -502,7 +477,7 @@ namespace BraneDor.Document
             }
             string root = package is WordprocessingDocument ? "/word" : "/xl";
             var excluded = new List<string>();
-            excluded.AddRange(package.GetCustomXmlParts("Signature").Select(o => o.Uri.OriginalString));
+            excluded.AddRange(package.GetCustomXmlParts(SignatureRoot).Select(o => o.Uri.OriginalString));
             excluded.AddRange(package.GetCustomXmlParts("SignerList").Select(o => o.Uri.OriginalString));
             excluded.AddRange(package.Package.GetImagesUri(new[] { root }));
             if (!excludeBgImageNames.IsNullOrEmpty())
