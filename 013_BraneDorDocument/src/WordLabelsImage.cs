@@ -72,24 +72,18 @@ namespace BraneDor.Document
             }
             MainDocumentPart main = _parent.MainDocumentPart;
             Body body = main.Document.Body;
-            var labels = policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible).ToList();
             var config = new XDocument(new XDeclaration("1.0", "utf-8", null), new XElement("LabelImageList"));
             uint id = main.Document.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.DocProperties>().Select(o => o.Id.Value).DefaultIfEmpty(0u).Max();
             var size = body.Descendants<PageSize>().FirstOrDefault();
             int pageHeight = size != null && size.Height != null ? LabelsImageCore.TwentiethsToMillimeters(size.Height.Value) : 297;
 
-            foreach (ISignatureLabel label in labels)
+            foreach (LabelInfo info in GetLabelInfos(policy))
             {
-                ISigner signer = policy.SignerCollection.FirstOrDefault(o => o.LabelCollection.Any(l => l.Id == label.Id));
-                if (signer == null)
-                {
-                    continue;
-                }
-                string commitment = signer.CommitmentCollection.Any() ? signer.CommitmentCollection.First().Text : signer.Id;
+                ISignatureLabel label = info.SignatureLabel;
                 ImagePart image = main.AddImagePart(ImagePartType.Png);
-                Feed(image, LabelsImageCore.CreateEmptyLabel(label, commitment, labels.IndexOf(label).ToString()));
+                Feed(image, LabelsImageCore.CreateEmptyLabel(label, info.PlaceHolder, info.TableRowId.ToString()));
 
-                string name = label.GetListName(signer.Id);
+                string name = label.GetListName(info.SignerId);
                 string extUri = Guid.NewGuid().ToString();
                 ISignatureLabelLocation location = label.Location;
                 long x = location.LeftLowX * EmuInMillimeter;
@@ -142,7 +136,8 @@ namespace BraneDor.Document
         public void RemoveLabels(ISigner signer, IEnumerable<ISignatureLabel> imageLabels, IEnumerable<ISignatureLabel> backgroundLabels)
         {
             var images = new Dictionary<Uri, byte[]>();
-            AddEmptyImages(images, signer, imageLabels.Concat(backgroundLabels).Distinct(), null);
+            string commitment = signer.CommitmentCollection.Any() ? signer.CommitmentCollection.First().Text : signer.Id;
+            AddEmptyImages(images, imageLabels.Concat(backgroundLabels).Distinct().Select(o => new LabelInfo(o, signer.Id, commitment, -1)));
             Close();
             LabelsImageCore.SaveImageList(images, _file);
         }
@@ -152,26 +147,41 @@ namespace BraneDor.Document
             var images = new Dictionary<Uri, byte[]>();
             if (policy != null)
             {
-                foreach (ISigner signer in policy.SignerCollection)
-                {
-                    AddEmptyImages(images, signer, signer.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image), policy);
-                }
+                AddEmptyImages(images, GetLabelInfos(policy));
             }
             Close();
             LabelsImageCore.SaveImageList(images, _file);
         }
 
         /// <summary>
-        /// The blank placeholders, numbered as CreateLabels numbers them when the policy is known.
+        /// The visible image labels of the policy, each with its signer, the signer's first
+        /// commitment as placeholder and its number among them.
         /// </summary>
-        private void AddEmptyImages(Dictionary<Uri, byte[]> images, ISigner signer, IEnumerable<ISignatureLabel> labels, ISignaturePolicy policy)
+        private static List<LabelInfo> GetLabelInfos(ISignaturePolicy policy)
         {
-            string commitment = signer.CommitmentCollection.Any() ? signer.CommitmentCollection.First().Text : signer.Id;
-            var all = policy != null ? policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible).ToList() : null;
+            var labels = policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible).ToList();
+            var infos = new List<LabelInfo>();
             foreach (ISignatureLabel label in labels)
             {
-                string number = all != null && all.Contains(label) ? all.IndexOf(label).ToString() : null;
-                AddImage(images, label.GetListName(signer.Id), LabelsImageCore.CreateEmptyLabel(label, commitment, number));
+                ISigner signer = policy.SignerCollection.FirstOrDefault(o => o.LabelCollection.Any(l => l.Id == label.Id));
+                if (signer != null)
+                {
+                    string commitment = signer.CommitmentCollection.Any() ? signer.CommitmentCollection.First().Text : signer.Id;
+                    infos.Add(new LabelInfo(label, signer.Id, commitment, labels.IndexOf(label)));
+                }
+            }
+            return infos;
+        }
+
+        /// <summary>
+        /// The blank placeholders; a label without a number (-1) is drawn without one.
+        /// </summary>
+        private void AddEmptyImages(Dictionary<Uri, byte[]> images, IEnumerable<LabelInfo> infos)
+        {
+            foreach (LabelInfo info in infos)
+            {
+                AddImage(images, info.SignatureLabel.GetListName(info.SignerId),
+                    LabelsImageCore.CreateEmptyLabel(info.SignatureLabel, info.PlaceHolder, info.TableRowId >= 0 ? info.TableRowId.ToString() : null));
             }
         }
 
