@@ -1014,12 +1014,12 @@ namespace BraneDor.Document
             // Only visible image-text labels with a non-blank background image value need their
             // original files. Otherwise an empty list is returned and the document is not closed
             // or reopened.
-            if (SignaturePolicy == null || !SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.ImageText && o.Visible))
+            if (SignaturePolicy == null || !SignaturePolicy.LabelCollection.Any(o => o.Type == ESignatureLabelType.Pdf && o.Visible))
             {
                 return new List<Tuple<Uri, string, byte[]>>();
             }
 
-            if (!SignaturePolicy.LabelCollection.Any(o => o.Background != null && o.Background.Type == ESignatureLabelBackground.BackgroundImage && !o.Background.Value.IsNullOrWhiteSpace()))
+            if (!SignaturePolicy.LabelCollection.Any(o => o.Background != null && o.Background.Type == ESignatureLabelBackground.Image && !o.Background.Value.IsNullOrWhiteSpace()))
             {
                 return new List<Tuple<Uri, string, byte[]>>();
             }

@@ -8,7 +8,7 @@ using System.Xml.Linq;
 using BraneDor.SignaturePolicy;
 using BraneDor.SignaturePolicy.Collection;
 
-using ClassExtensions;
+using static ClassExtensions;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Drawing;
@@ -23,6 +23,7 @@ using NonVisualPictureProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.No
 using Picture = DocumentFormat.OpenXml.Drawing.Spreadsheet.Picture;
 using ShapeProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties;
 using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
+using Break = DocumentFormat.OpenXml.Spreadsheet.Break;
 
 namespace BraneDor.Document
 {
@@ -125,7 +126,7 @@ namespace BraneDor.Document
                 return;
             }
 
-            var labels = _policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible);
+            var labels = _policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Pdf && o.Visible);
             var configImageList = new List<LabelImageConfig>();
             foreach (var label in labels)
             {
@@ -143,7 +144,7 @@ namespace BraneDor.Document
                     case ESignatureLabelSheet.Last:
                         sheetNum = (int)_parent.WorkbookPart.Workbook.Descendants<Sheet>().Last().SheetId.Value;
                         break;
-                    case ESignatureLabelSheet.Default:
+                    case ESignatureLabelSheet.Number:
                         // SheetNumber is 1-based. A number past the sheet count falls back to the
                         // last sheet.
                         sheetNum = label.SheetNumber <= _parent.WorkbookPart.Workbook.Sheets.Count()
@@ -246,7 +247,7 @@ namespace BraneDor.Document
                 t2D.Extents = extents;
                 var shapeProperties = new ShapeProperties
                 {
-                    BlackWhiteMode = BlackWhiteModeValues.Automatic,
+                    BlackWhiteMode = BlackWhiteModeValues.Auto,
                     Transform2D = t2D
                 };
 
@@ -567,14 +568,14 @@ namespace BraneDor.Document
                 double left = 0, top = startColW;
                 switch (label.Position)
                 {
-                    case ESignatureLabelPosition.TopRight:
+                    case ESignatureLabelPosition.Top:
                         // For top labels the vertical offset is the height of the rows above the
                         // print area plus LeftLowY. The horizontal offset is the width of the
                         // columns before the print area plus LeftLowX. Both are converted to EMU.
                         left = (startPointH + LabelsImageCore.MillimetersToInches(label.Location.LeftLowY)) * 914400;
                         top = (top + (LabelsImageCore.MillimetersToInches(label.Location.LeftLowX)))  * 914400;
                         break;
-                    case ESignatureLabelPosition.BottomRight:
+                    case ESignatureLabelPosition.Buttom:
 
                         if(isSheetHasPrintArea)
                         {
@@ -586,7 +587,7 @@ namespace BraneDor.Document
                             // below. Keep this round trip if the rounding results must stay the
                             // same.
                             pageH = LabelsImageCore.InchesToMillimeters(pageH);
-                            pageH = LabelsImageCore.MillimetersToInches(pageH);
+                            pageH = LabelsImageCore.MillimetersToInches((int)pageH);
 
                             // Bottom labels are placed against the end of the last counted page.
                             // The page height is floored to tenths and multiplied by the page
@@ -1060,7 +1061,7 @@ namespace BraneDor.Document
             var labelDataCollection = new Dictionary<Uri, byte[]>();
             foreach (var signer in policy.SignerCollection)
             {
-                FillEmptyLabelCollection(signer, signer.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image), labelDataCollection);
+                FillEmptyLabelCollection(signer, signer.LabelCollection.Where(o => o.Type == ESignatureLabelType.Pdf), labelDataCollection);
             }
 
             Close();
@@ -1078,7 +1079,7 @@ namespace BraneDor.Document
             {
                 var name = string.Format("{0}_{1}", signer.Id, label.Id);
                 string number = null;
-                var all = _policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Image && o.Visible);
+                var all = _policy.LabelCollection.Where(o => o.Type == ESignatureLabelType.Pdf && o.Visible);
                 var lbl = all.FirstOrDefault(o => o.Id == label.Id);
                 if (lbl != null)
                 {
