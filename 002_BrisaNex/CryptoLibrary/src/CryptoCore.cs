@@ -213,7 +213,10 @@ namespace BrisaNex.CryptoLibrary
             });
         }
 
-        private static OperationResult<T> Run<T>(Func<T> operation)
+        /// <summary>
+        /// The operation's value, or its error: the OblaNoErrorCode name, else the exception's type name.
+        /// </summary>
+        public static OperationResult<T> Run<T>(Func<T> operation)
         {
             try
             {

@@ -72,7 +72,7 @@ namespace BrisaNex.Infrastructure.Asic
         /// </summary>
         public static OperationResult<byte[]> SignAsics(string path, CPrivateKey key)
         {
-            return Run(() =>
+            return CryptoCore.Run(() =>
             {
                 var data = File.ReadAllBytes(path);
                 return Zip(AsicsMimeType, new Dictionary<string, byte[]>
@@ -88,7 +88,7 @@ namespace BrisaNex.Infrastructure.Asic
         /// </summary>
         public static OperationResult<byte[]> SignAsice(IEnumerable<string> paths, CPrivateKey key)
         {
-            return Run(() =>
+            return CryptoCore.Run(() =>
             {
                 var entries = paths.ToDictionary(Path.GetFileName, File.ReadAllBytes);
                 var manifest = new ASiCManifestType
@@ -116,7 +116,7 @@ namespace BrisaNex.Infrastructure.Asic
         /// </summary>
         public static OperationResult<byte[]> SignXml(string path, CPrivateKey key)
         {
-            return Run(() =>
+            return CryptoCore.Run(() =>
             {
                 if (key == null || !key.IsSignCertPresent())
                     throw new OblaNoException(OblaNoErrorCode.CertSignConformPrivateKeyNotFound);
@@ -393,22 +393,6 @@ namespace BrisaNex.Infrastructure.Asic
             var output = new MemoryStream();
             ((Stream)transform.GetOutput(typeof(Stream))).CopyTo(output);
             return output.ToArray();
-        }
-
-        private static OperationResult<T> Run<T>(Func<T> operation)
-        {
-            try
-            {
-                return new OperationResult<T>(operation(), null, null);
-            }
-            catch (OblaNoException ex)
-            {
-                return new OperationResult<T>(default(T), ex.Code.ToString(), ex.Message);
-            }
-            catch (Exception ex)
-            {
-                return new OperationResult<T>(default(T), ex.GetType().Name, ex.Message);
-            }
         }
 
         /// <summary>
