@@ -37,15 +37,14 @@ namespace BraneDor.Document.Pdf
         public static DirectoryInfo TempDirectory;
 
         /// <summary>
-        /// Runs once before first use; if the user Temp variable is missing or the folder cannot be
-        /// created, the exception is swallowed and TempDirectory may stay null, so every later
-        /// GetTempFile call would then fail.
+        /// Runs once before first use; if the folder cannot be created, the exception is swallowed
+        /// and every later GetTempFile call fails.
         /// </summary>
         static BraneDorPdfReader()
         {
             try
             {
-                TempDirectory = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("Temp", EnvironmentVariableTarget.User), "BraneDor"));
+                TempDirectory = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "BraneDor"));
 
                 if (!TempDirectory.Exists)
                 {
@@ -66,6 +65,12 @@ namespace BraneDor.Document.Pdf
         private readonly PdfName _signaturePolicyPart = new PdfName("SignaturePolicy");
         private readonly PdfName _encryption = new PdfName("Encryption");
         private readonly PdfName _lastModified = new PdfName("LastModified");
+
+        /// <summary>
+        /// Filter and subfilter of the signature dictionaries this reader writes (GOST 34.311 signatures).
+        /// </summary>
+        public static readonly PdfName Gost34111 = new PdfName("GOST_34111");
+        public static readonly PdfName Gost3411 = new PdfName("GOST_3411");
         
         private int _labelWidth = 480;
         private int _labelHeigth = 140;
@@ -153,7 +158,7 @@ namespace BraneDor.Document.Pdf
 
             var color = Color.Transparent;
 
-            if (labelSettings != null && labelSettings.Background.Type == ESignatureLabelBackground.Solid)
+            if (labelSettings != null && labelSettings.Background.Type == ESignatureLabelBackground.Color)
             {
                 try
                 {
@@ -327,7 +332,7 @@ namespace BraneDor.Document.Pdf
 
         private string GetSignatureName(int signatureIndex)
         {
-            List<string> signaruresList = AcroFields.GetSignatureNames();
+            IList<string> signaruresList = AcroFields.GetSignatureNames();
 
             if (signatureIndex < 0 || signaruresList.Count <= signatureIndex)
             {
@@ -368,11 +373,11 @@ namespace BraneDor.Document.Pdf
 
             aperance.Reason = signConfig.Commitment;
             aperance.SignDate = signConfig.SignTime;
-            aperance.Certificate = certificateChain[0];
+            aperance.SetCrypto(null, certificateChain, null, null);
             aperance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
             aperance.Location = cert.Country;
             aperance.Acro6Layers = true;
-            aperance.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC;
+            aperance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
             
             using (var image = CreatePdfLabel(cert, commitment, label, signConfig.Comment, clearLabel, backGroundImage))
             using (MemoryStream memStream = new MemoryStream())
@@ -404,16 +409,16 @@ namespace BraneDor.Document.Pdf
                         {
                             foreach (var name in fieldList)
                             {
-                                var field = reader.AcroFields.GetFieldPositions(name).FirstOrDefault();
-                                if (field != null)
-                                    page = Math.Min(page, field.page);
+                                var field = reader.AcroFields.GetFieldPositions(name);
+                                if (field != null && field.Length > 0)
+                                    page = Math.Min(page, (int)field[0]);
                             }
                         }
                         break;
                     // SheetNumbers accepts "all" or a comma list of page numbers; entries that do
                     // not parse are dropped and the first valid one becomes the main page. With no
                     // list the single SheetNumber is clamped to 1..pageCount.
-                    case ESignatureLabelSheet.Numbers:
+                    case ESignatureLabelSheet.Number:
                         if (!string.IsNullOrEmpty(label.SheetNumbers))
                         {
                             pages = new List<int>();
@@ -473,12 +478,12 @@ namespace BraneDor.Document.Pdf
 
                 switch (label.Position)
                 {
-                    case ESignatureLabelPosition.Custom:
+                    case ESignatureLabelPosition.Buttom:
                         rectangleLocation = position != null
                                                 ? new Rectangle(position.Rect.Left, position.Rect.Bottom, position.Rect.Left + (iTextSharp.text.Utilities.MillimetersToPoints(label.Location.RightUpperX) - iTextSharp.text.Utilities.MillimetersToPoints(label.Location.LeftLowX)), position.Rect.Bottom + (iTextSharp.text.Utilities.MillimetersToPoints(label.Location.RightUpperY) - iTextSharp.text.Utilities.MillimetersToPoints(label.Location.LeftLowY)))
                                                 : new Rectangle(iTextSharp.text.Utilities.MillimetersToPoints(label.Location.LeftLowX), iTextSharp.text.Utilities.MillimetersToPoints(label.Location.LeftLowY), iTextSharp.text.Utilities.MillimetersToPoints(label.Location.RightUpperX), iTextSharp.text.Utilities.MillimetersToPoints(label.Location.RightUpperY));
                         break;
-                    case ESignatureLabelPosition.LeftTop:
+                    case ESignatureLabelPosition.Top:
                         // LeftTop measures the configured Y values down from the top edge, so the
                         // larger RightUpperY becomes the smaller PDF y coordinate.
                         var top = rectHeight - iTextSharp.text.Utilities.MillimetersToPoints(label.Location.RightUpperY);
@@ -543,7 +548,7 @@ namespace BraneDor.Document.Pdf
             else
                 aperance.SetVisibleSignature(rectangleLocation, page, "Signature-" + signConfig.SignerId);
 
-            aperance.CryptoDictionary = new iTextSharp.text.pdf.PdfSignature(PdfName.GOST_34111, PdfName.GOST_3411)
+            aperance.CryptoDictionary = new iTextSharp.text.pdf.PdfSignature(Gost34111, Gost3411)
             {
                 Cert = cert.ToBytes(),
                 Reason = aperance.Reason,
@@ -553,15 +558,10 @@ namespace BraneDor.Document.Pdf
                 Contact = contact,
             };
 
-            if (pages != null)
-            {
-                aperance.Pages = pages.ToArray();
-            }
-
             // Reserves 163842 bytes for /Contents before the byte range is fixed; the hex-written
             // signature placed there by Close must fit this space, which holds at most 81920 raw
             // bytes once hex-encoded plus delimiters.
-            aperance.PreClose(new Dictionary<PdfName, int> { { PdfName.CONTENTS, 163842 } });
+            aperance.PreClose(new System.util.NullValueDictionary<PdfName, int> { { PdfName.Contents, 163842 } });
         }
 
         private IEnumerable<LabelPositionHelper> GetLabelCoordinates(PdfReader reader, string searchText)
@@ -637,7 +637,7 @@ namespace BraneDor.Document.Pdf
                         default:
                             Stream inputStream = reader.AcroFields.ExtractRevision(signatures[index - 1]);
 
-                            System.IO.File.WriteAllBytes(tempFileInfo.FullName, inputStream.ReadAllBytes());
+                            System.IO.File.WriteAllBytes(tempFileInfo.FullName, ReadToEnd(inputStream));
                             break;
                     }
 
@@ -750,7 +750,8 @@ namespace BraneDor.Document.Pdf
 
             // The stamper writes a new temp file; this reader's own file is not changed, and the
             // cached dictionaries are created on first use and kept for later calls.
-            using (PdfStamper stamper = new PdfStamper(this, tempFileInfo.OpenWrite()))
+            using (var output = tempFileInfo.OpenWrite())
+            using (PdfStamper stamper = new PdfStamper(this, output))
             {
                 using (var stream = new MemoryStream(data))
                 {
@@ -878,7 +879,7 @@ namespace BraneDor.Document.Pdf
 
                 // Hashes only the byte ranges outside the reserved /Contents area, so the value
                 // returned is what an external signer must sign.
-                hash = cryptoService.HashData(sap.GetRangeStream(), false, signConfig.Certificate);
+                hash = cryptoService.HashData(new MemoryStream(ReadToEnd(sap.RangeStream)), false, signConfig.Certificate);
 
                 // Without a key the hash itself is embedded as a placeholder; AddSignature later
                 // finds this hex string and overwrites it with the real signature.
@@ -914,12 +915,12 @@ namespace BraneDor.Document.Pdf
                         if (i == 0)
                             licensingProxy.LoadLicense(key.CertificateInfo.Serial, key.CertificateInfo.DrfoCode, key.CertificateInfo.EdrpouCode);
                         else
-                            throw new LicenseException { DrfoCode = key.CertificateInfo.DrfoCode, EdrpouCode = key.CertificateInfo.EdrpouCode, Serial = key.CertificateInfo.Serial, TimeStamp = key.CertificateInfo.TimeStamp };
+                            throw new BraneDor.Licensing.LicenseException { DrfoCode = key.CertificateInfo.DrfoCode, EdrpouCode = key.CertificateInfo.EdrpouCode, Serial = key.CertificateInfo.Serial, TimeStamp = key.CertificateInfo.TimeStamp };
                     }
                 }
 
                 PdfDictionary dic = new PdfDictionary();
-                dic.Put(PdfName.CONTENTS, new PdfString(signature).SetHexWriting(true));
+                dic.Put(PdfName.Contents, new PdfString(signature).SetHexWriting(true));
 
                 sap.Close(dic);
                 pdfReader.Close();
@@ -954,8 +955,9 @@ namespace BraneDor.Document.Pdf
             var bytes = System.IO.File.ReadAllBytes(file.FullName);
 
             // The placeholder was written as a hex string of the hash by GetHash; matching
-            // includes the angle brackets so only a whole PDF hex string is replaced.
-            var hashStr = Encoding.ASCII.GetBytes("<" + hash.ConvertByteTotHexStr() + ">");
+            // includes the angle brackets so only a whole PDF hex string is replaced. The writer
+            // puts hex digits in lower case.
+            var hashStr = Encoding.ASCII.GetBytes("<" + hash.ConvertByteTotHexStr(false) + ">");
             var signatureStr = Encoding.ASCII.GetBytes("<" + signature.ConvertByteTotHexStr() + ">");
 
             // Starts true so an empty or too-short file, where the loop never runs, is not
@@ -985,6 +987,19 @@ namespace BraneDor.Document.Pdf
 
             if (!found)
                 throw new Exception("Hash not found");
+        }
+
+        /// <summary>
+        /// The bytes of iText's range and revision streams, whose reads end with -1 rather than 0
+        /// (which Stream.CopyTo does not take).
+        /// </summary>
+        private static byte[] ReadToEnd(Stream value)
+        {
+            var result = new MemoryStream();
+            var buffer = new byte[8192];
+            for (int read; (read = value.Read(buffer, 0, buffer.Length)) > 0;)
+                result.Write(buffer, 0, read);
+            return result.ToArray();
         }
 
         private static int[] ZAlgorithms(byte[] s)
@@ -1086,10 +1101,10 @@ namespace BraneDor.Document.Pdf
             {
                 var signatureDictionary = reader.AcroFields.GetSignatureDictionary(signatureName);
 
-                var signature = (signatureDictionary.Get(PdfName.CONTENTS) as PdfString).GetOriginalBytes();
-                var array = signatureDictionary.GetAsArray(PdfName.BYTERANGE);
+                var signature = (signatureDictionary.Get(PdfName.Contents) as PdfString).GetOriginalBytes();
+                var array = signatureDictionary.GetAsArray(PdfName.Byterange);
 
-                var fdata = AcroFields.ExtractRevision(signatureName).ReadAllBytes();
+                var fdata = ReadToEnd(AcroFields.ExtractRevision(signatureName));
 
                 // The byte range must hold offset/length pairs within the revision bytes, and
                 // their sum may not exceed its length; the copy loop below relies on these checks.
@@ -1195,7 +1210,7 @@ namespace BraneDor.Document.Pdf
                                 // loaded Helvetica is used instead.
                                 if (!FontFactory.IsRegistered(fontname))
                                 {
-                                    string fname = string.Format("{0}.ttf", Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), "fonts", fontname));
+                                    string fname = string.Format("{0}.ttf", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), fontname));
 
                                     if (System.IO.File.Exists(fname))
                                         FontFactory.Register(fname);
@@ -1209,7 +1224,7 @@ namespace BraneDor.Document.Pdf
 
                                 bufferedContent.SetGState(gs);
 
-                                bufferedContent.SetColorFill(BaseColor.BLACK);
+                                bufferedContent.SetColorFill(BaseColor.Black);
 
                                 //putting watermark text...demo.
                                 bufferedContent.BeginText();
