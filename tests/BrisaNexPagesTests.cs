@@ -9,6 +9,7 @@ using BrisaNex.Models.SigningFiles;
 using BrisaNex.Repository;
 using BrisaNex.ViewModels;
 using BrisaNex.ViewModels.Base;
+using BrisaNex.ViewModels.DecryptAndSignVerification;
 using BrisaNex.ViewModels.DecryptionFiles;
 using BrisaNex.ViewModels.EncryptionFiles;
 using BrisaNex.ViewModels.GetHash;
@@ -135,6 +136,26 @@ namespace Security.Tests
             Assert.Equal(3, verified.Count);
             Assert.All(verified, o => Assert.Equal(FileState.Valid, o.State));
             Assert.Equal("зміст inner.txt", File.ReadAllText(Path.Combine(content, "inner.txt")));
+        }
+
+        [Fact]
+        public void DecryptsTheEnvelopesAndVerifiesTheSignaturesAsOneList()
+        {
+            var sender = CryptoCoreTests.KeyWithCertificate("Відправник списку");
+            var recipient = CryptoCoreTests.KeyWithCertificate("Отримувач списку", withEncryption: true);
+            var envelope = Path.Combine(_folder, "a.txt.p7e");
+            File.WriteAllBytes(envelope, Core.EncryptData(new byte[] { 1 }, new[] { recipient.EncryptionCertificate }, sender).Value);
+            var signature = Path.Combine(_folder, "b.txt.p7s");
+            File.WriteAllBytes(signature, Core.SignInternal(new byte[] { 2 }, sender).Value);
+
+            ShellViewModel.PrivateKey = recipient;
+            var content = Path.Combine(_folder, "content");
+            Next(new DecryptAndSignVerificationViewModel(), content, envelope, signature);
+            var list = Run(new DecryptAndSignVerificationResultViewModel(), o => o.IsBusy).VerifSignedFiles;
+            Assert.Equal(new[] { FileState.DecryptedCorrect, FileState.Valid }, list.Select(o => o.State).ToArray());
+            Assert.All(list, o => Assert.Equal(sender.SignCertificate.Serial, o.CryptoOperationResult.Certificate.Serial));
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine(content, "a.txt")));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(content, "b.txt")));
         }
 
         [Fact]
