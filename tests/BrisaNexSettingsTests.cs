@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using BrisaNex.CryptoLibrary;
 using BrisaNex.Updater;
 using BrisaNex.ViewModels.Configuration;
 using Xunit;
@@ -28,6 +29,7 @@ namespace Security.Tests
         {
             File.WriteAllBytes(_configFile, _config);
             ConfigurationManager.RefreshSection("appSettings");
+            CryptoCore.Instance.ResetContext();
             Directory.Delete(_folder, true);
         }
 
@@ -48,6 +50,7 @@ namespace Security.Tests
             Assert.Equal("CertStore", saved["PathToStore"].Value);
             Assert.Null(saved["TSPQuery"]);
             Assert.Equal(BrisaNex.Infrastructure.Language.English, new ConfigurationParametersViewModel().SelectedLanguage);
+            Assert.Equal("http://localhost:8080/ocsp", CryptoCore.Instance.Context.OCSPQuery);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -26,7 +27,8 @@ namespace BrisaNex.CryptoLibrary
         private CPKIContext _context;
 
         /// <summary>
-        /// The PKI settings, read once from the application settings of the same names: PathToStore
+        /// The PKI settings, read from the application settings of the same names (once, until
+        /// ResetContext): PathToStore
         /// (relative to the program's folder; default BrisaNex/Certificates under the local
         /// application data), OCSPQuery, TSPQuery,
         /// and the flags OfflineMode, UseOCSFlag, CheckCRLsFlag, SkipCertChainVerification,
@@ -39,7 +41,11 @@ namespace BrisaNex.CryptoLibrary
                 if (_context != null)
                     return _context;
 
-                var settings = ConfigurationManager.AppSettings;
+                // Read from the file, as it is now: Mono's ConfigurationManager.AppSettings keeps what it read first.
+                var settings = new NameValueCollection();
+                foreach (KeyValueConfigurationElement setting in ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap
+                    { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile }, ConfigurationUserLevel.None).AppSettings.Settings)
+                    settings[setting.Key] = setting.Value;
                 var context = Module1.CreateContext(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, settings["PathToStore"]
                     ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BrisaNex", "Certificates")),
                     settings["OCSPQuery"], settings["TSPQuery"]);
@@ -51,6 +57,15 @@ namespace BrisaNex.CryptoLibrary
                 Directory.CreateDirectory(context.PathToStore);
                 return _context = context;
             }
+        }
+
+        /// <summary>
+        /// Forgets the PKI settings read, so that the next use reads them again (after the program's
+        /// settings are saved).
+        /// </summary>
+        public void ResetContext()
+        {
+            _context = null;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Linq;
+using BrisaNex.CryptoLibrary;
 using BrisaNex.Infrastructure;
 using BrisaNex.Models;
 using Caliburn.Micro;
@@ -56,7 +57,7 @@ namespace BrisaNex.ViewModels.Configuration
 
         /// <summary>
         /// Writes the settings into the program's config file (in full: Mono's "modified" save
-        /// drops unchanged settings) and reloads them; an empty value removes the setting.
+        /// drops unchanged settings) and reloads them, CryptoCore's PKI context too; an empty value removes the setting.
         /// </summary>
         public void Save()
         {
@@ -70,6 +71,7 @@ namespace BrisaNex.ViewModels.Configuration
             }
             _configuration.Save(ConfigurationSaveMode.Full);
             ConfigurationManager.RefreshSection("appSettings");
+            CryptoCore.Instance.ResetContext();
         }
     }
 }
