@@ -209,6 +209,11 @@ namespace Security.Tests
                 Assert.Equal(2, (int)position[0]);
                 Assert.InRange(position[1], AnchorX - 1, AnchorX + 1);
                 Assert.InRange(position[2], AnchorY - 5, AnchorY);
+                // The stamp alone: its layer n2 draws the image and no description text.
+                Func<PdfObject, string, PdfDictionary> form = (value, name) => (PdfDictionary)PdfReader.GetPdfObject(((PdfDictionary)PdfReader.GetPdfObject(value)).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject).Get(new PdfName(name)));
+                var layer = Encoding.ASCII.GetString(PdfReader.GetStreamBytes((PrStream)form(form(reader.AcroFields.GetFieldItem("Signature-SignerP1").GetWidget(0).GetAsDict(PdfName.Ap).Get(PdfName.N), "FRM"), "n2")));
+                Assert.Contains(" Do", layer);
+                Assert.DoesNotContain("BT", layer);
 
                 var signature = reader.AcroFields.GetSignatureDictionary("Signature-SignerP1");
                 Assert.Equal(prepared.Hash, signature.GetAsString(PdfName.Contents).GetOriginalBytes());

@@ -377,13 +377,15 @@ namespace BraneDor.Document.Pdf
             aperance.CertificationLevel = PdfSignatureAppearance.NOT_CERTIFIED;
             aperance.Location = cert.Country;
             aperance.Acro6Layers = true;
-            aperance.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
+            // The stamp alone: drawn over the whole field with its proportions, no description.
+            aperance.Layer2Text = string.Empty;
             
             using (var image = CreatePdfLabel(cert, commitment, label, signConfig.Comment, clearLabel, backGroundImage))
             using (MemoryStream memStream = new MemoryStream())
             {
                 image.Save(memStream, ImageFormat.Png);
-                aperance.SignatureGraphic = iTextSharp.text.Image.GetInstance(memStream.ToArray());
+                aperance.Image = iTextSharp.text.Image.GetInstance(memStream.ToArray());
+                aperance.ImageScale = -1;
             }
             var pageCount = reader.NumberOfPages;
             int page = 1;
