@@ -28,7 +28,6 @@ namespace iTextSharp.text.pdf.parser
     {
         public const int I1 = 0;
         public const int I2 = 1;
-        public const int I3 = 2;
 
         private readonly float[] _values;
 
