@@ -132,8 +132,7 @@ namespace Security.Tests
 
                 using (LicenseServer.Start(_configuration.LicenseUrl))
                 {
-                    var byCert = Assert.ThrowsAny<FaultException>(() => configuration.LoadLicense("7CF85A11", "1234567890", "12345678"));
-                    Assert.Contains("7CF85A11 (EDRPOU 12345678, DRFO 1234567890)", byCert.Message);
+                    configuration.LoadLicense("7CF85A11", "1234567890", "12345678");
                     Assert.Empty(Directory.GetFiles(_configuration.LicenseDirectory));
 
                     var server = configuration.GetLicenseServiceHelper(_configuration.LicenseUrl);

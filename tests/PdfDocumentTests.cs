@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using BraneDor.Core.Service.Interface;
@@ -283,7 +282,7 @@ namespace Security.Tests
             document.Close();
 
             // In one step the first refusal asks the licence server for the signer's licences,
-            // and the server refuses too. Mono's WCF leaves a TransactionScope on the thread that
+            // and it has none. Mono's WCF leaves a TransactionScope on the thread that
             // called it, so this runs on a thread of its own.
             Exception error = null;
             var thread = new Thread(() =>
@@ -300,7 +299,7 @@ namespace Security.Tests
                         document = Open(prepared.Source);
                         var index = 0;
                         var policy = document.SignaturePolicy;
-                        Assert.ThrowsAny<FaultException>(() => document.Sign(prepared.Device, policy.SignerCollection[0], policy.SignerCollection[0].CommitmentCollection[0], ref index, false));
+                        Assert.Throws<LicenseException>(() => document.Sign(prepared.Device, policy.SignerCollection[0], policy.SignerCollection[0].CommitmentCollection[0], ref index, false));
                         Assert.Empty(document.SignatureCollection);
                         document.Close();
                     }

@@ -1,6 +1,7 @@
 // Stand-in for the licence server, the remote ILicenseServerExternal that LicenseServiceHelper (008)
-// calls over BasicHttpBinding. It issues no licence: every request is refused with a SOAP fault that
-// names what was asked for. Tests host it on 127.0.0.1; run alone, it listens at the LicenseUrl setting.
+// calls over BasicHttpBinding. It issues no licence: a certificate has none registered (an empty list),
+// and every other request is refused with a SOAP fault that names what was asked for. Tests host it on
+// 127.0.0.1; run alone, it listens at the LicenseUrl setting.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -42,8 +43,7 @@ namespace BraneDor.Core.Service.License.Server
 
         public string[] GetLicenseByCert(Dictionary<string, string> paramsDictionary)
         {
-            throw Refuse("No licence is registered for the certificate {0} (EDRPOU {1}, DRFO {2}).",
-                paramsDictionary["serial"], paramsDictionary["edrpou"], paramsDictionary["drfo"]);
+            return new string[0];
         }
 
         public void ResendActivationCode(Dictionary<string, string> paramsDictionary)
