@@ -66,7 +66,7 @@ namespace Security.Tests
         [Fact]
         public void BackgroundMenuIsNotOfferedOnTheDesktop()
         {
-            Assert.Empty(Explorer("-background", Path.Combine(_home, "Desktop")));
+            Assert.Empty(Explorer("-background", Path.Combine(_home, "Desktop") + Path.DirectorySeparatorChar));
         }
 
         [Fact]

@@ -30,10 +30,11 @@ namespace BrisaNex.SharpShell.Example
             index = arguments.IndexOf("-background");
             if (index >= 0 && index + 1 < arguments.Count)
             {
-                folder = Path.GetFullPath(arguments[index + 1]);
+                // Explorer hands full paths without a trailing separator (Desktop/ is the Desktop).
+                folder = Path.GetFullPath(Path.Combine(arguments[index + 1], "."));
                 arguments.RemoveRange(index, 2);
             }
-            var selected = arguments.Select(Path.GetFullPath).ToList();
+            var selected = arguments.Select(a => Path.GetFullPath(Path.Combine(a, "."))).ToList();
             if (folder == null && selected.Count == 0)
             {
                 Console.Error.WriteLine("ExplorerMenu.exe [-click ITEM] PATH... | [-click ITEM] -background FOLDER");
