@@ -159,6 +159,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void LaunchPathsGoOnlyToThePageTheLaunchOpened()
+        {
+            var file = Write("launched.txt", "файл");
+            ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new List<string> { file }).RepositoryKey;
+            var encryption = new EncryptionFilesViewModel();
+            ((IScreen)encryption).Activate();
+            Assert.Equal(file, encryption.Files.Single().Path);
+
+            var signing = new SigningFilesViewModel();
+            ((IScreen)signing).Activate();
+            Assert.Empty(signing.Files);
+        }
+
+        [Fact]
         public void HashesWithAndWithoutTheKey()
         {
             var file = Write("hashed.txt", "геш");

@@ -47,7 +47,7 @@ namespace BrisaNex.ViewModels.Base
         protected abstract void MoveOn();
 
         /// <summary>
-        /// Paths that a launch stored for this page are added once.
+        /// Paths that a launch stored for this page are added once, and no later page takes them.
         /// </summary>
         protected override void OnActivate()
         {
@@ -57,8 +57,10 @@ namespace BrisaNex.ViewModels.Base
                 return;
             _argumentsKey = key;
             var paths = Repository.GetRepositoryItem<List<string>>(key);
-            if (paths != null)
-                AddPaths(paths.Value);
+            if (paths == null)
+                return;
+            AddPaths(paths.Value);
+            ShellViewModel.RepositoryKey = null;
         }
 
         /// <summary>
