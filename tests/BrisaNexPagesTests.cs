@@ -139,6 +139,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SignerPageOfARowWithAnErrorShowsNoSigner()
+        {
+            Next(new VerifySignedFilesViewModel(), null, Write("plain.txt", "не підпис"));
+            var page = Run(new VerifySignedFilesResultViewModel(), o => o.IsBusy);
+            Assert.Equal(FileState.Invalid, page.VerifSignedFiles.Single().State);
+            page.ReviewCertificateCommand.Execute(page.VerifSignedFiles.Single());
+            var signer = new SenderInfoViewModel();
+            ((IScreen)signer).Activate();
+            Assert.Null(signer.Certificate);
+        }
+
+        [Fact]
         public void DecryptsTheEnvelopesAndVerifiesTheSignaturesAsOneList()
         {
             var sender = CryptoCoreTests.KeyWithCertificate("Відправник списку");

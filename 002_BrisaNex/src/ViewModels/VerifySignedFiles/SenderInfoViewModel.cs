@@ -6,7 +6,8 @@ namespace BrisaNex.ViewModels.VerifySignedFiles
 {
     /// <summary>
     /// The signer of a verified file: the certificate and the signing time of the result stored
-    /// under ShellViewModel.RepositoryKey. Closing goes back to the page that opened it.
+    /// under ShellViewModel.RepositoryKey (none for a row with an error). Closing goes back to the
+    /// page that opened it.
     /// </summary>
     public class SenderInfoViewModel : ViewModelBase
     {
@@ -22,7 +23,7 @@ namespace BrisaNex.ViewModels.VerifySignedFiles
         protected override void OnActivate()
         {
             base.OnActivate();
-            var result = Repository.GetRepositoryItem<CryptoOperationResult>(ShellViewModel.RepositoryKey).Value;
+            var result = Repository.GetRepositoryItem<CryptoOperationResult>(ShellViewModel.RepositoryKey).Value ?? new CryptoOperationResult(null, null, null);
             Certificate = result.Certificate;
             SigningTime = result.TimeStamp == null || !result.TimeStamp.IsStampAvailable() ? string.Empty : result.TimeStamp.GetStampTime().ToLocalTime().ToString();
             NotifyOfPropertyChange(string.Empty);
