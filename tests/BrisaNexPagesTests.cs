@@ -200,6 +200,12 @@ namespace Security.Tests
             var withKey = Run(new GetHashResultViewModel(), o => o.IsBusy).FilesWithHash.Single();
             Assert.True(withKey.IsUsedPrivateKey);
             Assert.Equal(Core.GetHash(data, key).Value, withKey.Hash);
+
+            var oneFile = new GetHashViewModel();
+            oneFile.AddPaths(new[] { file });
+            oneFile.Files.Single().IsUsedPrivateKey = true;
+            oneFile.ExecuteNextCommand();
+            Assert.True(oneFile.Files.Single().IsUsedPrivateKey);
         }
 
         [Fact]

@@ -6,8 +6,9 @@ using Caliburn.Micro;
 namespace BrisaNex.ViewModels.GetHash
 {
     /// <summary>
-    /// The files to hash and the folder for HashResult.csv; IsUsedPrivateKey hashes with the
-    /// S-box of the private key's certificate (the key is read first).
+    /// The files to hash and the folder for HashResult.csv; IsUsedPrivateKey (of the page, or of
+    /// a file in the list) hashes with the S-box of the private key's certificate (the key is
+    /// read first).
     /// </summary>
     public class GetHashViewModel : FilesViewModelBase<HashFileModel>
     {
@@ -26,7 +27,7 @@ namespace BrisaNex.ViewModels.GetHash
         protected override void MoveOn()
         {
             foreach (var file in Files)
-                file.IsUsedPrivateKey = IsUsedPrivateKey;
+                file.IsUsedPrivateKey |= IsUsedPrivateKey;
             ShellViewModel.RepositoryKey = Repository.AddRepositoryItem(Tuple.Create(new BindableCollection<HashFileModel>(Files), IsUsedPrivateKey, SeparateCatalog)).RepositoryKey;
             ReceiverView = ViewPageType.GetHashResultView;
             KeepAlive = false;
