@@ -182,6 +182,17 @@ namespace Security.Tests
             var signing = new SigningFilesViewModel();
             ((IScreen)signing).Activate();
             Assert.Empty(signing.Files);
+
+            var certificate = Path.Combine(_folder, "launched.cer");
+            var owner = CryptoCoreTests.KeyWithCertificate("Сертифікат запуску " + Guid.NewGuid()).SignCertificate;
+            File.WriteAllBytes(certificate, owner.GetEncoded());
+            ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new List<string> { certificate }).RepositoryKey;
+            var store = new PreviewCertificatesViewModel();
+            ((IScreen)store).Activate();
+            Assert.Contains(store.CertificateList, o => o.Serial == owner.Serial);
+            var hashing = new GetHashViewModel();
+            ((IScreen)hashing).Activate();
+            Assert.Empty(hashing.Files);
         }
 
         [Fact]

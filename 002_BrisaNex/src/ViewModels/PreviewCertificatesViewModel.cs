@@ -89,9 +89,13 @@ namespace BrisaNex.ViewModels
             {
                 _startKey = key;
                 var paths = Repository.GetRepositoryItem<List<string>>(key);
+                var command = Repository.GetRepositoryItem<StartUpCommand>(key);
+                // Taken once: no later page finds these paths, nor the import again.
+                if (paths != null || command != null)
+                    ShellViewModel.RepositoryKey = null;
                 if (paths != null)
                     Import(paths.Value.Where(o => o != "-rc"));
-                else if (Repository.GetRepositoryItem<StartUpCommand>(key) != null)
+                else if (command != null)
                     ImportCertificates();
             }
             Refresh();
