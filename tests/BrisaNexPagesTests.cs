@@ -139,6 +139,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SignerPageOfARowWithAnErrorShowsNoSigner()
+        {
+            Next(new VerifySignedFilesViewModel(), null, Write("plain.txt", "не підпис"));
+            var page = Run(new VerifySignedFilesResultViewModel(), o => o.IsBusy);
+            Assert.Equal(FileState.Invalid, page.VerifSignedFiles.Single().State);
+            page.ReviewCertificateCommand.Execute(page.VerifSignedFiles.Single());
+            var signer = new SenderInfoViewModel();
+            ((IScreen)signer).Activate();
+            Assert.Null(signer.Certificate);
+        }
+
+        [Fact]
         public void DecryptsTheEnvelopesAndVerifiesTheSignaturesAsOneList()
         {
             var sender = CryptoCoreTests.KeyWithCertificate("Відправник списку");
@@ -159,6 +171,31 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void LaunchPathsGoOnlyToThePageTheLaunchOpened()
+        {
+            var file = Write("launched.txt", "файл");
+            ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new List<string> { file }).RepositoryKey;
+            var encryption = new EncryptionFilesViewModel();
+            ((IScreen)encryption).Activate();
+            Assert.Equal(file, encryption.Files.Single().Path);
+
+            var signing = new SigningFilesViewModel();
+            ((IScreen)signing).Activate();
+            Assert.Empty(signing.Files);
+
+            var certificate = Path.Combine(_folder, "launched.cer");
+            var owner = CryptoCoreTests.KeyWithCertificate("Сертифікат запуску " + Guid.NewGuid()).SignCertificate;
+            File.WriteAllBytes(certificate, owner.GetEncoded());
+            ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new List<string> { certificate }).RepositoryKey;
+            var store = new PreviewCertificatesViewModel();
+            ((IScreen)store).Activate();
+            Assert.Contains(store.CertificateList, o => o.Serial == owner.Serial);
+            var hashing = new GetHashViewModel();
+            ((IScreen)hashing).Activate();
+            Assert.Empty(hashing.Files);
+        }
+
+        [Fact]
         public void HashesWithAndWithoutTheKey()
         {
             var file = Write("hashed.txt", "геш");
@@ -174,6 +211,12 @@ namespace Security.Tests
             var withKey = Run(new GetHashResultViewModel(), o => o.IsBusy).FilesWithHash.Single();
             Assert.True(withKey.IsUsedPrivateKey);
             Assert.Equal(Core.GetHash(data, key).Value, withKey.Hash);
+
+            var oneFile = new GetHashViewModel();
+            oneFile.AddPaths(new[] { file });
+            oneFile.Files.Single().IsUsedPrivateKey = true;
+            oneFile.ExecuteNextCommand();
+            Assert.True(oneFile.Files.Single().IsUsedPrivateKey);
         }
 
         [Fact]
