@@ -160,6 +160,20 @@ namespace Security.Tests
             document.Close();
         }
 
+        [Fact]
+        public void ExcelWatermarkKeepsTheSheetInSchemaOrder()
+        {
+            FileInfo file = NewFile(".xlsx");
+            using (var book = SpreadsheetDocument.Open(file.FullName, true))
+            {
+                book.WorkbookPart.WorksheetParts.First().Worksheet.Append(new IgnoredErrors(new IgnoredError { NumberStoredAsText = true, SequenceOfReferences = new ListValue<StringValue> { InnerText = "B1" } }));
+            }
+            var document = Open(file);
+            document.AddWaterMark("ЧЕРНЕТКА");
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2013).Validate((OpenXmlPackage)document.Parent));
+            document.Close();
+        }
+
         private static string Parts(DocumentCore document)
         {
             var package = (OpenXmlPackage)document.Parent;

@@ -264,17 +264,9 @@ namespace BraneDor.Document
                 if (headerFooter == null)
                 {
                     headerFooter = new HeaderFooter();
-                    // The header follows the page margins and page setup, and comes before the
-                    // drawings, as the schema orders them.
-                    var before = sheet.ChildElements.FirstOrDefault(o => o is RowBreaks || o is ColumnBreaks || o is Drawing || o is LegacyDrawing || o is TableParts);
-                    if (before != null)
-                    {
-                        sheet.InsertBefore(headerFooter, before);
-                    }
-                    else
-                    {
-                        sheet.AppendChild(headerFooter);
-                    }
+                    // The header goes where the schema orders it: after the page margins and page
+                    // setup, before the breaks, drawings, tables and extensions.
+                    sheet.AddChild(headerFooter);
                 }
                 if (headerFooter.OddHeader != null && headerFooter.OddHeader.Text.StartsWith(WaterMarkHeader))
                 {
