@@ -278,6 +278,24 @@ namespace Security.Tests
             document.Close();
         }
 
+        /// <summary>
+        /// A link target lives only in a relationship part, so the manifest digests relationships.
+        /// </summary>
+        [Fact]
+        public void ManifestChangesWithALinkTarget()
+        {
+            var document = Open(NewFile(".docx"));
+            var package = (WordprocessingDocument)document.Parent;
+            var service = CryptoFactory.NewInstance();
+            Func<string> digest = () => package.GetManifest(service, null, false).References.Single(o => o.Uri.StartsWith("/word/_rels/document.xml.rels")).DigestValue;
+            package.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://bank.example/pay"), true, "rIdLink");
+            string signed = digest();
+            package.MainDocumentPart.DeleteReferenceRelationship("rIdLink");
+            package.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://other.example/pay"), true, "rIdLink");
+            Assert.NotEqual(signed, digest());
+            document.Close();
+        }
+
         [Theory]
         [InlineData(".docx")]
         [InlineData(".xlsx")]

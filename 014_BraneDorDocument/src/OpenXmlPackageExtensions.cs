@@ -465,9 +465,10 @@ namespace BraneDor.Document
         }
 
         /// <summary>
-        /// A reference for every part of the package except relationships, document properties,
-        /// signatures, the label texts (GetCustomManifest covers them), the label images and the
-        /// background images named in excludeBgImageNames: what signing and labelling change.
+        /// A reference for every part of the package except document properties, signatures, the
+        /// label texts (GetCustomManifest covers them), the label images and the background images
+        /// named in excludeBgImageNames: what signing and labelling change. A relationship part is
+        /// digested without the relationships to those parts, which signing adds and removes.
         /// </summary>
         public static IManifest GetManifest(this OpenXmlPackage package, ICryptoService service, IEnumerable<string> excludeBgImageNames, bool oldHash)
         {
@@ -490,13 +491,31 @@ namespace BraneDor.Document
             foreach (PackagePart part in package.Package.GetParts().OrderBy(o => o.Uri.OriginalString, StringComparer.Ordinal))
             {
                 string name = part.Uri.OriginalString;
-                if (PackUriHelper.IsRelationshipPartUri(part.Uri) || name.StartsWith("/docProps/") || excluded.Contains(name.ToLower()))
+                if (name.StartsWith("/docProps/") || excluded.Contains(name.ToLower()))
                 {
                     continue;
                 }
-                manifest.AddReference(GetReference(part.Uri, part.ContentType, part.GetStream(FileMode.Open, FileAccess.Read), service, oldHash));
+                Stream data = PackUriHelper.IsRelationshipPartUri(part.Uri)
+                    ? new MemoryStream(package.Package.GetRelationshipLines(part.Uri, excluded).Utf8GetBytes())
+                    : part.GetStream(FileMode.Open, FileAccess.Read);
+                manifest.AddReference(GetReference(part.Uri, part.ContentType, data, service, oldHash));
             }
             return manifest;
+        }
+
+        /// <summary>
+        /// The relationships of a relationship part, one "id type target mode" line each in order
+        /// of id, leaving out those to document properties and to the excluded parts.
+        /// </summary>
+        private static string GetRelationshipLines(this Package package, Uri uri, List<string> excluded)
+        {
+            Uri source = PackUriHelper.GetSourcePartUriFromRelationshipPartUri(uri);
+            var relationships = source.OriginalString == "/" ? package.GetRelationships() : package.GetPart(source).GetRelationships();
+            return string.Join("\n", relationships
+                .Select(o => new { o.Id, o.RelationshipType, o.TargetMode, Target = o.TargetMode == TargetMode.External ? o.TargetUri.OriginalString : PackUriHelper.ResolvePartUri(o.SourceUri, o.TargetUri).OriginalString })
+                .Where(o => o.TargetMode == TargetMode.External || !o.Target.StartsWith("/docProps/") && !excluded.Contains(o.Target.ToLower()))
+                .OrderBy(o => o.Id, StringComparer.Ordinal)
+                .Select(o => string.Join(" ", o.Id, o.RelationshipType, o.Target, o.TargetMode)));
         }
 
         /// <summary>
