@@ -161,6 +161,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WordWatermarkHeaderTakesAnIdNoLinkHolds()
+        {
+            FileInfo file = NewFile(".docx");
+            using (var doc = WordprocessingDocument.Open(file.FullName, true))
+            {
+                doc.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://bank.example/"), true, "rId2");
+            }
+            var document = Open(file);
+            document.AddWaterMark("ЧЕРНЕТКА");
+            Assert.Contains("ЧЕРНЕТКА", Parts(document));
+            document.Close();
+        }
+
+        [Fact]
         public void ExcelWatermarkKeepsTheSheetInSchemaOrder()
         {
             FileInfo file = NewFile(".xlsx");

@@ -471,9 +471,11 @@ namespace BraneDor.Document
                 #region Создаем хедер
 
                 // The new relationship id is one more than the highest numeric "rId" suffix among
-                // the main part's relationships, compared without regard to case. For example,
-                // rId1, rId3 and rId7 give rId8.
-                int max = _parent.MainDocumentPart.Parts.Where(o => o.RelationshipId.ToLower().StartsWith("rid")).Select(o => o.RelationshipId.Substring(3)).Select(o => int.Parse(o)).Max() + 1;
+                // the main part's relationships (parts, hyperlinks and other external targets),
+                // compared without regard to case. For example, rId1, rId3 and rId7 give rId8.
+                int max = _parent.MainDocumentPart.Parts.Select(o => o.RelationshipId).Concat(_parent.MainDocumentPart.HyperlinkRelationships.Select(o => o.Id))
+                    .Concat(_parent.MainDocumentPart.ExternalRelationships.Select(o => o.Id))
+                    .Where(o => o.ToLower().StartsWith("rid")).Select(o => o.Substring(3)).Select(o => int.Parse(o)).Max() + 1;
                 string rel = String.Format("rId{0}", max);
 
                 header = _parent.MainDocumentPart.AddNewPart<HeaderPart>(rel);
