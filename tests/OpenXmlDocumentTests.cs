@@ -161,6 +161,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void WordProtectionKeepsTheSettingsInSchemaOrder()
+        {
+            FileInfo file = NewFile(".docx");
+            using (var doc = WordprocessingDocument.Open(file.FullName, true))
+            {
+                doc.MainDocumentPart.DocumentSettingsPart.Settings.Append(new Zoom { Percent = "100" }, new DefaultTabStop { Val = 720 });
+            }
+            var document = Open(file);
+            Assert.True(document.Protect());
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2013).Validate((OpenXmlPackage)document.Parent));
+            document.Close();
+        }
+
+        [Fact]
         public void WordWatermarkHeaderTakesAnIdNoLinkHolds()
         {
             FileInfo file = NewFile(".docx");

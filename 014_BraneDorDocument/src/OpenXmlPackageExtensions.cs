@@ -279,7 +279,7 @@ namespace BraneDor.Document
             {
                 Settings settings = word.MainDocumentPart.DocumentSettingsPart.Settings;
                 settings.Elements<DocumentProtection>().ToList().ForEach(o => o.Remove());
-                settings.PrependChild(new DocumentProtection
+                settings.AddChild(new DocumentProtection
                 {
                     Edit = DocumentProtectionValues.ReadOnly,
                     Enforcement = OnOffValue.FromBoolean(true),
