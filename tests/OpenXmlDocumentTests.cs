@@ -160,6 +160,48 @@ namespace Security.Tests
             document.Close();
         }
 
+        [Fact]
+        public void WordProtectionKeepsTheSettingsInSchemaOrder()
+        {
+            FileInfo file = NewFile(".docx");
+            using (var doc = WordprocessingDocument.Open(file.FullName, true))
+            {
+                doc.MainDocumentPart.DocumentSettingsPart.Settings.Append(new Zoom { Percent = "100" }, new DefaultTabStop { Val = 720 });
+            }
+            var document = Open(file);
+            Assert.True(document.Protect());
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2013).Validate((OpenXmlPackage)document.Parent));
+            document.Close();
+        }
+
+        [Fact]
+        public void WordWatermarkHeaderTakesAnIdNoLinkHolds()
+        {
+            FileInfo file = NewFile(".docx");
+            using (var doc = WordprocessingDocument.Open(file.FullName, true))
+            {
+                doc.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://bank.example/"), true, "rId2");
+            }
+            var document = Open(file);
+            document.AddWaterMark("ЧЕРНЕТКА");
+            Assert.Contains("ЧЕРНЕТКА", Parts(document));
+            document.Close();
+        }
+
+        [Fact]
+        public void ExcelWatermarkKeepsTheSheetInSchemaOrder()
+        {
+            FileInfo file = NewFile(".xlsx");
+            using (var book = SpreadsheetDocument.Open(file.FullName, true))
+            {
+                book.WorkbookPart.WorksheetParts.First().Worksheet.Append(new IgnoredErrors(new IgnoredError { NumberStoredAsText = true, SequenceOfReferences = new ListValue<StringValue> { InnerText = "B1" } }));
+            }
+            var document = Open(file);
+            document.AddWaterMark("ЧЕРНЕТКА");
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2013).Validate((OpenXmlPackage)document.Parent));
+            document.Close();
+        }
+
         private static string Parts(DocumentCore document)
         {
             var package = (OpenXmlPackage)document.Parent;
@@ -261,6 +303,24 @@ namespace Security.Tests
             document = Reopen(document);
             Assert.Empty(document.SignatureCollection);
             Assert.Equal(string.Empty, ((OpenXmlPackage)document.Parent).GetLabelList().Single().Root.Value);
+            document.Close();
+        }
+
+        /// <summary>
+        /// A link target lives only in a relationship part, so the manifest digests relationships.
+        /// </summary>
+        [Fact]
+        public void ManifestChangesWithALinkTarget()
+        {
+            var document = Open(NewFile(".docx"));
+            var package = (WordprocessingDocument)document.Parent;
+            var service = CryptoFactory.NewInstance();
+            Func<string> digest = () => package.GetManifest(service, null, false).References.Single(o => o.Uri.StartsWith("/word/_rels/document.xml.rels")).DigestValue;
+            package.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://bank.example/pay"), true, "rIdLink");
+            string signed = digest();
+            package.MainDocumentPart.DeleteReferenceRelationship("rIdLink");
+            package.MainDocumentPart.AddHyperlinkRelationship(new Uri("https://other.example/pay"), true, "rIdLink");
+            Assert.NotEqual(signed, digest());
             document.Close();
         }
 
