@@ -53,17 +53,18 @@ namespace BrisaNex.ViewModels
                     : CryptoCore.Instance.ReadPrivateKeyFromDevice(device.DeviceTypeId, device.DeviceId, login, password);
                 Execute.OnUIThread(() =>
                 {
-                    IsBusy = false;
                     if (!string.IsNullOrEmpty(result.ErrKey))
-                    {
                         ErrorMessage = ErrorText(result.ErrKey, result.ErrMessage, "ReadPrivateKey");
-                        return;
+                    else
+                    {
+                        ShellViewModel.PrivateKey = result.Value;
+                        ShellViewModel.Certificate = result.Value.SignCertificate;
+                        if (ReceiverView == ViewPageType.Default)
+                            ReceiverView = ShellViewModel.Certificate == null ? ViewPageType.NavigationPanelView : ViewPageType.VerifyCertificateView;
+                        Close();
                     }
-                    ShellViewModel.PrivateKey = result.Value;
-                    ShellViewModel.Certificate = result.Value.SignCertificate;
-                    if (ReceiverView == ViewPageType.Default)
-                        ReceiverView = ShellViewModel.Certificate == null ? ViewPageType.NavigationPanelView : ViewPageType.VerifyCertificateView;
-                    Close();
+                    // Busy until the outcome is shown: a caller waiting on IsBusy sees the whole of it.
+                    IsBusy = false;
                 });
             });
         }
