@@ -1,3 +1,5 @@
+using PelleNia;
+
 namespace BrisaNex.CryptoLibrary
 {
     /// <summary>
@@ -22,5 +24,17 @@ namespace BrisaNex.CryptoLibrary
         public string ErrKey { get; set; }
 
         public string ErrMessage { get; set; }
+
+        /// <summary>
+        /// The value, or the error thrown again: an OblaNoException of the code ErrKey names, else an
+        /// Exception with ErrMessage.
+        /// </summary>
+        public T Check()
+        {
+            OblaNoErrorCode code;
+            if (string.IsNullOrEmpty(ErrKey))
+                return Value;
+            throw System.Enum.TryParse(ErrKey, out code) ? new OblaNoException(code, ErrMessage) : new System.Exception(ErrMessage);
+        }
     }
 }

@@ -275,12 +275,8 @@ namespace BraneDor.Crypto
         private T Result<T>(OperationResult<T> result)
         {
             if (!string.IsNullOrEmpty(result.ErrKey))
-            {
                 _lastError = result.ErrMessage;
-                OblaNoErrorCode code;
-                throw System.Enum.TryParse(result.ErrKey, out code) ? new OblaNoException(code, result.ErrMessage) : new Exception(result.ErrMessage);
-            }
-            return result.Value;
+            return result.Check();
         }
 
         private static ICertificateInfo ToCertificateInfo(CCertificate certificate)

@@ -78,7 +78,7 @@ namespace BrisaNex.Infrastructure.Asic
                 return Zip(AsicsMimeType, new Dictionary<string, byte[]>
                 {
                     { Path.GetFileName(path), data },
-                    { SignaturePath, Check(Core.SignExternal(data, key)) }
+                    { SignaturePath, Core.SignExternal(data, key).Check() }
                 });
             });
         }
@@ -99,13 +99,13 @@ namespace BrisaNex.Infrastructure.Asic
                         URI = o.Key,
                         MimeType = "application/octet-stream",
                         DigestMethod = new DigestMethodType { Algorithm = Gost34311 },
-                        DigestValue = Check(Core.GetHash(o.Value, key))
+                        DigestValue = Core.GetHash(o.Value, key).Check()
                     }).ToArray()
                 };
                 var stream = new MemoryStream();
                 new XmlSerializer(typeof(ASiCManifestType)).Serialize(stream, manifest);
                 entries.Add(ManifestPath, stream.ToArray());
-                entries.Add(SignaturePath, Check(Core.SignExternal(entries[ManifestPath], key)));
+                entries.Add(SignaturePath, Core.SignExternal(entries[ManifestPath], key).Check());
                 return Zip(AsiceMimeType, entries);
             });
         }
@@ -123,16 +123,16 @@ namespace BrisaNex.Infrastructure.Asic
 
                 var document = Load(File.ReadAllBytes(path));
                 var template = Load(Encoding.UTF8.GetBytes(string.Format(SignatureTemplate, "Signature-" + Guid.NewGuid().ToString("N"),
-                    Convert.ToBase64String(Check(Core.GetHash(Canonicalize(document), key))),
+                    Convert.ToBase64String(Core.GetHash(Canonicalize(document), key).Check()),
                     Convert.ToBase64String(key.SignCertificate.GetEncoded()),
                     XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Utc))));
                 var signature = (XmlElement)document.DocumentElement.AppendChild(document.ImportNode(template.DocumentElement, true));
 
                 var names = Names(document);
                 signature.SelectSingleNode("ds:SignedInfo/ds:Reference[2]/ds:DigestValue", names).InnerText =
-                    Convert.ToBase64String(Check(Core.GetHash(Canonicalize(signature.SelectSingleNode("ds:Object/*/xades:SignedProperties", names)), key)));
+                    Convert.ToBase64String(Core.GetHash(Canonicalize(signature.SelectSingleNode("ds:Object/*/xades:SignedProperties", names)), key).Check());
                 signature.SelectSingleNode("ds:SignatureValue", names).InnerText =
-                    Convert.ToBase64String(Check(Core.SignValue(Canonicalize(signature.SelectSingleNode("ds:SignedInfo", names)), key)));
+                    Convert.ToBase64String(Core.SignValue(Canonicalize(signature.SelectSingleNode("ds:SignedInfo", names)), key).Check());
                 return Save(document);
             });
         }
@@ -173,7 +173,7 @@ namespace BrisaNex.Infrastructure.Asic
                             return manifest.DataObjectReference.Select(o =>
                             {
                                 var content = Read(zip, o.URI);
-                                var intact = signers.Value == null || content != null && Check(Core.GetHashOnCertificate(content, signers.Value.First().Certificate)).SequenceEqual(o.DigestValue);
+                                var intact = signers.Value == null || content != null && Core.GetHashOnCertificate(content, signers.Value.First().Certificate).Check().SequenceEqual(o.DigestValue);
                                 return Result(item, o.URI, intact ? Signer(signers, content) : Failure(OblaNoErrorCode.ECE_SignatureVerificationFailed), folder, logger);
                             }).ToList();
                         default:
@@ -203,7 +203,7 @@ namespace BrisaNex.Infrastructure.Asic
                 if (signature == null)
                     throw new OblaNoException(OblaNoErrorCode.ECE_DataNotSigned);
                 if (certificate == null)
-                    certificate = Check(Core.GetCertificateFromBinary(Convert.FromBase64String(signature.SelectSingleNode("ds:KeyInfo/ds:X509Data/ds:X509Certificate", names).InnerText)));
+                    certificate = Core.GetCertificateFromBinary(Convert.FromBase64String(signature.SelectSingleNode("ds:KeyInfo/ds:X509Data/ds:X509Certificate", names).InnerText)).Check();
                 var signingTime = new CTimeStamp();
                 var time = signature.SelectSingleNode("ds:Object/*/xades:SignedProperties/*/xades:SigningTime", names);
                 if (time != null)
@@ -216,7 +216,7 @@ namespace BrisaNex.Infrastructure.Asic
                 {
                     var uri = reference.GetAttribute("URI");
                     var referenced = uri.Length == 0 ? (XmlNode)document : signature.SelectNodes(".//*[@Id]").Cast<XmlElement>().First(o => "#" + o.GetAttribute("Id") == uri);
-                    return Check(Core.GetHashOnCertificate(Canonicalize(referenced), certificate))
+                    return Core.GetHashOnCertificate(Canonicalize(referenced), certificate).Check()
                         .SequenceEqual(Convert.FromBase64String(reference.SelectSingleNode("ds:DigestValue", names).InnerText));
                 });
 
@@ -393,17 +393,6 @@ namespace BrisaNex.Infrastructure.Asic
             var output = new MemoryStream();
             ((Stream)transform.GetOutput(typeof(Stream))).CopyTo(output);
             return output.ToArray();
-        }
-
-        /// <summary>
-        /// The value of a CryptoCore call, or its error thrown.
-        /// </summary>
-        private static T Check<T>(OperationResult<T> result)
-        {
-            OblaNoErrorCode code;
-            if (string.IsNullOrEmpty(result.ErrKey))
-                return result.Value;
-            throw Enum.TryParse(result.ErrKey, out code) ? new OblaNoException(code, result.ErrMessage) : new Exception(result.ErrMessage);
         }
 
         #endregion
