@@ -5,6 +5,9 @@ using System.Linq;
 using System.Threading;
 using BrisaNex;
 using BrisaNex.CryptoLibrary;
+using BrisaNex.Infrastructure.GeneratingKey;
+using BrisaNex.Models.Common;
+using BrisaNex.Models.GeneratingKey;
 using BrisaNex.Models.SigningFiles;
 using BrisaNex.Repository;
 using BrisaNex.ViewModels;
@@ -12,6 +15,7 @@ using BrisaNex.ViewModels.Base;
 using BrisaNex.ViewModels.DecryptAndSignVerification;
 using BrisaNex.ViewModels.DecryptionFiles;
 using BrisaNex.ViewModels.EncryptionFiles;
+using BrisaNex.ViewModels.GeneratingKey;
 using BrisaNex.ViewModels.GetHash;
 using BrisaNex.ViewModels.SigningFiles;
 using BrisaNex.ViewModels.VerifySignedFiles;
@@ -241,6 +245,36 @@ namespace Security.Tests
             Assert.Equal(key.SignCertificate.Serial, ShellViewModel.Certificate.Serial);
             Assert.Equal(ViewPageType.VerifyCertificateView, page.ReceiverView);
             Assert.Null(page.PrivateKeyPassword);
+        }
+
+        [Fact]
+        public void KeyIsGeneratedOntoABlankMediumAndOpensWithItsPassword()
+        {
+            KeyMedia.Folder = Path.Combine(_folder, "media");
+            var medium = Directory.CreateDirectory(KeyMedia.GetDevicePath(3, 1)).FullName;
+            try
+            {
+                ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new GenKeyInfo(Algorithm.DSTU41452002, true, BitAmount.bits257, BitAmount.bits431, _folder)
+                    { CertParams = new CertParams { Owner = "Власник носія", LastName = "Власник" } }).RepositoryKey;
+                var keyPage = new GenKeyPrivateKeyParamsViewModel { PrivateKeyPassword = "pin", PrivateKeyPasswordConfirm = "pin" };
+                keyPage.CurrentDevice = keyPage.Devices.OfType<Device>().Single(o => o.DeviceName == medium);
+                keyPage.ExecuteNextCommand();
+
+                // The result page as the shell opens it; its last step, writing the requests, sets
+                // the page's WPF link, which Mono cannot load, so the test follows it to the requests made.
+                var result = new GenKeyResultViewModel();
+                ((IScreen)result).Activate();
+                for (var i = 0; i < 600 && result.IsSuccess && result.GenAppFormState != TaskState.TaskSuccessfullyCompleted; i++)
+                    Thread.Sleep(50);
+                Assert.True(result.IsSuccess, result.DetailText);
+                Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.RecordingKeyState);
+                Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.GenAppFormState);
+                Assert.Null(Core.ReadPrivateKeyFromDevice(3, 1, null, "pin").ErrKey);
+            }
+            finally
+            {
+                KeyMedia.Folder = null;
+            }
         }
     }
 }

@@ -132,7 +132,8 @@ namespace Security.Tests
                 page.CurrentDevice = device;
                 page.PrivateKeyPassword = "pin";
                 page.ExecuteOkCommand();
-                for (var i = 0; i < 100 && page.IsBusy; i++)
+                // The page clears the password as it closes, after IsBusy.
+                for (var i = 0; i < 100 && page.PrivateKeyPassword != null; i++)
                     Thread.Sleep(50);
 
                 Assert.False(page.IsBusy);

@@ -115,6 +115,15 @@ namespace Security.Tests
             var selfSigned = service.SignInternal(Device(CryptoCoreTests.KeyWithCertificate("Не видавець ліцензій")), new byte[] { 1 });
             Assert.False(service.VerifyInternal(selfSigned, ".lic", out content));
             Assert.Null(content);
+            BrisaNex.CryptoLibrary.CryptoCore.Instance.Context.SkipCertChainVerification = true;
+            try
+            {
+                Assert.False(service.VerifyInternal(selfSigned, ".lic", out content));
+            }
+            finally
+            {
+                BrisaNex.CryptoLibrary.CryptoCore.Instance.ResetContext();
+            }
         }
 
         [Fact]

@@ -127,9 +127,10 @@ namespace BrisaNex.CryptoLibrary
 
         /// <summary>
         /// Checks a certificate: its dates, the chain of issuers in the store and their right to
-        /// issue, then revocation as the context asks (CRLs in the store, OCSP).
+        /// issue, then revocation as the context asks (CRLs in the store, OCSP). The chain is skipped
+        /// when the context says SkipCertChainVerification, unless fullChain (the licence check).
         /// </summary>
-        public OperationResult<bool> CheckCertificate(CCertificate certificate)
+        public OperationResult<bool> CheckCertificate(CCertificate certificate, bool fullChain = false)
         {
             return Run(() =>
             {
@@ -141,7 +142,7 @@ namespace BrisaNex.CryptoLibrary
                 var subjectIssuer = FindIssuer(subject);
                 var issuer = subjectIssuer;
                 var chain = new HashSet<BcCertificate> { subject };
-                for (var current = subject; !context.SkipCertChainVerification; current = issuer, issuer = FindIssuer(issuer))
+                for (var current = subject; fullChain || !context.SkipCertChainVerification; current = issuer, issuer = FindIssuer(issuer))
                 {
                     if (issuer == null)
                         throw new OblaNoException(OblaNoErrorCode.ECE_CACertNotFound);

@@ -118,7 +118,7 @@ namespace BrisaNex.ViewModels
 
         /// <summary>
         /// Puts the certificates of the files into the store; the files that fail are named in
-        /// ErrorMessage.
+        /// ErrorMessage and in an error box.
         /// </summary>
         public void Import(IEnumerable<string> paths)
         {
@@ -132,6 +132,8 @@ namespace BrisaNex.ViewModels
             ErrorMessage = string.Join("\n", errors);
             NotifyOfPropertyChange(() => ErrorMessage);
             Refresh();
+            if (errors.Count > 0)
+                WpfMessageHelper.ShowError(Resources.Error, ErrorMessage);
         }
 
         public void ImportCertificates()
@@ -139,8 +141,6 @@ namespace BrisaNex.ViewModels
             var dialog = new OpenFileDialog { Multiselect = true, Filter = "*.cer;*.crt;*.p7b|*.cer;*.crt;*.p7b|*.*|*.*" };
             if (dialog.ShowDialog() == true)
                 Import(dialog.FileNames);
-            if (!string.IsNullOrEmpty(ErrorMessage))
-                WpfMessageHelper.ShowError(Resources.Error, ErrorMessage);
         }
 
         public void ExportCertificates()

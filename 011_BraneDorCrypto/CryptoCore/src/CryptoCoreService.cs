@@ -121,13 +121,14 @@ namespace BraneDor.Crypto
 
         /// <summary>
         /// The licence-file check: true, with the content, when the file is a valid signature whose
-        /// signer's certificate passes the certificate check against the store; false otherwise.
+        /// signer's certificate passes the certificate check against the store, its chain followed to
+        /// a CA whatever SkipCertChainVerification says; false otherwise.
         /// </summary>
         public override bool VerifyInternal(byte[] rawData, string extension, out byte[] data)
         {
             data = null;
             var result = Core.VerifyInternalSignature(rawData, true, true);
-            if (result.Value == null || result.Value.Any(o => Core.CheckCertificate(o.Certificate).Value != true))
+            if (result.Value == null || result.Value.Any(o => Core.CheckCertificate(o.Certificate, true).Value != true))
             {
                 _lastError = result.ErrMessage;
                 return false;

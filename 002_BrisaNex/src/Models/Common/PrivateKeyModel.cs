@@ -21,7 +21,9 @@ namespace BrisaNex.Models.Common
         public static readonly Device FileSystem = new Device { DeviceTypeId = -1, DeviceId = -1, DeviceTypeDescription = "Файлова система" };
 
         /// <summary>
-        /// The key media that hold a key, and with blank also those that do not yet.
+        /// The key media that hold a key, and with blank also those that do not yet. Each holds the
+        /// key as a file in its folder (the DeviceName), so the key is made in memory and written
+        /// there, not generated on a PKCS#11 token.
         /// </summary>
         public IEnumerable<Device> GetDevices(bool blank)
         {
@@ -31,8 +33,7 @@ namespace BrisaNex.Models.Common
                 DeviceTypeId = o.Item1,
                 DeviceId = o.Item2,
                 DeviceName = KeyMedia.GetDevicePath(o.Item1, o.Item2),
-                DeviceTypeDescription = "PKCS#11",
-                IsPkcs11 = true
+                DeviceTypeDescription = "PKCS#11"
             }).ToList();
         }
 
