@@ -22,8 +22,8 @@ namespace BrisaNex.Models.Common
 
         /// <summary>
         /// The key media that hold a key, and with blank also those that do not yet. Each holds the
-        /// key as a file in its folder (the DeviceName), so the key is made in memory and written
-        /// there, not generated on a PKCS#11 token.
+        /// key as a file in its folder (the DeviceName), so IsPkcs11 stays false: the key wizard
+        /// makes the key in memory, refuses a medium whose folder has a key file, and writes it once.
         /// </summary>
         public IEnumerable<Device> GetDevices(bool blank)
         {
