@@ -262,10 +262,7 @@ namespace Security.Tests
 
                 // The result page as the shell opens it; its last step, writing the requests, sets
                 // the page's WPF link, which Mono cannot load, so the test follows it to the requests made.
-                var result = new GenKeyResultViewModel();
-                ((IScreen)result).Activate();
-                for (var i = 0; i < 600 && result.IsSuccess && result.GenAppFormState != TaskState.TaskSuccessfullyCompleted; i++)
-                    Thread.Sleep(50);
+                var result = Run(new GenKeyResultViewModel(), o => o.IsSuccess && o.GenAppFormState != TaskState.TaskSuccessfullyCompleted);
                 Assert.True(result.IsSuccess, result.DetailText);
                 Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.RecordingKeyState);
                 Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.GenAppFormState);
