@@ -52,7 +52,10 @@ namespace PelleNia
         [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool IsInitialized()
         {
-            // Unlike the server variant, this does not check for null before calling hce.
+            // Like the server variant, an unset client session counts as not initialized.
+            if (m_sessionClient == ((ClientSession*)IntPtr.Zero))
+                return false;
+
             var f = Module1.hce((Session*)m_sessionClient);
 
             GC.KeepAlive(this);
