@@ -32,7 +32,7 @@ namespace BrisaNex.LocalConverters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (parameter == null)
+            if (parameter == null || !true.Equals(value))
             {
                 return Binding.DoNothing;
             }
