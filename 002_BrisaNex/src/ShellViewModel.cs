@@ -677,14 +677,17 @@ namespace BrisaNex
             _cryptoOperationType = args[1];
             // For "-dv", paths from earlier calls are kept, so several files selected in the shell
             // and sent as separate launches build one list. Every other switch starts a new list.
-            if (_cryptoOperationType != "-dv")
+            lock (_args)
             {
-                _args.Clear();
-            }
+                if (_cryptoOperationType != "-dv")
+                {
+                    _args.Clear();
+                }
 
-            for (int i = 2; i < args.Count(); i++)
-            {
-                _args.Add(args[i]);
+                for (int i = 2; i < args.Count(); i++)
+                {
+                    _args.Add(args[i]);
+                }
             }
 
             // Restarting the one-second, non-repeating timer debounces a burst of launches. OnTick
@@ -736,7 +739,7 @@ namespace BrisaNex
                             Application.Current.Dispatcher.Invoke(new System.Action(() => AboutProgramViewModel.CloseWindow()));
                             AboutProgramViewModel = null;
                         }
-                        GoIntoCryptoView(_args, _cryptoOperationType);
+                        GoIntoCryptoView(TakeArgs(), _cryptoOperationType);
                     }
                 }
                 else if ((lastElement.Key == ViewPageType.EncryptionFilesView && _cryptoOperationType != "-e") ||
@@ -744,7 +747,7 @@ namespace BrisaNex
                 {
                     if (WpfMessageHelper.ShowQuestion(Resources.Warning, Resources.MSG50))
                     {
-                        GoIntoCryptoView(_args, _cryptoOperationType);
+                        GoIntoCryptoView(TakeArgs(), _cryptoOperationType);
                     }
                 }
                 else if ((lastElement.Key == ViewPageType.DecryptAndSignVerificationView && _cryptoOperationType != "-dv") ||
@@ -753,7 +756,7 @@ namespace BrisaNex
                 {
                     if (WpfMessageHelper.ShowQuestion(Resources.Warning, Resources.MSG50))
                     {
-                        GoIntoCryptoView(_args, _cryptoOperationType);
+                        GoIntoCryptoView(TakeArgs(), _cryptoOperationType);
                     }
                 }
                 else
@@ -763,15 +766,15 @@ namespace BrisaNex
                     // instead of losing the earlier selection.
                     if (lastElement.Value is DecryptionFilesViewModel)
                     {
-                        _args.AddRange((from f in (lastElement.Value as DecryptionFilesViewModel).Files select f.Path).ToList());
+                        lock (_args) _args.AddRange((from f in (lastElement.Value as DecryptionFilesViewModel).Files select f.Path).ToList());
                     }
 
                     if (lastElement.Value is VerifySignedFilesViewModel)
                     {
-                        _args.AddRange((from f in (lastElement.Value as VerifySignedFilesViewModel).Files select f.Path).ToList());
+                        lock (_args) _args.AddRange((from f in (lastElement.Value as VerifySignedFilesViewModel).Files select f.Path).ToList());
                     }
 
-                    GoIntoCryptoView(_args, _cryptoOperationType);
+                    GoIntoCryptoView(TakeArgs(), _cryptoOperationType);
                 }
                 // After a shell launch the window may sit behind the window that started it, so it
                 // is forced to the foreground on the UI thread.
@@ -807,6 +810,16 @@ namespace BrisaNex
         /// current size and position.
         /// </summary>
         public const uint SW_SHOW = 5;
+
+        private List<string> TakeArgs()
+        {
+            lock (_args)
+            {
+                var taken = new List<string>(_args);
+                _args.Clear();
+                return taken;
+            }
+        }
 
         /// <summary>
         /// Arguments are handed to the target page through the repository, not through parameters.
