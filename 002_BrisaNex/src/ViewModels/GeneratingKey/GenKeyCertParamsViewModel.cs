@@ -411,7 +411,7 @@ namespace BrisaNex.ViewModels.GeneratingKey
         /// Сохранение введенных пользователем данных в репозиторий
         /// </summary>
         /// 
-        private void SaveDataToRepos()
+        private bool SaveDataToRepos()
         {
             try
             {
@@ -447,13 +447,16 @@ namespace BrisaNex.ViewModels.GeneratingKey
                 Logger.Error(ex);
                 WpfMessageHelper.ShowError(Resources.Error, Resources.MSG11 + Resources.DataLeakage);
                 ExecuteCloseCommand();
+                return false;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
                 WpfMessageHelper.ShowError(Resources.Error, Resources.MSG11 + ex.Message);
                 ExecuteCloseCommand();
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Проверка полей формы на корректность введенных данных
@@ -533,7 +536,8 @@ namespace BrisaNex.ViewModels.GeneratingKey
             // state.
             if (CheckFields())
             {
-                SaveDataToRepos();
+                if (!SaveDataToRepos())
+                    return;
                 KeepAlive = true;
                 ReceiverView = ViewPageType.GenKeyPrivateKeyParamsView;
                 if (EventAggregator != null)
