@@ -192,7 +192,8 @@ namespace BrisaNex.ViewModels.GeneratingKey
                 return;
 
             //сохранить введноые данные
-            SaveDataToRepos();
+            if (!SaveDataToRepos())
+                return;
             KeepAlive = true;
             ReceiverView = ViewPageType.GenKeyResultView;
             if (EventAggregator != null)
