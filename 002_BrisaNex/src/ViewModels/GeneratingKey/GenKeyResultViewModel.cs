@@ -213,7 +213,18 @@ namespace BrisaNex.ViewModels.GeneratingKey
                     DetailText += Resources.CanceledByUser;
                     return null;
                 }
-                File.WriteAllBytes(fullFilePath, keyStream);
+                try
+                {
+                    File.WriteAllBytes(fullFilePath, keyStream);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                    RecordingKeyState = TaskState.TaskError;
+                    IsSuccess = false;
+                    DetailText = DetailText + Environment.NewLine + ex.Message;
+                    return null;
+                }
                 // Assignment, not append: any earlier detail text is replaced by the saved-path
                 // line.
                 DetailText = string.Format("- {0} '{1}'.", Resources.MSG54, fullFilePath);
