@@ -11,6 +11,8 @@ namespace BraneDor.Certificate.Factory
     /// </summary>
     public class CertificateFactory : FactoryBase<ICertificateInfo>
     {
+        private static readonly object selectionLock = new object();
+
         #region Public Properties
 
         public static Guid DefaultCertificateId
@@ -63,17 +65,23 @@ namespace BraneDor.Certificate.Factory
 
         public static ICertificateInfo NewInstance(Guid certId)
         {
-            // Selects the requested handler only for this call; finally restores the default even
-            // if creation throws.
-            try
+            // Selects the requested handler only for this call; finally restores the handler
+            // selected before it even if creation throws.
+            lock (selectionLock)
             {
-                // Shared static selection, so concurrent calls can see each other's handler.
-                CertificateConfig.SetConfiguration(certId);
-                return NewInstance();
-            }
-            finally
-            {
-                CertificateConfig.SetConfiguration(CertificateConfig.DefaultId);
+                Guid previousId;
+                if (!Guid.TryParse(CertificateConfig.Configuration?.Id, out previousId))
+                    previousId = CertificateConfig.DefaultId;
+                try
+                {
+                    // Shared static selection, so calls through this overload are serialised by the lock.
+                    CertificateConfig.SetConfiguration(certId);
+                    return NewInstance();
+                }
+                finally
+                {
+                    CertificateConfig.SetConfiguration(previousId);
+                }
             }
         }
 
@@ -100,7 +108,7 @@ namespace BraneDor.Certificate.Factory
 
         /// <summary>
         /// Same as the single-argument file overload, but the handler is chosen by certId and then
-        /// reset to the default.
+        /// reset to the one selected before.
         /// </summary>
         public static ICertificateInfo NewInstance(FileInfo value, Guid certId)
         {
