@@ -198,9 +198,9 @@ namespace BraneDor.Core
             // Length, so the stream must be seekable and fit in memory.
             byte[] data = new byte[value.Length];
             value.Read(data, 0, data.Length);
-            // An "internal" signature over a stream is produced by the external signing path over
-            // the buffered bytes.
-            return SignExternal(device, data);
+            // An "internal" signature over a stream is produced by the byte-array internal signing
+            // path over the buffered bytes.
+            return SignInternal(device, data);
         }
 
         /// <summary>
