@@ -335,7 +335,7 @@ namespace BraneDor.Core.Utilities
 
                             // The fallback strategy maps each parameter by name to a field or
                             // property of the argument type. A missing member is allowed only for
-                            // optional parameters, which are then left out of the call.
+                            // optional parameters, which are then passed their default value.
                             var resolvedProps = new List<ResolvedParamInfo>();
                             foreach (ParameterInfo prm in prms)
                             {
@@ -344,7 +344,10 @@ namespace BraneDor.Core.Utilities
                                 if (!FindFieldOrProperty(_owner.ParameterType, prm.Name, out field, out prop))
                                 {
                                     if (prm.IsOptional)
+                                    {
+                                        resolvedProps.Add(new ResolvedParamInfo(prm));
                                         continue;
+                                    }
                                     return false;
                                 }
 
@@ -422,9 +425,12 @@ namespace BraneDor.Core.Utilities
                 // load props into parameters
                 if (_prms != null && prmLen > 0)
                 {
-                    prmData = il.DeclareLocal(_owner.ParameterType);
-                    GenerateLoadArg(il, 1, "arg", prms[1], _owner.ParameterType);
-                    il.Emit(OpCodes.Stloc, prmData);
+                    if (_prms.Any(x => x.Prop != null))
+                    {
+                        prmData = il.DeclareLocal(_owner.ParameterType);
+                        GenerateLoadArg(il, 1, "arg", prms[1], _owner.ParameterType);
+                        il.Emit(OpCodes.Stloc, prmData);
+                    }
 
                     for (int i = 0; i < prmLen; i++)
                     {
@@ -440,7 +446,9 @@ namespace BraneDor.Core.Utilities
 
                         _prms[i].Loc = il.DeclareLocal(localType ?? prm.ParameterType);
                         // Load in value (for all but a pure out param)
-                        if (!IsOutParam(prm))
+                        if (prop == null)
+                            GenerateDefaultValue(il, prm, _prms[i].Loc);
+                        else if (!IsOutParam(prm))
                         {
                             il.Emit(OpCodes.Ldloc, prmData);
                             prop.GenerateGetValue(il);
@@ -490,7 +498,7 @@ namespace BraneDor.Core.Utilities
                     for (int i = 0; i < prmLen; i++)
                     {
                         ResolvedParamInfo p = _prms[i];
-                        if (IsRefParam(p.Param) && p.Prop.CanSet)
+                        if (IsRefParam(p.Param) && p.Prop != null && p.Prop.CanSet)
                         {
                             il.Emit(OpCodes.Ldloc, prmData);
                             il.Emit(OpCodes.Ldloc, p.Loc);
@@ -501,7 +509,7 @@ namespace BraneDor.Core.Utilities
 
                 if (result != null)
                     il.Emit(OpCodes.Ldloc, result);
-                else
+                else if (_owner._invoke.ReturnType != typeof (void))
                     il.Emit(OpCodes.Ldnull);
 
                 il.Emit(OpCodes.Ret);
@@ -518,6 +526,45 @@ namespace BraneDor.Core.Utilities
             private static bool IsRefParam(ParameterInfo prm)
             {
                 return prm.ParameterType.IsByRef;
+            }
+
+            private static void GenerateDefaultValue(ILGenerator il, ParameterInfo prm, LocalBuilder loc)
+            {
+                // Locals start zeroed, so null, zero and other defaults need no store.
+                object v = prm.DefaultValue;
+                if (v == null || v is DBNull || v is Missing || v.GetType() != loc.LocalType)
+                    return;
+                switch (Type.GetTypeCode(v.GetType()))
+                {
+                    case TypeCode.Boolean:
+                    case TypeCode.Char:
+                    case TypeCode.SByte:
+                    case TypeCode.Byte:
+                    case TypeCode.Int16:
+                    case TypeCode.UInt16:
+                    case TypeCode.Int32:
+                    case TypeCode.UInt32:
+                        il.Emit(OpCodes.Ldc_I4, unchecked((int) Convert.ToInt64(v)));
+                        break;
+                    case TypeCode.Int64:
+                        il.Emit(OpCodes.Ldc_I8, Convert.ToInt64(v));
+                        break;
+                    case TypeCode.UInt64:
+                        il.Emit(OpCodes.Ldc_I8, unchecked((long) Convert.ToUInt64(v)));
+                        break;
+                    case TypeCode.Single:
+                        il.Emit(OpCodes.Ldc_R4, (float) v);
+                        break;
+                    case TypeCode.Double:
+                        il.Emit(OpCodes.Ldc_R8, (double) v);
+                        break;
+                    case TypeCode.String:
+                        il.Emit(OpCodes.Ldstr, (string) v);
+                        break;
+                    default:
+                        return;
+                }
+                il.Emit(OpCodes.Stloc, loc);
             }
 
             private class ResolvedParamInfo
@@ -589,12 +636,12 @@ namespace BraneDor.Core.Utilities
     }
 
     /// <summary>
-    /// A variant for methods without a result. The base is built with a void parameter type, while
-    /// the cache key uses TParam.
+    /// A variant for methods without a result. The base is built with TParam as the parameter type,
+    /// matching the cache key.
     /// </summary>
     public class MethodResolver<TInstance, TParam> : MethodResolver
     {
-        protected MethodResolver(string methodName) : base(typeof (TInstance), methodName, typeof (void))
+        protected MethodResolver(string methodName) : base(typeof (TInstance), methodName, typeof (TParam))
         {
         }
 
