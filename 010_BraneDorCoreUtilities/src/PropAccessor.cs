@@ -82,8 +82,12 @@ namespace BraneDor.Core.Utilities
 
                 CreateMethods(out Delegate getter, out Delegate setter);
                 SetMethods(getter, setter);
+                // A derived SetMethods keeps its own delegates; the Object-typed members reach them
+                // through DynamicInvoke.
+                if (_getter == null && getter != null) _getter = instance => getter.DynamicInvoke(instance);
+                if (_setter == null && setter != null) _setter = (instance, value) => setter.DynamicInvoke(instance, value);
 
-                HashCode = CreateHashCode(ReflectedType, Name, FieldType);
+                HashCode = CreateHashCode(ReflectedType, Name, ValueParameterType);
             }
             catch (Exception ex)
             {
@@ -380,7 +384,7 @@ namespace BraneDor.Core.Utilities
                     if (!cachedPropType.Name.Equals(fieldName, StringComparison.InvariantCultureIgnoreCase)) continue;
                     // The field type is part of the key, so typed and untyped requests for the
                     // same member are cached as separate accessors.
-                    if (cachedPropType.FieldType != fieldType) continue;
+                    if (cachedPropType.ValueParameterType != fieldType) continue;
 
                     propAccessor = cachedPropType;
                     return true;
