@@ -142,8 +142,8 @@ namespace BraneDor.Document
 					}
 
 					if (!signCertList.IsNullOrEmpty() &&
-						!doc.SignatureCollection.Any(o => signCertList.Any(cl => cl == o.Certificate.Serial)) ||
-						(file_doc.SignatureCollection.Count() != signCertList.Count()))
+						(!doc.SignatureCollection.Any(o => signCertList.Any(cl => cl == o.Certificate.Serial)) ||
+						file_doc.SignatureCollection.Count() != signCertList.Count()))
 					{ rtn.AllDocumentWithOtherPolicy += 1; continue; }
 
 					// Protection is checked only after all policy checks, so a protected file with
