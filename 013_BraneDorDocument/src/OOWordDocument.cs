@@ -369,7 +369,7 @@ namespace BraneDor.Document
                 // old signature.
                 Close();
 
-                var oldSignatures = SignatureDictionary.Where(o => o.Key.UriSign.StartsWith("/BraneDorSign"));
+                var oldSignatures = SignatureDictionary.Where(o => o.Key.UriSign.StartsWith("/BraneDorSign")).ToList();
 
                 foreach (var signature in oldSignatures)
                 {
@@ -378,7 +378,7 @@ namespace BraneDor.Document
                     var newUri = _parent.MoveSignature(signature.Key, signature.Value.GetUri(), service);
                     // Each moved signature is registered again in SignatureDictionary with the new
                     // URI returned by MoveSignature.
-                    SignatureDictionary.Add(signature.Key, newUri);
+                    SignatureDictionary[signature.Key] = newUri;
                 }
 
                 Open();
