@@ -160,11 +160,22 @@ namespace BraneDor.Document
 
                 if (!workSheetPart.Worksheet.ChildElements.OfType<Drawing>().Any())
                 {
-                    workSheetPart.Worksheet.Append(
-                        new Drawing
+                    var newDrawing = new Drawing
                             {
                                 Id = workSheetPart.GetIdOfPart(drawingsPart)
-                            });
+                            };
+                    var nextElement = workSheetPart.Worksheet.ChildElements.FirstOrDefault(
+                        o => o is LegacyDrawing || o is LegacyDrawingHeaderFooter || o is DrawingHeaderFooter ||
+                             o is DocumentFormat.OpenXml.Spreadsheet.Picture || o is OleObjects || o is Controls ||
+                             o is WebPublishItems || o is TableParts || o is WorksheetExtensionList);
+                    if (nextElement != null)
+                    {
+                        workSheetPart.Worksheet.InsertBefore(newDrawing, nextElement);
+                    }
+                    else
+                    {
+                        workSheetPart.Worksheet.Append(newDrawing);
+                    }
                 }
 
                 if (drawingsPart.WorksheetDrawing == null)
@@ -271,7 +282,7 @@ namespace BraneDor.Document
                 if (pageSetup != null)
                 {
                     paperSize = (uint) (pageSetup.PaperSize ?? 1);
-                    pageOrientation = pageSetup.Orientation;
+                    pageOrientation = pageSetup.Orientation ?? OrientationValues.Portrait;
                     scale = (uint) (pageSetup.Scale ?? 100);
                 }
 
