@@ -460,6 +460,7 @@ namespace BraneDor.Document
                     {
                         imgData = File.ReadAllBytes(value.Value);
                         _Bmp = (Bitmap)convert.ConvertFrom(imgData);
+                        return imgData;
                     }
                 }
                 catch { }
