@@ -418,7 +418,8 @@ namespace BraneDor.Document.Pdf
                         }
                         break;
                     // SheetNumbers accepts "all" or a comma list of page numbers; entries that do
-                    // not parse are dropped and the first valid one becomes the main page. With no
+                    // not parse or lie outside 1..pageCount are dropped and the first valid one
+                    // becomes the main page. With no
                     // list the single SheetNumber is clamped to 1..pageCount.
                     case ESignatureLabelSheet.Number:
                         if (!string.IsNullOrEmpty(label.SheetNumbers))
@@ -436,7 +437,7 @@ namespace BraneDor.Document.Pdf
                                 foreach (string sheet in label.SheetNumbers.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                                 {
                                     int pageNumber;
-                                    if (int.TryParse(sheet, out pageNumber))
+                                    if (int.TryParse(sheet, out pageNumber) && pageNumber >= 1 && pageNumber <= pageCount)
                                     {
                                         pages.Add(pageNumber);
                                     }
@@ -770,7 +771,7 @@ namespace BraneDor.Document.Pdf
                         Catalog.Put(_pieceInfo, _pdfPieceInfo);
                     }
 
-                    if (_pdfApplicationData == null)
+                    if (_pdfApplicationData == null && _pdfCustomParts == null)
                     {
                         _pdfApplicationData = new PdfDictionary();
                         _pdfPieceInfo.Put(_applicatioName, _pdfApplicationData);
@@ -1047,8 +1048,9 @@ namespace BraneDor.Document.Pdf
             {
                 using (var stream = new FileStream(tempFileInfo.FullName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    // Only the user password is set; the owner password is null. The permission
-                    // value and strength flag are passed to iTextSharp as they stand.
+                    // Only the owner password is set; the user password is null, so the file opens
+                    // without a password and refuses changes. The permission value and strength
+                    // flag are passed to iTextSharp as they stand.
                     PdfEncryptor.Encrypt(this, stream, true, null, pass, 2564);
                 }
             }
