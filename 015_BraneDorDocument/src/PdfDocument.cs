@@ -290,7 +290,7 @@ namespace BraneDor.Document
         return null;
 
       var document = new PdfDocument();
-      document.Init((FileInfo) value);
+      document.Init((FileInfo) value, paralel, withOutCryptoService);
 
       return document;
     }
@@ -743,18 +743,21 @@ namespace BraneDor.Document
 
         var path = _parent.File.FullName;
         _parent.Dispose();
-        System.IO.File.Delete(path);
         for (var i = 0; i < 3; i++)
         {
           try
           {
-            System.IO.File.Move(config.TempFile, path);
+            System.IO.File.Copy(config.TempFile, path, true);
+            System.IO.File.Delete(config.TempFile);
             break;
           }
           catch (Exception ex)
           {
             if (i == 2)
+            {
+              Open(path);
               throw;
+            }
             
             Logger.WriteFatalException("Magic Loop " + i, ex);
 
