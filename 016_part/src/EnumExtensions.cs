@@ -28,9 +28,10 @@ public static class EnumExtensions
         if ( type.BaseType != typeof( System.Enum ) )
             throw new System.ArgumentException( "T must be a System.Enum" );
 
-        // Use the value only if it is within the number of enumeration members.
-        if ( System.Enum.GetValues( type ).Cast<T>().Count() - 1 >= value )
-            return ( T )System.Enum.ToObject( type, value );
+        // Use the value only if it is a defined enumeration member.
+        var converted = System.Enum.ToObject( type, value );
+        if ( System.Enum.IsDefined( type, converted ) )
+            return ( T )converted;
 
         return ( T )System.Enum.ToObject( type, 0 );
     }
