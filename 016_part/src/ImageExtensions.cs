@@ -166,13 +166,13 @@ public static class ImageExtensions
     /// </summary>
     public static Bitmap ChangeImageFormat( this Image image, ImageFormat format )
     {
-        using ( var tempStream = new MemoryStream() )
-        {
-            image.Save( tempStream, format );
-            // Rewinds so the Bitmap decodes from the start of the encoded data.
-            tempStream.Position = 0;
+        // The stream stays open for the lifetime of the returned Bitmap, as GDI+ requires.
+        var tempStream = new MemoryStream();
+        var hasEncoder = Array.Exists( ImageCodecInfo.GetImageEncoders(), e => e.FormatID == format.Guid );
+        image.Save( tempStream, hasEncoder ? format : ImageFormat.Png );
+        // Rewinds so the Bitmap decodes from the start of the encoded data.
+        tempStream.Position = 0;
 
-            return new Bitmap( tempStream );
-        }
+        return new Bitmap( tempStream );
     }
 }
