@@ -396,7 +396,10 @@ public static class PackageExtensions
                     {
                         IEnumerable<XElement> blips =
                             from blip in absoluteAnchor.Elements(xDrawingNs + "pic").Elements(xDrawingNs + "blipFill").Elements(a + "blip")
-                            where extUries.Any(e => e == blip.Element(a + "extLst").Element(a + "ext").Attribute("uri").Value)
+                            let extLst = blip.Element(a + "extLst")
+                            let ext = extLst != null ? extLst.Element(a + "ext") : null
+                            let attribute = ext != null ? ext.Attribute("uri") : null
+                            where attribute != null && extUries.Any(e => e == attribute.Value)
                             select blip;
 
                         // Drawing relationship targets are relative to the drawings folder, so
@@ -498,7 +501,10 @@ public static class PackageExtensions
         {
             sr.BaseStream.Position = 0;
             var bytes = new byte[sr.BaseStream.Length];
-            sr.BaseStream.Read(bytes, 0, bytes.Length);
+            int offset = 0;
+            int read;
+            while (offset < bytes.Length && (read = sr.BaseStream.Read(bytes, offset, bytes.Length - offset)) > 0)
+                offset += read;
 
             return bytes;
         }
@@ -521,8 +527,9 @@ public static class PackageExtensions
     {
         using (Stream stream = part.GetStream())
         {
-            // No truncation here, so writing fewer bytes than the part holds leaves its old tail
-            // in place.
+            // Truncates before writing so writing fewer bytes than the part holds leaves no old
+            // tail in place.
+            stream.SetLength(0);
             stream.Position = 0;
             stream.Flush();
             stream.Write(data, 0, data.Length);
