@@ -100,7 +100,7 @@ namespace BraneDor.Repository.Factory
                 if (_currentDataBase == null)
                 {
                     //Get the default database
-                    _currentDataBase = _config.FirstOrDefault(o => Guid.Parse(o.Id) == Guid.Parse(_defaultDataBase));
+                    _currentDataBase = _config.FirstOrDefault(o => Guid.Parse(o.Id) == DefaultId);
                 }
                 return _currentDataBase;
             }
@@ -138,6 +138,7 @@ namespace BraneDor.Repository.Factory
 
             // Fullfill databse collection casheѕ
             _dataBaseCollection = _config.ToDictionary(o => Guid.Parse(o.Id), v => v.Type);
+            _currentDataBase = null;
         }
 
         /// <summary>
