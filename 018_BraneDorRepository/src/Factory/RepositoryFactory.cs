@@ -140,6 +140,9 @@ namespace BraneDor.Repository.Factory
         /// <returns>Database</returns>
         public static IDatabase NewInstance(Guid dataBaseId)
         {
+            Guid previousId;
+            if (!Guid.TryParse(RepositoryConfig.Configuration?.Id, out previousId))
+                previousId = RepositoryConfig.DefaultId;
             try
             {
                 RepositoryConfig.SetConfiguration(dataBaseId);
@@ -147,9 +150,9 @@ namespace BraneDor.Repository.Factory
             }
             finally
             {
-                // Switching back in finally restores the default configuration even when creation
+                // Switching back in finally restores the previously selected configuration even when creation
                 // throws, so a failed lookup does not leave another entry selected.
-                RepositoryConfig.SetConfiguration(RepositoryConfig.DefaultId);
+                RepositoryConfig.SetConfiguration(previousId);
             }
         }
 
