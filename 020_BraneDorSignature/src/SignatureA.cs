@@ -147,6 +147,10 @@ namespace BraneDor.Signature
 
 						return;
 					}
+					if (value == null)
+					{
+						return;
+					}
 				}
 
 				var xml = new XElement(DefaultNs + "Manifest");
@@ -229,6 +233,10 @@ namespace BraneDor.Signature
 					obj.LoadXml(doc.DocumentElement);
 					this.ObjectList.Insert(0, obj);
 
+					return;
+				}
+				if (value == null)
+				{
 					return;
 				}
 				if (dataObject != null)
