@@ -79,7 +79,10 @@ namespace BraneDor.SignaturePolicy.Factory
         public static ISignaturePolicy NewInstance(Guid policyId)
         {
             // The requested policy is active only during this call; the finally block restores the
-            // default even when creation throws.
+            // policy active before it even when creation throws.
+            Guid previousId;
+            if (!Guid.TryParse(SignaturePolicyConfig.Configuration?.Id, out previousId))
+                previousId = SignaturePolicyConfig.DefaultId;
             try
             {
                 SignaturePolicyConfig.SetConfiguration(policyId);
@@ -89,8 +92,7 @@ namespace BraneDor.SignaturePolicy.Factory
             }
             finally
             {
-                // This resets to the default, not to whatever policy was active before the call.
-                SignaturePolicyConfig.SetConfiguration(SignaturePolicyConfig.DefaultId);
+                SignaturePolicyConfig.SetConfiguration(previousId);
             }
         }
 
@@ -123,10 +125,21 @@ namespace BraneDor.SignaturePolicy.Factory
         /// <returns></returns>
         public static ISignaturePolicy NewInstance(string xml, Guid policyId)
         {
-            // The policy type comes from the given policy, but the xml is read after the default
-            // has been restored, so any factory call made while reading it uses the default
-            // policy.
-            return NewInstance(policyId).NewInstance(xml);
+            // The given policy stays active while the xml is read, so factory calls made while
+            // reading it use that policy; the policy active before is restored afterwards.
+            Guid previousId;
+            if (!Guid.TryParse(SignaturePolicyConfig.Configuration?.Id, out previousId))
+                previousId = SignaturePolicyConfig.DefaultId;
+            try
+            {
+                SignaturePolicyConfig.SetConfiguration(policyId);
+
+                return NewInstance().NewInstance(xml);
+            }
+            finally
+            {
+                SignaturePolicyConfig.SetConfiguration(previousId);
+            }
         }
         /// <summary>
         /// Create an instance of the type that specified in the configuration policy <see cref="ISignaturePolicy"/>
@@ -168,7 +181,7 @@ namespace BraneDor.SignaturePolicy.Factory
         public static ISignaturePolicy NewInstance(FileInfo file, Guid policyId)
         {
             // The policy id is passed through to the string overload, which switches the active
-            // policy only for the type lookup.
+            // policy while the xml is read.
             return NewInstance(File.ReadAllBytes(file.FullName), policyId);
         }
     }
@@ -455,11 +468,21 @@ namespace BraneDor.SignaturePolicy.Factory
         /// <returns></returns>
         public static IRelation NewInstance(Guid policyId)
         {
-            // Unlike the policy factory, this switch is not undone, so the given policy stays
-            // active for all later calls.
-            SignaturePolicyConfig.SetConfiguration(policyId);
+            // Like the policy factory, the given policy is active only during this call and the
+            // policy active before is restored afterwards.
+            Guid previousId;
+            if (!Guid.TryParse(SignaturePolicyConfig.Configuration?.Id, out previousId))
+                previousId = SignaturePolicyConfig.DefaultId;
+            try
+            {
+                SignaturePolicyConfig.SetConfiguration(policyId);
 
-            return NewInstance();
+                return NewInstance();
+            }
+            finally
+            {
+                SignaturePolicyConfig.SetConfiguration(previousId);
+            }
         }
     }
 
