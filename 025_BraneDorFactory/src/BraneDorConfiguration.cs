@@ -320,11 +320,10 @@ namespace BraneDor.Factory
         /// <param name="sectionName">Имя секции</param>
         public static T LoadConfiguratonSection<T>(string fileName, string sectionName) where T : class
         {
-            // The loaded file is discarded. The section is read from the application's own
-            // configuration, not from fileName, and the result is null or the cast throws when the
-            // section is absent there.
-            LoadConfiguraton(fileName);
-            return (T)ConfigurationManager.GetSection(sectionName);
+            // The section is read from the configuration loaded from fileName, and the result is
+            // null when the section is absent there.
+            var config = LoadConfiguraton(fileName);
+            return (T)(object)config.GetSection(sectionName);
         }
     }
 }
