@@ -45,6 +45,13 @@ namespace BraneDor.Factory
                 // implementing class found.
                 module = LoadModule(filter, baseType, true)
                     .Where(r => type.IsNullOrEmpty() || r.Name == type);
+
+                if (!type.IsNullOrEmpty() && !module.Any())
+                {
+                    module = GetTypes(filter, baseType, new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin")), true)
+                        .Concat(GetTypes(filter, baseType, new DirectoryInfo(BraneDorConfiguration.GetBraneDorPath()), true))
+                        .Where(r => r.Name == type);
+                }
             }
             else
             {
@@ -63,9 +70,9 @@ namespace BraneDor.Factory
         /// <param name="filter">Фильтр поиска сборки</param>
         protected static T NewInstance(string type, string filter, DirectoryInfo baseDirectory)
         {
-            // This overload returns any cached type without checking type, filter or directory. A
-            // type found by the other overload is reused here unchanged.
-            if (_type != null)
+            // The cached type is reused only when both its name and its assembly file name match,
+            // compared case-insensitively.
+            if (_type != null && string.Equals(_type.Name, type, StringComparison.OrdinalIgnoreCase) && string.Equals(_type.Module.Assembly.ManifestModule.Name, filter, StringComparison.OrdinalIgnoreCase))
             {
                 return NewInstance(_type);
             }
