@@ -267,6 +267,15 @@ namespace Security.Tests
                 Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.RecordingKeyState);
                 Assert.Equal(TaskState.TaskSuccessfullyCompleted, result.GenAppFormState);
                 Assert.Null(Core.ReadPrivateKeyFromDevice(3, 1, null, "pin").ErrKey);
+
+                // A local folder that is gone by the time the key is written fails the step. Under
+                // Mono the page stops there: setting IsSuccess touches its WPF link.
+                ShellViewModel.RepositoryKey = _repository.AddRepositoryItem(new GenKeyInfo(Algorithm.DSTU41452002, true, BitAmount.bits257, BitAmount.bits431, _folder)
+                    { CertParams = new CertParams { Owner = "Власник носія", LastName = "Власник" } }).RepositoryKey;
+                keyPage = new GenKeyPrivateKeyParamsViewModel { PrivateKeyPassword = "pin", PrivateKeyPasswordConfirm = "pin", IsLocalDrive = true, Catalog = Path.Combine(_folder, "gone") };
+                keyPage.CurrentDevice = keyPage.Devices.OfType<Device>().First();
+                keyPage.ExecuteNextCommand();
+                Run(new GenKeyResultViewModel(), o => o.RecordingKeyState != TaskState.TaskError);
             }
             finally
             {

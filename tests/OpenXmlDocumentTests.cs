@@ -202,6 +202,21 @@ namespace Security.Tests
             document.Close();
         }
 
+        [Fact]
+        public void ExcelLabelsKeepTheSheetInSchemaOrder()
+        {
+            FileInfo file = NewFile(".xlsx");
+            using (var book = SpreadsheetDocument.Open(file.FullName, true))
+            {
+                book.WorkbookPart.WorksheetParts.First().Worksheet.Append(new PageSetup { PaperSize = 9 }, new TableParts { Count = 0 });
+            }
+            var document = Open(file);
+            document.SignaturePolicy = Policy(true);
+            document = Reopen(document);
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator(FileFormatVersions.Office2013).Validate((OpenXmlPackage)document.Parent));
+            document.Close();
+        }
+
         private static string Parts(DocumentCore document)
         {
             var package = (OpenXmlPackage)document.Parent;
