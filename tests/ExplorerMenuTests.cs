@@ -8,9 +8,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// 003's menus as the example ExplorerMenu.exe drives them, each run with a home folder of its
-    /// own (Mono's registry, the Desktop and the SharpShell log are under it). The install folder
-    /// holds a BrisaNex.exe that records the arguments it was started with.
+    /// BrisaNex.SharpShell's menus as the example ExplorerMenu.exe drives them, each run with a
+    /// home folder of its own (Mono's registry, the Desktop and the SharpShell log are under it).
+    /// The install folder holds a BrisaNex.exe that records the arguments it was started with.
     /// </summary>
     public class ExplorerMenuTests : IDisposable
     {

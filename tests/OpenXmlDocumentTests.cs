@@ -22,8 +22,8 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Word and Excel documents (013, 014): each job on a document the test builds, opened as
-    /// BrisaNex opens it.
+    /// Word and Excel documents (BraneDor.Document.OpenXml): each job on a document the test
+    /// builds, opened as BrisaNex opens it.
     /// </summary>
     public class OpenXmlDocumentTests : IDisposable
     {

@@ -24,8 +24,8 @@ using PdfDocument = BraneDor.Document.PdfDocument;
 namespace Security.Tests
 {
     /// <summary>
-    /// 015's PDF document as BrisaNex and a host call it, on PDFs made here: two pages of text, the
-    /// second with the anchor of the signer "SignerP1" at (AnchorX, AnchorY).
+    /// BraneDor.Document.Pdf's PDF document as BrisaNex and a host call it, on PDFs made here: two
+    /// pages of text, the second with the anchor of the signer "SignerP1" at (AnchorX, AnchorY).
     /// </summary>
     public class PdfDocumentTests : IDisposable
     {

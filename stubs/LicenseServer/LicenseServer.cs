@@ -1,7 +1,8 @@
-// Stand-in for the licence server, the remote ILicenseServerExternal that LicenseServiceHelper (008)
-// calls over BasicHttpBinding. It issues no licence: a certificate has none registered (an empty list),
-// and every other request is refused with a SOAP fault that names what was asked for. Tests host it on
-// 127.0.0.1; run alone, it listens at the LicenseUrl setting.
+// Stand-in for the licence server, the remote ILicenseServerExternal that LicenseServiceHelper
+// (BraneDor.Core.Service.License) calls over BasicHttpBinding. It issues no licence: a certificate
+// has none registered (an empty list), and every other request is refused with a SOAP fault that
+// names what was asked for. Tests host it on 127.0.0.1; run alone, it listens at the LicenseUrl
+// setting.
 using System;
 using System.Collections.Generic;
 using System.Configuration;

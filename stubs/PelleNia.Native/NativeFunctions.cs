@@ -1,4 +1,4 @@
-// Stand-in for the native engine of PelleNia: the functions that 001's files call, declared so
+// Stand-in for the native engine of PelleNia: the functions that PelleNia's files call, declared so
 // that those files compile as they stand. Containers, strings and sessions of the engine do not
 // exist here, so they report empty or absent and their release does nothing; no crypto is done.
 // Memory (new/delete) and the conversion of times to and from SYSTEMTIME are real, because the

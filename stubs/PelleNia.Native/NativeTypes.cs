@@ -1,5 +1,5 @@
 // Stand-in for the native engine of PelleNia (the C++ half of the wrapper, which is not in the
-// repository): its types, declared as opaque structs so that 001's files compile as they stand.
+// repository): its types, declared as opaque structs so that PelleNia's files compile as they stand.
 // They carry no data and no crypto; the managed PelleNia types do the work.
 #pragma warning disable 0169
 

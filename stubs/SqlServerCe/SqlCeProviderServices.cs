@@ -1,6 +1,6 @@
-// Stand-in for System.Data.Entity.SqlServerCompact.SqlCeProviderServices (the EF6 provider of
-// SQL Server Compact, not served): its Instance, the one member that 018's DatabaseConfiguration
-// registers, hands on to the EF6 provider services of System.Data.SQLite.EF6.
+// Stand-in for System.Data.Entity.SqlServerCompact.SqlCeProviderServices (the EF6 provider of SQL
+// Server Compact, not served): its Instance, the one member that BraneDor.Repository's
+// DatabaseConfiguration registers, hands on to the EF6 provider services of System.Data.SQLite.EF6.
 using System.Data.Entity.Core.Common;
 using System.Data.SQLite.EF6;
 

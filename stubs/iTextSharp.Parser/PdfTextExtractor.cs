@@ -1,7 +1,7 @@
 // Stand-in for the text parser of iText 5 (iTextSharp.text.pdf.parser), which the served port of
-// iText 4 (iTextSharp.LGPLv2.Core) lacks: only the members that 015 calls. PdfPig reads the page
-// and gives its letters with their boxes; each text-showing operation of the page becomes one
-// TextRenderInfo, handed to the strategy in the order of the page's content.
+// iText 4 (iTextSharp.LGPLv2.Core) lacks: only the members that BraneDor.Document.Pdf calls. PdfPig
+// reads the page and gives its letters with their boxes; each text-showing operation of the page
+// becomes one TextRenderInfo, handed to the strategy in the order of the page's content.
 using System.Linq;
 using UglyToad.PdfPig.Content;
 
