@@ -300,6 +300,12 @@ namespace Security.Tests
             Assert.Equal("Підписувач Документа", verified.CertificateResult.CommonName);
             Assert.Equal(EDocumentLegalStatus.Valid, result.DocumentStatus);
 
+            // A final mark taken off a signed document without protection of its own keeps the signature.
+            document.MarkAsFinal(true);
+            Assert.True(document.UnProtect());
+            document = Reopen(document);
+            Assert.Equal(ESignatureStatus.Ok, document.Validate().SignatureVerifyCollection.Single().SignatureStatus);
+
             FileInfo file = document.File;
             document.Close();
             using (var changed = System.IO.Packaging.Package.Open(file.FullName, FileMode.Open, FileAccess.ReadWrite))
@@ -312,6 +318,12 @@ namespace Security.Tests
             Assert.NotEqual(ESignatureStatus.Ok, result.SignatureVerifyCollection.Single().SignatureStatus);
             Assert.NotEqual(EDocumentLegalStatus.Valid, result.DocumentStatus);
             Assert.Contains(extension == ".docx" ? "/word/document.xml" : "/xl/worksheets/sheet1.xml", result.DocumentStateException);
+
+            // A slot that the holders of the signer's codes may clear refuses a key with other codes.
+            signer.Deleted = BraneDor.SignaturePolicy.Enum.ESignPolicyDeleted.DrfoEdrpouOrgUnit;
+            var other = SigningCoreTests.Device(CryptoCoreTests.KeyWithCertificate("Інший Підписувач", extend: SigningCoreTests.Codes("2222222222", null)));
+            Assert.Throws<Exception>(() => document.RemoveSignature(signer, _ => other));
+            Assert.Single(document.SignatureCollection);
 
             // Its signer removes the signature: its part goes and its label text is emptied.
             document.RemoveSignature(signer, _ => device);

@@ -87,8 +87,7 @@ namespace Security.Tests
             Assert.Equal(sample.GetHash(), again.Find(sample.Id).GetHash());
 
             again.Remove(demo.Id);
-            again.SaveChanges();
-            Assert.Null(again.Find(demo.Id));
+            Assert.Null(new SignaturePolicyRepository().Find(demo.Id));
             again.Remove(sample);
             Assert.Empty(new SignaturePolicyRepository().FindAll());
         }

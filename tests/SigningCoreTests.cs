@@ -40,7 +40,7 @@ namespace Security.Tests
             return new SignConfig { DeviceName = folder, Password = "1" };
         }
 
-        private static Action<Org.BouncyCastle.X509.X509V3CertificateGenerator> Codes(string drfo, string edrpou, bool seal = false)
+        internal static Action<Org.BouncyCastle.X509.X509V3CertificateGenerator> Codes(string drfo, string edrpou, bool seal = false)
         {
             return generator =>
             {
@@ -175,6 +175,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ValidateGivesANumberedSlotItsIdBack()
+        {
+            var policy = SignaturePolicyFactory.NewInstance(SignaturePolicyTests.SampleXml);
+            var signer = policy.SignerCollection[0];
+            string id = signer.Id;
+            signer.MaxCount = 2;
+            var document = new TestDocument(policy, id + "-1", id + "-2");
+
+            document.Validate();
+            Assert.Equal(id, signer.Id);
+        }
+
+        [Fact]
         public void PolicyHashComesThroughTheLicenceProxy()
         {
             Factory<ILicenseProxy>.Instance(new LicenseConfiguration(new LicensingTests.TestConfiguration()));
@@ -191,9 +204,15 @@ namespace Security.Tests
         /// </summary>
         private class TestDocument : DocumentCore
         {
-            public TestDocument(ISignaturePolicy policy)
+            public TestDocument(ISignaturePolicy policy, params string[] signedSlots)
             {
                 _signaturePolicy = new KeyValuePair<ISignaturePolicy, IReference>(policy, null);
+                foreach (string slot in signedSlots)
+                {
+                    var signature = SignatureFactory.NewInstance();
+                    signature.Feel(Certificate("Підписувач", "1234567890", null), slot, policy.Id.ToString(), "", ManifestFactory.NewInstance(), "ЗАТВЕРДЖУЮ", null);
+                    SignatureDictionary.Add(signature, null);
+                }
             }
 
             public bool CanSign(ICertificateInfo certificate, ISigner signer, ICommitment commitment, out int count)

@@ -1461,6 +1461,7 @@ namespace BraneDor.Core
 				case ESignPolicyDeleted.All:
 					break;
 				case ESignPolicyDeleted.DrfoEdrpouOrgUnit:
+					ICertificateInfo keyCertificate = null;
 					if (certificateSerial.IsNullOrWhiteSpace())
 					{
 						ICryptoKeyParameters cryptoParameters = keyParameters(signer.SignType == ESignType.Seal);
@@ -1468,8 +1469,17 @@ namespace BraneDor.Core
 						{
 							throw new Exception(IBraneDor_Res.Error_DelSign_Key_NotSet);
 						}
-						ICertificateInfo certificateInfo = _cryptoService.GetCertificate(cryptoParameters);
-						certificateSerial = certificateInfo.Serial;
+						keyCertificate = _cryptoService.GetCertificate(cryptoParameters);
+						certificateSerial = keyCertificate.Serial;
+					}
+					// The signature's own certificate, or a key whose certificate has the same DRFO,
+					// EDRPOU and organisational unit as the signature's.
+					if (SignatureCollection.Where(o => o.SignerId == signer.Id)
+						.All(o => !string.Equals(o.QualifyingProperties.CertificateSerialNumber, certificateSerial, StringComparison.OrdinalIgnoreCase)
+							&& (keyCertificate == null || o.Certificate == null || o.Certificate.DrfoCode != keyCertificate.DrfoCode
+								|| o.Certificate.EdrpouCode != keyCertificate.EdrpouCode || o.Certificate.OrgUnitName != keyCertificate.OrgUnitName)))
+					{
+						throw new Exception(IBraneDor_Res.Error_Sign_Not_Delete);
 					}
 					break;
 				case ESignPolicyDeleted.AuthorOnly:
@@ -1512,7 +1522,7 @@ namespace BraneDor.Core
 					// Multi-signature slots are tried as "<id>-<n>", with n zero-padded to the
 					// width of MaxCount. For example, MaxCount 12 gives "-01" through "-12". At
 					// the first missing number, the plain id is checked once more and the loop
-					// stops. signer.Id is left changed after a full run.
+					// stops. signer.Id is the plain id again afterwards.
 					if (signer.MaxCount > 1)
 					{
 						string name = signer.Id;
@@ -1527,6 +1537,7 @@ namespace BraneDor.Core
 								break;
 							}
 						}
+						signer.Id = name;
 					}
 					else
 					{
@@ -1772,7 +1783,7 @@ namespace BraneDor.Core
 					throw new Exception(message);
 				}
 
-				if (signature.VersionNumber > 3 && !signature.ValidateSignedInfoReferences(PrepareSignedInfoValues(signature, service)))
+				if (signature.VersionNumber > 3 && !signature.ValidateSignedInfoReferences(PrepareSignedInfoValues(signature, _cryptoService)))
 				{
 					throw new Exception(string.Format(BraneDor_Core_Res.BadSignatureFile, signature.UriSign));
 				}
@@ -2435,15 +2446,12 @@ namespace BraneDor.Core
 			//Необходимо удалить все подписи.
 			bool isNeedRemoveAllSignature = SignatureCollection.Any() && protectStatus == EProtectStatus.Protect;
 			Configuration.IsProtected = false;
-			ClearSignatureCollection();
 			if (isNeedRemoveAllSignature)
 			{
+				ClearSignatureCollection();
 				UnProtect(ProtectPassword);
 			}
-			else
-			{
-				SetConfig(Configuration);
-			}
+			SetConfig(Configuration);
 			// Saves only when the file exists on disk.
 			if (File.Exists)
 			{

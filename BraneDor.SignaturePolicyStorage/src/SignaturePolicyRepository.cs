@@ -290,6 +290,7 @@ namespace BraneDor.SignaturePolicyStorage
             if (entity != null)
             {
                 _database.SignaturePolicyRepository.Remove(entity);
+                SaveChanges();
             }
         }
 

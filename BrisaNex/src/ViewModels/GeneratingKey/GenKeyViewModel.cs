@@ -212,7 +212,7 @@ namespace BrisaNex.ViewModels.GeneratingKey
         /// </summary>
         /// 
 
-        private void SaveDataToRepos()
+        private bool SaveDataToRepos()
         {
             try
             {
@@ -246,13 +246,16 @@ namespace BrisaNex.ViewModels.GeneratingKey
                 Logger.Error(ex);
                 WpfMessageHelper.ShowError(Resources.Error, Resources.MSG11 + Resources.DataLeakage);
                 ExecuteCloseCommand();
+                return false;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex);
                 WpfMessageHelper.ShowError(Resources.Error, Resources.MSG11 + ex.Message);
                 ExecuteCloseCommand();
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -271,8 +274,8 @@ namespace BrisaNex.ViewModels.GeneratingKey
 
                     // A leading backslash is rooted on the current drive, so it is appended to the
                     // documents path by concatenation, e.g. "\keys" becomes "...\Documents\keys".
-                    // Path.Combine would keep only "\keys".
-                    if (Catalog.StartsWith("\\"))
+                    // Path.Combine would keep only "\keys". A UNC path (\\server\share) stays as it is.
+                    if (Catalog.StartsWith("\\") && !Catalog.StartsWith("\\\\"))
                     {
                         Catalog = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Catalog;
                     }
@@ -326,9 +329,10 @@ namespace BrisaNex.ViewModels.GeneratingKey
             // Folder checks run before saving, so an invalid path never reaches the repository.
             if (CheckCatalog())
             {
-                // SaveDataToRepos can call ExecuteCloseCommand on failure, yet the code below
-                // still publishes a move to the next view.
-                SaveDataToRepos();
+                // SaveDataToRepos calls ExecuteCloseCommand on failure, and the move to the next
+                // view is not published then.
+                if (!SaveDataToRepos())
+                    return;
                 ReceiverView = ViewPageType.GenKeyCertParamsView;
                 KeepAlive = true;
                 if (EventAggregator != null)
