@@ -207,10 +207,11 @@ namespace Security.Tests
             public TestDocument(ISignaturePolicy policy, params string[] signedSlots)
             {
                 _signaturePolicy = new KeyValuePair<ISignaturePolicy, IReference>(policy, null);
+                ICertificateInfo certificate = signedSlots.Length > 0 ? Certificate("Підписувач", "1234567890", null) : null;
                 foreach (string slot in signedSlots)
                 {
                     var signature = SignatureFactory.NewInstance();
-                    signature.Feel(Certificate("Підписувач", "1234567890", null), slot, policy.Id.ToString(), "", ManifestFactory.NewInstance(), "ЗАТВЕРДЖУЮ", null);
+                    signature.Feel(certificate, slot, policy.Id.ToString(), "", ManifestFactory.NewInstance(), "ЗАТВЕРДЖУЮ", null);
                     SignatureDictionary.Add(signature, null);
                 }
             }
